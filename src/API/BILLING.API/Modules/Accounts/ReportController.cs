@@ -1,0 +1,302 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Http;
+using System.Data.SqlClient;
+using System.Data;
+using System.Threading.Tasks;
+using BILLING.API.Modules.Accounts.Models;
+using Application.Dal;
+using Application.Dal.DataModel;
+using BILLING.API.Modules.Accounts.ViewModels;
+using System.Globalization;
+
+namespace BILLING.API.Modules.Accounts
+{
+    public partial class ReportController : ApiController
+    {
+        [HttpPost]
+        public async Task<IHttpActionResult> GetTrialBalance(TrailBalanceVM tb)
+        {
+            int side = -1;
+            var financiallyear = db.FinancialYearMasters.Where(c => c.Id == tb.financialyr).Select(c => c.FinancialYear).FirstOrDefault();
+            var date = financiallyear.Split('-');
+            var startYear = date[0];
+            var endYear = date[1];
+            DateTime startDate = new DateTime(int.Parse(startYear), 4, 1);
+            DateTime endDate = new DateTime(int.Parse(endYear), 3, DateTime.DaysInMonth(int.Parse(endYear), 3));
+            decimal? PayTotalnew = 0;
+            decimal? RecTotalnew = 0;
+            int Branchid = Convert.ToInt32(tb.branchId);
+            DateTime? fdate = tb.fromdate;
+            DateTime? tdate = tb.todate;
+            string finyr = db.FinancialYearMasters.Where(c => c.Id == tb.financialyr).Select(c => c.FinancialYear).FirstOrDefault();
+            List<TrialBalanceData> list = new List<TrialBalanceData>();
+            List<MinorheadListDataTB> listtwo = new List<MinorheadListDataTB>();
+            List<SubheadListDataTB> listthree = new List<SubheadListDataTB>();
+            var majorgroupdata = db.MajorGroupMasters.ToList();
+            try 
+            {
+                for (int majorHeadIndex = 0; majorHeadIndex < majorgroupdata.Count(); majorHeadIndex++)
+                {                  
+                      var majorids = majorgroupdata[majorHeadIndex].MajorGroupCode;
+                      var minorgroupdata = db.MinorGroupMasters.Where(c => c.ParentId == majorids).ToList();
+                      var CrmajorheadTotal = db.SubHeadMasters.Where(c => c.MajorHeadCode == majorids).Sum(c => c.CrOpeningBalance);
+                      var DrmajorheadTotal = db.SubHeadMasters.Where(c => c.MajorHeadCode == majorids).Sum(c => c.DrOpeningBalance);
+                      TrialBalanceData bd = new TrialBalanceData
+                      {
+                        MajoHead = majorgroupdata[majorHeadIndex].MajorGroup,
+                        Code = majorgroupdata[majorHeadIndex].MajorGroupCode,                   
+                        CrMajorTotal = CrmajorheadTotal,
+                        DrMajorTotal = DrmajorheadTotal
+                      };
+                      for (int minorHeadIndex = 0; minorHeadIndex < minorgroupdata.Count; minorHeadIndex++)
+                      {
+                        var minorid = minorgroupdata[minorHeadIndex].MinorGroupCode;
+                        var major = minorgroupdata[minorHeadIndex].ParentId;
+                        var subgroupdata = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid).Where(c=>c.MajorHeadCode==major).ToList();
+                        var CrminorheadTotal = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid).Sum(c => c.CrOpeningBalance);
+                        var DrminorheadTotal = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid).Sum(c => c.DrOpeningBalance);
+                        var recCrTotal = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId.Contains(minorid)).Sum(c => c.CreditAmount);
+                        var recDrTotal = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId.Contains(minorid)).Sum(c => c.DebitAmount);
+                        var payCrTotal = db.PaymentCreditDetails.Where(c => c.CreditToAccountId.Contains(minorid)).Sum(c => c.CreditAmount);
+                        var payDrTotal = db.PaymentDebitDetails.Where(c => c.DebitByAccountId.Contains(minorid)).Sum(c => c.DebitAmount);
+                        if (recCrTotal == null)
+                        {
+                            recCrTotal = 0;
+                        }
+                        if (recDrTotal == null)
+                        {
+                            recDrTotal = 0;
+                        }
+                        if (payCrTotal == null)
+                        {
+                            payCrTotal = 0;
+                        }
+                        if (payDrTotal == null)
+                        {
+                            payDrTotal = 0;
+                        }
+                        MinorheadListDataTB ml = new MinorheadListDataTB
+                        {
+                            MinorHead = minorgroupdata[minorHeadIndex].MinorGroup,
+                            MinorHeadCode = minorgroupdata[minorHeadIndex].MinorGroupCode,                            
+                            CrMinorTotal = CrminorheadTotal,
+                            DrMinorTotal = DrminorheadTotal,
+                            recMinorTotal = (recDrTotal + payDrTotal),
+                            payMinorTotal = (recCrTotal + payCrTotal)
+                        };
+                        for (int subheadIndex = 0; subheadIndex < subgroupdata.Count(); subheadIndex++)
+                        {
+                            var subheadcode = subgroupdata[subheadIndex].SubHeadCode;
+                            var subheadcodeId = Convert.ToString(subgroupdata[subheadIndex].ID);
+                            var reccrTotal = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId == subheadcode).Where(c=>c.Fy==finyr).Sum(c => c.CreditAmount);
+                            var recdrTotal = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == subheadcode).Where(c => c.Fy == finyr).Sum(c => c.DebitAmount);
+                            if (reccrTotal == null)
+                            {
+                                reccrTotal = 0;
+                            }
+                            if (recdrTotal == null)
+                            {
+                                recdrTotal = 0;
+                            }
+                            var recTotalcrcon = db.ContraEntryCreditDetails.Where(c => c.CreditToAccountId == subheadcodeId).Where(c => c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate).Sum(c => c.CreditAmount);
+                            var recTotaldrcon = db.ContraEntryDebitDetails.Where(c => c.DebitByAccountId == subheadcodeId).Where(c => c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate).Sum(c => c.DebitAmount);
+                            if (recTotalcrcon == null)
+                            {
+                                recTotalcrcon = 0;
+                            }
+                            if (recTotaldrcon == null)
+                            {
+                                recTotaldrcon = 0;
+                            }
+                            var PaycrTotal = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == subheadcode).Where(c => c.Fy == finyr).Sum(c => c.CreditAmount);
+                            var PaydrTotal = db.PaymentDebitDetails.Where(c => c.DebitByAccountId == subheadcode).Where(c => c.Fy == finyr).Sum(c => c.DebitAmount);
+                            if (PaycrTotal == null)
+                            {
+                                PaycrTotal = 0;
+                            }
+                            if (PaydrTotal == null)
+                            {
+                                PaydrTotal = 0;
+                            }
+                            var PayTotalcrcon = db.ContraEntryCreditDetails.Where(c => c.CreditToAccountId == subheadcodeId).Where(c => c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate).Sum(c => c.CreditAmount);
+                            var PayTotaldrcon = db.ContraEntryDebitDetails.Where(c => c.DebitByAccountId == subheadcodeId).Where(c => c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate).Sum(c => c.DebitAmount);
+                            var jecrTotal = db.JournalEntryCreditDetails.Where(c => c.CreditToAccountId == subheadcode).Where(c => c.fy == finyr).Sum(c => c.CreditAmount);
+                            var jedrTotal = db.JournalEntryDebitDetails.Where(c => c.DebitByAccountId == subheadcode).Where(c =>c.fy == finyr ).Sum(c => c.DebitAmount); 
+                            if (jecrTotal == null)
+                            {
+                                jecrTotal = 0;
+                            }
+
+                            if (jedrTotal == null)
+                            {
+                                jedrTotal = 0;
+                            }
+                            if (PayTotalcrcon == null)
+                            {
+                                PayTotalcrcon = 0;
+                            }
+                            if (PayTotaldrcon == null)
+                            {
+                                PayTotaldrcon = 0;
+                            }
+                        
+
+                            if (subheadcodeId == "1")
+                            {
+                                PayTotalnew = PaycrTotal;
+                            }
+                            else
+                            {
+                                PayTotalnew = PaycrTotal + PayTotalcrcon + reccrTotal + jecrTotal;
+                            }
+                            RecTotalnew = PaydrTotal + recTotaldrcon + recdrTotal + jedrTotal;
+                            var PayTotalcashcrcon = db.ContraEntryCreditDetails.Where(c => c.CreditToAccountId == "1").Where(c => c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate).Sum(c => c.CreditAmount);
+                            var bankbookreceiptt = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == subheadcode).ToList();
+                            var balances = db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).FirstOrDefault();
+                            decimal? obbanktotalrec = 0;
+                            if (bankbookreceiptt != null)
+                            {
+                                foreach (var item in bankbookreceiptt)
+                                {
+                                    CashbookReceipt cbr = new CashbookReceipt();
+                                    DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
+                                    if (Receiptdate < startDate)
+                                    {
+                                        obbanktotalrec = obbanktotalrec + item.DebitAmount;
+                                    }
+                                }
+                            }
+                            var bankbookpayment = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == subheadcode).ToList();
+                            decimal? obbanktotalpay = 0;
+                            if (bankbookpayment != null)
+                            {
+                                foreach (var item in bankbookpayment)
+                                {
+                                    CashbookPayment cbr = new CashbookPayment();
+                                    DateTime paymentdate = DateTime.Parse(item.PaymentDate, System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
+                                    if (paymentdate < startDate)
+                                    {
+                                        obbanktotalpay = obbanktotalpay + item.CreditAmount;
+                                    }
+                                }
+                            }
+                            var bankbookreccr = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId == subheadcode).ToList();
+                            decimal? bankbookreccrt = 0;
+                            if (bankbookreccr != null)
+                            {
+                                foreach (var item in bankbookreccr)
+                                {
+                                    CashbookPayment cbr = new CashbookPayment();
+                                    DateTime recdate = DateTime.Parse(item.ReceiptDate, System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
+                                    if (recdate < startDate)
+                                    {
+                                        bankbookreccrt = bankbookreccrt + item.CreditAmount;
+                                    }
+                                }
+                            }
+                            var bankbookpaymentdeb = db.PaymentDebitDetails.Where(c => c.DebitByAccountId == subheadcode).ToList();
+                            decimal? obbanktotalpaydeb = 0;
+                            if (bankbookpaymentdeb != null)
+                            {
+                                foreach (var item in bankbookpaymentdeb)
+                                {
+                                    CashbookPayment cbr = new CashbookPayment();
+                                    DateTime paymentdate = DateTime.Parse(item.PaymentDate, System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
+                                    if (paymentdate < startDate)
+                                    {
+                                        obbanktotalpaydeb = obbanktotalpaydeb + item.DebitAmount;
+                                    }
+                                }
+                            }
+                            var subheadid = db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).Select(c => c.ID).FirstOrDefault().ToString();
+                            var contrapayment = db.ContraEntryCreditDetails.Where(c => c.CreditToAccountId == subheadid).ToList();
+                            decimal? obbanktotalcon = 0;
+                            if (contrapayment != null)
+                            {
+                                foreach (var item in contrapayment)
+                                {
+                                    CashbookPayment cbr = new CashbookPayment();
+                                    DateTime? contradate = item.ContraEntryDate;
+                                    if (contradate < startDate)
+                                    {
+                                        obbanktotalcon = obbanktotalcon + item.CreditAmount;
+                                    }
+                                }
+                            }
+                            var contrapaymentdeb = db.ContraEntryDebitDetails.Where(c => c.DebitByAccountId == subheadid).ToList();
+                            decimal? obbanktotalcondeb = 0;
+                            if (contrapaymentdeb != null)
+                            {
+                                foreach (var item in contrapaymentdeb)
+                                {
+                                    CashbookPayment cbr = new CashbookPayment();
+                                    DateTime? contradate = item.ContraEntryDate;
+                                    if (contradate < startDate)
+                                    {
+                                        obbanktotalcondeb = obbanktotalcondeb + item.DebitAmount;
+                                    }
+                                }
+                            }
+                            var subheaddata = db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).Select(c => c).FirstOrDefault();
+                            decimal? calculatedValue = 0;
+                            if (subheadcode == "1001-A-001")
+                            {
+                                calculatedValue = (balances.DrOpeningBalance - balances.CrOpeningBalance) + obbanktotalrec - obbanktotalpay + obbanktotalcondeb - bankbookreccrt + obbanktotalpaydeb;
+                            }
+                            else
+                            {
+                                calculatedValue = (balances.DrOpeningBalance - balances.CrOpeningBalance) + obbanktotalrec - obbanktotalpay - obbanktotalcon + obbanktotalcondeb - bankbookreccrt + obbanktotalpaydeb;
+                            }
+                            decimal? cr = 0;
+                            decimal? dr = 0;
+                            if (calculatedValue > 0)
+                            {
+                                dr = calculatedValue;
+                                cr = 0;
+                            }
+                            else
+                            {
+                                if (calculatedValue < 0)
+                                {
+                                    dr = 0;
+                                    cr = calculatedValue * side;
+                                }
+                                else
+                                {
+                                    if (calculatedValue == 0)
+                                    {
+                                        dr = 0;
+                                        cr = 0;
+                                    }
+                                }
+                            }
+                            ml.SubHeadList.Add(new SubheadListDataTB
+                            {
+                                SubHead = subgroupdata[subheadIndex].SubHead,
+                                SubHeadCode = subgroupdata[subheadIndex].SubHeadCode,
+                                CreditBalance = subgroupdata[subheadIndex].CreditBalance,
+                                DebitBalance = subgroupdata[subheadIndex].DebitBalance,
+                                CrOpeningBalance = cr,
+                                DrOpeningBalance = dr,
+                                PayTotal = PayTotalnew,
+                                RecTotal = RecTotalnew,
+                                cashContraTotal = PayTotalcashcrcon,
+                            });
+                        }
+                      
+                       bd.MinorHeadList.Add(ml);
+                }
+                      list.Add(bd);
+             }   
+            }
+            catch(Exception e)
+            {
+                throw e;
+            }
+            return Ok(list);
+        }
+    }
+}

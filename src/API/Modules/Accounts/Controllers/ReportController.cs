@@ -1,0 +1,418 @@
+using Application.Bal.PDFService;
+using Application.Dal.DataModel;
+using Application.Dal.Models;
+using BILLING.API.Infra.Controllers;
+using BILLING.API.Modules.Accounts.Models;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Web.Http;
+using System.Web.UI.WebControls;
+
+namespace BILLING.API.Modules.Accounts
+{
+    public partial class ReportController:ApiController
+    {
+      
+        [HttpPost]
+        public async Task<IHttpActionResult> GetAssetAndDep(TrailBalanceVM tb)
+
+        {
+          int minusOne = -1;
+          
+            var financiallyear =
+        db
+        .FinancialYearMasters.Where(c => c.Id == tb.financialyr)
+        .Select(c => c.FinancialYear)
+        .FirstOrDefault();
+
+
+            string[] datee = financiallyear.Split('-');
+
+            string startYear = datee[0]; // 2024
+            string endYear = datee[1];   // 2025
+
+            DateTime startDate = new DateTime(int.Parse(startYear), 4, 1); // 1 April 2024
+            DateTime endDate = new DateTime(int.Parse(endYear), 3, DateTime.DaysInMonth(int.Parse(endYear), 3)); // 31 March 2025
+
+            decimal? PayTotalnew = 0;
+            decimal? RecTotalnew = 0;
+            int Branchid = Convert.ToInt32(tb.branchId);
+
+            DateTime? fdate = tb.fromdate;
+
+
+            DateTime? tdate = tb.todate;
+            var finyr = db.FinancialYearMasters.Where(c =>c.Id == tb.financialyr).Select(c=>c.FinancialYear).FirstOrDefault();
+            var list = new List<TrialBalanceData>();
+            var listtwo = new List<MinorheadListDataTB>();
+            var listthree = new List<SubheadListDataTB>(); var majorgroupdata = db.MajorGroupMasters.Where(c => c.MajorGroupCode == "1301" || c.MajorGroupCode == "1401" || c.MajorGroupCode == "1402").ToList();
+            try
+            {
+
+                for (int majorHeadIndex = 0; majorHeadIndex < majorgroupdata.Count(); majorHeadIndex++)
+                {
+
+
+                    string majorids = majorgroupdata[majorHeadIndex].MajorGroupCode;
+                    var minorgroupdata = db.MinorGroupMasters.Where(c => c.ParentId == majorids).ToList();
+
+                    decimal? CrmajorheadTotal = db.SubHeadMasters
+
+   .Where(c => c.MajorHeadCode == majorids).Sum(c => c.CrOpeningBalance);
+
+                    decimal? DrmajorheadTotal = db.SubHeadMasters
+                   .Where(c => c.MajorHeadCode == majorids)
+                   .Sum(c => c.DrOpeningBalance);
+
+
+                    var bd = new TrialBalanceData()
+                    {
+                        MajoHead = majorgroupdata[majorHeadIndex].MajorGroup,
+                        Code = majorgroupdata[majorHeadIndex].MajorGroupCode,
+                        CrMajorTotal = CrmajorheadTotal,
+                        DrMajorTotal = DrmajorheadTotal
+                    };
+
+                    for (int minorHeadIndex = 0; minorHeadIndex < minorgroupdata.Count(); minorHeadIndex++)
+                    {
+
+                        string minorid = minorgroupdata[minorHeadIndex].MinorGroupCode;
+                        string major = minorgroupdata[minorHeadIndex].ParentId;
+                        var subgroupdata = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid && c.MajorHeadCode == major).ToList();
+
+
+                        decimal? CrminorheadTotal = db.SubHeadMasters
+             .Where(c => c.MinorHeadCode == minorid)
+             .Sum(c => c.CrOpeningBalance);
+
+                        decimal? DrminorheadTotal = db.SubHeadMasters
+                              .Where(c => c.MinorHeadCode == minorid)
+                              .Sum(c => c.DrOpeningBalance);
+
+
+                        var recCrTotal = db.ReceiptCreditDetails
+                                          .Where(c => c.CreditToAccountId.Contains(minorid))
+                                          .Sum(c => (decimal?)c.CreditAmount);
+
+                        var recDrTotal = db.ReceiptDebitDetails
+                            .Where(c => c.DebitByAccountId.Contains(minorid))
+                            .Sum(c => (decimal?)c.DebitAmount);
+
+                        var payCrTotal = db.PaymentCreditDetails
+                                          .Where(c => c.CreditToAccountId.Contains(minorid))
+                                          .Sum(c => (decimal?)c.CreditAmount);
+
+                        var payDrTotal = db.PaymentDebitDetails
+                            .Where(c => c.DebitByAccountId.Contains(minorid))
+                            .Sum(c => (decimal?)c.DebitAmount);
+
+                        if (recCrTotal == null) { recCrTotal = 0; }
+                        if (recDrTotal == null) { recDrTotal = 0; }
+                        if (payCrTotal == null) { payCrTotal = 0; }
+                        if (payDrTotal == null) { payDrTotal = 0; }
+
+
+                        var ml = new MinorheadListDataTB()
+                        {
+
+                            MinorHead = minorgroupdata[minorHeadIndex].MinorGroup,
+                            MinorHeadCode = minorgroupdata[minorHeadIndex].MinorGroupCode,
+                            CrMinorTotal = CrminorheadTotal,
+                            DrMinorTotal = DrminorheadTotal,
+                            recMinorTotal = recDrTotal + payDrTotal,
+                            payMinorTotal = recCrTotal + payCrTotal
+
+
+                        };
+
+
+                        for (int subheadIndex = 0; subheadIndex < subgroupdata.Count(); subheadIndex++)
+                        {
+
+                            string subheadcode = subgroupdata[subheadIndex].SubHeadCode;
+                            string subheadcodeId = Convert.ToString(subgroupdata[subheadIndex].ID);
+
+                            var reccrTotal = db.ReceiptCreditDetails.Where(c => (c.CreditToAccountId == subheadcode)&& (c.Fy == finyr))                             
+                           .Sum(c => (decimal?)c.CreditAmount);
+                            var recdrTotal = db.ReceiptDebitDetails.Where(c => (c.DebitByAccountId == subheadcode) && (c.Fy == finyr))
+                              
+                            .Sum(c => (decimal?)c.DebitAmount);
+
+                            if (reccrTotal == null) { reccrTotal = 0; }
+                            if (recdrTotal == null) { recdrTotal = 0; }
+
+
+                            var recTotalcrcon = db.ContraEntryCreditDetails.Where(c => (c.CreditToAccountId == subheadcodeId)  && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate))
+                              .Sum(c => (decimal?)c.CreditAmount);
+                            var recTotaldrcon = db.ContraEntryDebitDetails.Where(c => (c.DebitByAccountId == subheadcodeId) && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate)).Sum(c => (decimal?)c.DebitAmount);
+
+                            if (recTotalcrcon == null) { recTotalcrcon = 0; }
+                            if (recTotaldrcon == null) { recTotaldrcon = 0; }
+                            var PaycrTotal = db.PaymentCreditDetails.Where(c => (c.CreditToAccountId == subheadcode) && (c.Fy == finyr))
+                               .Sum(c => (decimal?)c.CreditAmount);
+
+                            var PaydrTotal = db.PaymentDebitDetails.Where(c => (c.DebitByAccountId == subheadcode)&& (c.Fy == finyr))
+                            .Sum(c => (decimal?)c.DebitAmount);
+
+
+
+
+                            if (PaycrTotal == null) { PaycrTotal = 0; }
+                            if (PaydrTotal == null) { PaydrTotal = 0; }
+                            var PayTotalcrcon = db.ContraEntryCreditDetails.Where(c => (c.CreditToAccountId == subheadcodeId) && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate))
+                                 .Sum(c => (decimal?)c.CreditAmount);
+                            var PayTotaldrcon = db.ContraEntryDebitDetails.Where(c => (c.DebitByAccountId == subheadcodeId) && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate)).Sum(c => (decimal?)c.DebitAmount);
+
+
+                            var jecrTotal = db.JournalEntryCreditDetails.Where(c => (c.CreditToAccountId == subheadcode) && (c.fy == finyr))
+                                .Sum(c => (decimal?)c.CreditAmount);
+
+                            var jedrTotal = db.JournalEntryDebitDetails.Where(c => (c.DebitByAccountId == subheadcode) && (c.fy == finyr))
+                            
+                            .Sum(c => (decimal?)c.DebitAmount);
+
+                            if (jecrTotal == null) { jecrTotal = 0; }
+                            if (jedrTotal == null) { jedrTotal = 0; }
+                            if (PayTotalcrcon == null) { PayTotalcrcon = 0; }
+                            if (PayTotaldrcon == null) { PayTotaldrcon = 0; }
+                            if (subheadcodeId == "1")
+                            {
+
+
+                                PayTotalnew = PaycrTotal;
+
+
+
+                            }
+                            else
+                            {
+
+                                PayTotalnew = PaycrTotal + PayTotalcrcon + reccrTotal + jecrTotal;
+                            }
+                            RecTotalnew = PaydrTotal + recdrTotal + recTotaldrcon + jedrTotal;
+
+                            var PayTotalcashcrcon = db.ContraEntryCreditDetails.Where(c => (c.CreditToAccountId == "1") && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate))
+                               .Sum(c => (decimal?)c.CreditAmount);
+
+
+                            var bankbookreceiptt = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == subheadcode).ToList();
+                            var balances = db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).FirstOrDefault();
+                            decimal? obbanktotalrec = 0;
+
+                            foreach (var item in bankbookreceiptt)
+                            {
+
+                                var cbr = new CashbookReceipt();
+                                DateTime Receiptdate = System.DateTime.Parse(item.ReceiptDate
+                              , CultureInfo.CreateSpecificCulture("en-IN"));
+
+
+                                if (Receiptdate < startDate)
+                                {
+
+
+
+                                    obbanktotalrec += item.DebitAmount;
+                                }
+                            }
+
+
+
+                            var bankbookpayment = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == subheadcode).ToList();
+
+                            decimal? obbanktotalpay = 0;
+
+                            foreach (var item in bankbookpayment)
+                            {
+
+                                var cbr = new CashbookPayment();
+                                DateTime paymentdate = System.DateTime.Parse(item.PaymentDate
+                              , CultureInfo.CreateSpecificCulture("en-IN"));
+
+                                if (paymentdate < startDate)
+                                {
+
+                                    obbanktotalpay += item.CreditAmount;
+
+                                }
+
+                            }
+
+                            var bankbookreccr = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId == subheadcode).ToList();
+
+                            decimal? bankbookreccrt = 0;
+
+                            foreach (var item in bankbookreccr)
+                            {
+
+                                var cbr = new CashbookPayment();
+                                DateTime recdate = System.DateTime.Parse(item.ReceiptDate
+                              , CultureInfo.CreateSpecificCulture("en-IN"));
+
+                                if (recdate < startDate)
+                                {
+
+                                    bankbookreccrt += item.CreditAmount;
+
+                                }
+
+                            }
+
+
+                            var bankbookpaymentdeb = db.PaymentDebitDetails.Where(c => c.DebitByAccountId == subheadcode).ToList();
+
+                            decimal? obbanktotalpaydeb = 0;
+
+                            foreach (var item in bankbookpaymentdeb)
+                            {
+
+                                var cbr = new CashbookPayment();
+                                DateTime paymentdate = System.DateTime.Parse(item.PaymentDate
+                              , CultureInfo.CreateSpecificCulture("en-IN"));
+
+                                if (paymentdate < startDate)
+                                {
+
+                                    obbanktotalpaydeb += item.DebitAmount;
+
+                                }
+
+                            }
+
+                            string subheadid= db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).Select(c => c.ID).FirstOrDefault().ToString();
+
+                            var contrapayment = db.ContraEntryCreditDetails.Where(c => c.CreditToAccountId == subheadid).ToList();
+
+                            decimal? obbanktotalcon = 0;
+
+                            foreach (var item in contrapayment)
+                            {
+
+                                var cbr = new CashbookPayment();
+                                DateTime? contradate = item.ContraEntryDate;
+
+
+                                if (contradate < startDate)
+                                {
+
+                                    obbanktotalcon += item.CreditAmount;
+
+                                }
+
+                            }
+
+                            var contrapaymentdeb = db.ContraEntryDebitDetails.Where(c => c.DebitByAccountId == subheadid).ToList();
+
+                            decimal? obbanktotalcondeb = 0;
+
+                            foreach (var item in contrapaymentdeb)
+                            {
+
+                                var cbr = new CashbookPayment();
+                                DateTime? contradate = item.ContraEntryDate;
+
+
+                                if (contradate < startDate)
+                                {
+
+                                    obbanktotalcondeb += item.DebitAmount;
+
+                                }
+
+                            }
+
+
+
+
+                            var subheaddata = db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).Select(c => c).FirstOrDefault();
+
+                            decimal? calculatedValue = 0;
+
+                            if (subheadcode == "1001-A-001")
+                            {
+
+                                calculatedValue = (balances.DrOpeningBalance - balances.CrOpeningBalance) + obbanktotalrec - obbanktotalpay + obbanktotalcondeb - bankbookreccrt + obbanktotalpaydeb;
+
+                            }
+                            else
+                            {
+
+                                calculatedValue = (balances.DrOpeningBalance - balances.CrOpeningBalance) + obbanktotalrec - obbanktotalpay - obbanktotalcon + obbanktotalcondeb - bankbookreccrt + obbanktotalpaydeb;
+                            }
+
+                            decimal? cr = 0;
+                            decimal? dr = 0;
+
+
+
+                            if (calculatedValue > 0)
+                            {
+
+                                //diff > 0 goes to debit column
+                                dr = calculatedValue;
+                                cr = 0;
+                            }
+                            else if (calculatedValue < 0)
+                            {
+
+                                //diff < 0 goes to credit b(-1) column
+                                dr = 0;
+                                cr = calculatedValue * minusOne;
+
+                            }
+                            else if (calculatedValue == 0)
+                            {
+
+                                //both column are zero
+                                dr = 0;
+                                cr = 0;
+
+                            }
+
+                            if (cr == 0 && dr == 0)
+                            {
+
+
+                                ml.SubHeadList.Add(new SubheadListDataTB()
+                                {
+
+                                    SubHead = subgroupdata[subheadIndex].SubHead,
+                                    SubHeadCode = subgroupdata[subheadIndex].SubHeadCode,
+                                    CreditBalance = subgroupdata[subheadIndex].CreditBalance,
+                                    DebitBalance = subgroupdata[subheadIndex].DebitBalance,
+                                    CrOpeningBalance = cr,
+                                    DrOpeningBalance = dr,
+                                    PayTotal = PayTotalnew,
+                                    RecTotal = RecTotalnew,
+                                    cashContraTotal = PayTotalcashcrcon
+
+                                });
+                            }
+
+
+
+
+                        }
+                        bd.MinorHeadList.Add(ml);
+                    }
+                    list.Add(bd);
+                }
+               
+            }
+            catch (Exception e)
+            {
+
+             throw e;
+            }
+            return Ok(list);
+        }
+        
+
+    }
+}

@@ -1,0 +1,14 @@
+using Application.Dal.DataModel;
+using System.Data.Entity;
+using System.Net.Http;
+using System.Web.Http;
+using BILLING.API.Modules.Accounts.Models;
+using static BILLING.API.Repositories.GenericRepositories;
+
+namespace BILLING.API.Modules.Accounts
+{
+    public partial class ReportController : ApiController
+    {
+        
+    }
+}

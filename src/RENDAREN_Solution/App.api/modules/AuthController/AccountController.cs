@@ -1,0 +1,34 @@
+using System.Data.SqlClient;
+using System.Net.Http;
+using System.Web.Http;
+using System.Security.Claims;
+using Microsoft.Owin.Security.OAuth;
+using Microsoft.Owin.Security;
+using Application.Security.UserManagerClass;
+using Application.Security;
+using Newtonsoft.Json;
+using Application.Bal.shared;
+using Application.Dal.DataModel;
+using Application.Bal.Student;
+
+namespace Application.Api.App.modules
+{
+    [RoutePrefix("api/Account")]
+    public class AccountController : ApiController
+    {
+        private readonly UserManager _manager;
+
+        public AccountController()
+        {
+            _manager = new UserManager();
+        }
+        [AllowAnonymous]
+        [Route("Register")]
+        public SecurityInfo Register(RegisterUserModel userModel)
+        {
+            var result = _manager.Register(userModel);
+
+            return result;
+        }
+    }
+}

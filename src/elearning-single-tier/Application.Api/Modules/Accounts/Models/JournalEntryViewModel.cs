@@ -1,0 +1,13 @@
+namespace BILLING.API.Modules.Accounts.Models
+{
+    public class Journalentrylist
+    {
+        public string JournalEntryNumber { get; set; }
+        public string Creditaccount { get; set; }
+        public string narration { get; set; }
+        public decimal? Creditamount { get; set; }
+        public string Debitaccount { get; set; }
+        public decimal? Debitamount { get; set; }
+
+    }
+}
