@@ -1,7 +1,4 @@
 using Application.Dal.DataModel;
-using BILLING.API.Attributes;
-using BILLING.API.Controllers;
-using BILLING.API.Filters;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -11,10 +11,7 @@ namespace
     using System.Threading.Tasks;
     using System.Web.Http;
 
-    using Application.Bal.AccountsDataHandler;
     using Application.Dal.DataModel;
-    using BILLING.API.Helpers;
-    using BILLING.API.Helpers.Result;
     using System.Globalization;
 
     public partial class ReportController : ApiController

@@ -1,5 +1,3 @@
-using Application.Bal.BalModel;
-using Application.Bal.CommFilesBAL;
 using Application.Dal.DataModel;
 using BILLING.API.Modules.Accounts.Models;
 using System;
@@ -12,7 +10,7 @@ using System.Web.Http.Description;
 
 namespace BILLING.API.Modules.Accounts
 {
-    public class ReportController : ApiController
+    public partial class ReportController : ApiController
     {
         private CpsEntities db = new CpsEntities();
         [HttpGet]

@@ -1,12 +1,6 @@
 using Application.Dal.DataModel;
 
-using BILLING.API.Modules.Accounts.Helpers;
 using BILLING.API.Modules.Accounts.Models;
-using BILLING.API.Modules.Common;
-using BILLING.API.Modules.Common.Dal;
-using BILLING.API.Modules.Common.Helpers;
-using BILLING.API.Modules.Common.Models;
-using Stripe;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -19,14 +13,11 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
-using Table = Application.Dal.DataModel.Table;
 
 namespace BILLING.API.Modules.Accounts
 {
     public partial class ReportController : ApiController
     {
-        // Use a single DbContext instance for the lifetime of the controller
-        private readonly CpsEntities db = new CpsEntities();
 
         [HttpPost]
         public async Task<IHttpActionResult> Getbsperiod(TrailBalanceVM tb)
@@ -137,9 +128,9 @@ namespace BILLING.API.Modules.Accounts
 
                 var drd = db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate <= ttdate && c.AccountId == item.AccountID && c.VoucherType == "Payment").Select(c => c.Amount).Sum();
 
-                var cr = db.ContraEntryCreditDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= ttdate && c.CreditToAccountId == accId.ToString()).Select(c => c.CreditAmount).Sum();
+                var cr = db.ContraEntryCreditDetails.Where(c => c.ContraEntryDate <= ttdate && c.CreditToAccountId == accId.ToString()).Select(c => c.CreditAmount).Sum();
 
-                var dr = db.ContraEntryDebitDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= ttdate && c.DebitByAccountId == accId.ToString()).Select(c => c.DebitAmount).Sum();
+                var dr = db.ContraEntryDebitDetails.Where(c => c.ContraEntryDate <= ttdate && c.DebitByAccountId == accId.ToString()).Select(c => c.DebitAmount).Sum();
 
                 decimal? pd = 0;
                 decimal? sd = 0;

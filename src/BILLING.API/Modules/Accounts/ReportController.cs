@@ -12,9 +12,8 @@ using System.Web.UI;
 
 namespace BILLING.API.Modules.Accounts
 {
-    public class ReportController : ApiController
+    public partial class ReportController : ApiController
     {
-        private RendarenEntities db = new RendarenEntities();
         [HttpGet]
         [Route("api/Report/getPrevRecandPayBank/{datee}")]
         public async Task<IHttpActionResult> getPrevRecandPayBank(string datee) // bank

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using BILLING.API.Modules.Accounts.Models;
 using Application.Dal;
 using Application.Dal.DataModel;
-using BILLING.API.Modules.Accounts.ViewModels;
 using System.Globalization;
 
 namespace BILLING.API.Modules.Accounts

@@ -1,7 +1,4 @@
-using Application.Bal.PDFService;
 using Application.Dal.DataModel;
-using Application.Dal.Models;
-using BILLING.API.Infra.Controllers;
 using BILLING.API.Modules.Accounts.Models;
 using Newtonsoft.Json;
 using System;

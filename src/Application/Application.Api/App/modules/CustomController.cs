@@ -1,5 +1,4 @@
 using Application.Api.App.modules.Blob;
-using Application.Api.App.modules.model;
 using Application.Bal.ViewModels;
 using Application.Dal.DataModel;
 using System;

@@ -3,7 +3,6 @@ using System.Data.Entity;
 using System.Net.Http;
 using System.Web.Http;
 using BILLING.API.Modules.Accounts.Models;
-using static BILLING.API.Repositories.GenericRepositories;
 
 namespace BILLING.API.Modules.Accounts
 {

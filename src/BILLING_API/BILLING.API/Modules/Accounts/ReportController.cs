@@ -1,8 +1,6 @@
 using Application.Bal.Interfaces;
 using Application.Dal.DataModel;
 using BILLING.API.Modules.Accounts.Models;
-using Microsoft.Owin;
-using Owin;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,7 +12,7 @@ namespace BILLING.API.Modules.Accounts
 {
     public partial class ReportController : ApiController
     {
-        public class TrailBalanceVM
+        public partial class TrailBalanceVM
         {
             public DateTime? todate { get; set; }
         }
@@ -352,7 +350,7 @@ namespace BILLING.API.Modules.Accounts
                                 subheadcodeopeningDebitAmount = subheadcodeopeningDebitAmount + journalentrycreditdata.CreditAmount;
                             }
                         }
-                        remainingrecpts(cashbook7);
+                        remainingpayment(cashbook7);
 
                         var cashbook8 = new CashbookPayment();
                         decimal? totalgrid9 = 0;

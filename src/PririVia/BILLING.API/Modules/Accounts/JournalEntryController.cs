@@ -282,7 +282,7 @@ namespace BILLING.API.Modules.Accounts
 
                 concreddata.ContraEntryDate = data1.ContraEntryDate;
                 concreddata.CreditAmount = data1.CreditAmount;
-                concreddata.CreditToAccountId = GetCreditToMinorGroupCode(data1.CreditToAccountId);
+                concreddata.CreditToAccountId = data1.CreditToAccountId;
                 concreddata.CreditToAccountName = GetDebitToMinorGroupName(data1.CreditToAccountId);
                 concreddata.Narration = data1.Narration;
 
@@ -294,7 +294,7 @@ namespace BILLING.API.Modules.Accounts
 
                 condebdata.ContraEntryDate = data1.ContraEntryDate;
                 condebdata.DebitAmount = data1.DebitAmount;
-                condebdata.DebitByAccountId = GetCreditToMinorGroupCode(data1.DebitByAccountId);
+                condebdata.DebitByAccountId = data1.DebitByAccountId;
                 condebdata.DebitByAccountName = GetDebitToMinorGroupName(data1.DebitByAccountId);
                 condebdata.Narration = data1.Narration;
                 await Task.Run(() => db.Entry(condebdata).State = System.Data.Entity.EntityState.Modified);

@@ -2,14 +2,10 @@ using System.Data.SqlClient;
 using System.Net.Http;
 using System.Web.Http;
 using System.Security.Claims;
-using Microsoft.Owin.Security.OAuth;
-using Microsoft.Owin.Security;
 using Application.Security.UserManagerClass;
 using Application.Security;
 using Newtonsoft.Json;
-using Application.Bal.shared;
 using Application.Dal.DataModel;
-using Application.Bal.Student;
 
 namespace Application.Api.App.modules
 {

@@ -1,11 +1,7 @@
 using Application.Bal.Biometrics;
-using Application.Bal.shared;
 using Application.Dal.DataModel;
 using Application.Helpers.BiometricsHelpers;
 using Application.Security;
-using Microsoft.AspNet.Identity;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.Owin.Security.OAuth;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,7 +36,7 @@ namespace Application.Api.App.shared.Biometrics
                 return CreatedAtRoute("DefaultApi", new { id = biometrics.ID }, biometrics);
             }           
         }
-        private RendarenEntities db = new RendarenEntities();
+        private CpsEntities db = new CpsEntities();
         public IHttpActionResult PostPunchData(PunchDetails punch)
         {
             DateTime verdate = Convert.ToDateTime(punch.VerificationDate);

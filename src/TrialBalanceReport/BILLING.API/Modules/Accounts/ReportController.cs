@@ -1,10 +1,4 @@
-using Application.Bal.Shared;
 using Application.Dal.DataModel;
-using Application.Security.Claim;
-using Application.Security.Constants;
-using Application.Security.Model;
-using Application.Security.Providers;
-using BILLING.API.Models;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -20,7 +14,6 @@ namespace BILLING.API.Modules.Accounts
 {
         public partial class ReportController : ApiController
     {
-        CpsEntities db = new CpsEntities();
 
         #region PandL report
         [HttpPost]

@@ -10,13 +10,12 @@ using System.Threading.Tasks;
 using System.Data.Entity;
 using System.Data.Common;
 using BILLING.API.Modules.Accounts.Models;
-using Stripe;
 
 namespace BILLING.API.Modules.Accounts
 {
     public class TransactionOfAccountsController : ApiController
     {
-        private RendarenEntities db = new RendarenEntities();
+        private CpsEntities db = new CpsEntities();
 
         public IHttpActionResult GetNewReceiptNumber()
         {

@@ -12,7 +12,6 @@ using System.Configuration;
 using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
-using Application.Helpers;
 
 namespace BILLING.API.Modules.Accounts
 {
@@ -304,7 +303,7 @@ namespace BILLING.API.Modules.Accounts
                 PaymentCreditDetail data = db.PaymentCreditDetails.Where(c => c.PaymentNumber == paynum && c.Fy == fy).FirstOrDefault();
                 data.address = data1.address;
                 data.adharnum = data1.adharnum;
-                data.adharnum = data1.areapin;
+                data.areapin = data1.areapin;
                 data.ChequeNumber = data1.ChequeNumber;
                 data.CreditAmount = data1.PaymentCreditList[0].CreditAmount;
                 data.DDNumber = data1.DDNumber;
@@ -326,7 +325,7 @@ namespace BILLING.API.Modules.Accounts
                 PaymentDebitDetail data2 = db.PaymentDebitDetails.Where(c => c.PaymentNumber == paynum && c.Fy == fy).FirstOrDefault();
                 data2.address = data1.address;
                 data2.adharnum = data1.adharnum;
-                data2.adharnum = data1.areapin;
+                data2.areapin = data1.areapin;
                 data2.ChequeNumber = data1.ChequeNumber;
                 data2.DebitAmount = data1.PaymentDebitList[0].DebitAmount;
                 data2.DDNumber = data1.DDNumber;

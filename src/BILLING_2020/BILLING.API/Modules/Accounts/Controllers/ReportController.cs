@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using BILLING.API.Modules.Accounts.Models;
 using P = BILLING.API.Modules.Accounts.Models;
-using Application.Security.Infrastructure;
 
 namespace BILLING.API.Modules.Accounts
 {

@@ -8,9 +8,8 @@ namespace BILLING.API.Modules.Accounts
     using System.Net.Http;
     using System.Threading.Tasks;
     using System.Web.Http;
-    public class ReportController : ApiController
+    public partial class ReportController : ApiController
     {
-          CpsEntities db = new CpsEntities();
 
         [HttpPost]
         public async Task<IHttpActionResult> saveRoomData(Table_RoomHistory roomData)
@@ -138,7 +137,7 @@ namespace BILLING.API.Modules.Accounts
                 {
                     a.IsVacent = true;                
                     db.Entry(a).State = System.Data.Entity.EntityState.Modified;
-                    db.SaveChangesAsync();
+                    db.SaveChanges();
                     return Ok("yes");
                 }
                 else

@@ -36,6 +36,14 @@ namespace BILLING.API.Modules.Accounts.Models
         public string Voucher { get; set; }
         public string VoucherName { get; set; }
 
+        public string DebitHead { get; set; }
+        public string CreditHead { get; set; }
+        public DateTime changedate { get; set; }
+        public decimal? CreditAmount { get; set; }
+        public int? ContraEntryNumber { get; set; }
+        public string ContraEntryDate { get; set; }
+        public int? JournalEntryNumber { get; set; }
+        public string JournalEntryDate { get; set; }
     }
     public class CashbookReceipt
     {
@@ -64,5 +72,9 @@ namespace BILLING.API.Modules.Accounts.Models
         public string DebitByAccountName { get; set; }
         public string Reciept { get; set; }
         public string RecieptName { get; set; }
+        public string DebitHead { get; set; }
+        public string CreditHead { get; set; }
+        public DateTime changedate { get; set; }
+        public decimal? DebitAmount { get; set; }
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Web.Http;
 using System.Web.Http.Description;
 using System.Threading.Tasks;
-using Application.Api.BASE;
 using System.Data.Entity;
 using BILLING.API.Modules.Accounts;
 using BILLING.API.Modules.Accounts.Models;
@@ -18,7 +17,7 @@ namespace BILLING.API.Modules.Accounts
 {
     public class ReceiptController : ApiController
     {
-        private RendarenEntities db = new RendarenEntities();
+        private CpsEntities db = new CpsEntities();
 
         public class recUpdateVM
         {

@@ -1,0 +1,31 @@
+namespace Application.Dal.DataModel
+{
+    using System;
+
+    public partial class PaymentDebitDetail
+    {
+        public int ID { get; set; }
+        public int? PaymentNumber { get; set; }
+        public string PaymentDate { get; set; }
+        public string DebitByAccountId { get; set; }
+        public string DebitByAccountName { get; set; }
+        public decimal? DebitAmount { get; set; }
+        public decimal? DebitAccountCurrentBalance { get; set; }
+        public string RemittanceDate { get; set; }
+        public string ChequeNumber { get; set; }
+        public string DDNumber { get; set; }
+        public string Narration { get; set; }
+        public string address { get; set; }
+        public string areapin { get; set; }
+        public string mobnum { get; set; }
+        public string pannum { get; set; }
+        public string adharnum { get; set; }
+        public string name { get; set; }
+        public string email { get; set; }
+        public string modeofpayment { get; set; }
+        public string deductionamount { get; set; }
+        public string vouchernumber { get; set; }
+        public string Fy { get; set; }
+        public string RealisationDate { get; set; }
+    }
+}

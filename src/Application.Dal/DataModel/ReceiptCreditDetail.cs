@@ -1,0 +1,29 @@
+namespace Application.Dal.DataModel
+{
+    using System;
+
+    public partial class ReceiptCreditDetail
+    {
+        public int ID { get; set; }
+        public int? ReceiptNumber { get; set; }
+        public string ReceiptDate { get; set; }
+        public string CreditToAccountId { get; set; }
+        public string CreditToAccountName { get; set; }
+        public decimal? CreditAmount { get; set; }
+        public decimal? CreditAccountCurrentBalance { get; set; }
+        public string RemittanceDate { get; set; }
+        public string ChequeNumber { get; set; }
+        public string DDNumber { get; set; }
+        public string Narration { get; set; }
+        public string address { get; set; }
+        public string areapin { get; set; }
+        public string mobnum { get; set; }
+        public string pannum { get; set; }
+        public string adharnum { get; set; }
+        public string name { get; set; }
+        public string email { get; set; }
+        public string modeofpayment { get; set; }
+        public string Fy { get; set; }
+        public string RealisationDate { get; set; }
+    }
+}
