@@ -25,7 +25,7 @@ wait_for "$run/sqlserver.log" listening
 
 "$root/node_modules/.bin/azurite-blob" --blobHost 127.0.0.1 --blobPort 10000 --location "$run/azurite" --loose --skipApiVersionCheck >"$run/azurite.log" 2>&1 &
 echo $! >"$run/azurite.pid"
-wait_for "$run/azurite.log" "successfully listening"
+wait_for "$run/azurite.log" "successfully listens"
 
 (cd "$root/src" && exec fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000 >"$run/fastcgi.log" 2>&1) &
 echo $! >"$run/fastcgi.pid"
