@@ -1,4 +1,6 @@
 using System;
+using System.Configuration;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -25,7 +27,8 @@ namespace BILLING.API.Tests
         {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-IN");
             var db = Path.Combine(Path.GetTempPath(), "cps-test-" + Guid.NewGuid().ToString("N") + ".db");
-            sqlServer = Start("dotnet", $"\"{Root}/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll\" 14331 \"{db}\" \"{Root}/src/App_Data/Cps.sql\"", "listening");
+            var port = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["constr"].ConnectionString).DataSource.Split(',')[1];
+            sqlServer = Start("dotnet", $"\"{Root}/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll\" {port} \"{db}\" \"{Root}/src/App_Data/Cps.sql\"", "listening");
             var config = new HttpConfiguration { IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always };
             WebApiConfig.Register(config);
             Client = new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
