@@ -5,9 +5,9 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 run=${BILLING_RUN:-$root/.run}
 stop() {
-    for p in nginx fastcgi azurite sqlserver; do
-        [ -f "$run/$p.pid" ] && kill "$(cat "$run/$p.pid")" 2>/dev/null || true
-        rm -f "$run/$p.pid"
+    for p in "$root/.run/nginx" "$run/fastcgi" "$run/azurite" "$run/sqlserver"; do
+        [ -f "$p.pid" ] && kill "$(cat "$p.pid")" 2>/dev/null || true
+        rm -f "$p.pid"
     done
 }
 stop
