@@ -828,8 +828,8 @@ INSERT INTO [dbo].[MinorGroupMaster] ([MinorGroupCode], [MinorGroup], [ParentId]
     (N'1102-2', N'Furniture and Fixtures', N'1102', N'2021-2022', 0, 0, 0, 0),
     (N'1102-3', N'Vehicles', N'1102', N'2021-2022', 0, 0, 0, 0),
     (N'1112-1', N'Computer Software', N'1112', N'2021-2022', 0, 0, 0, 0),
-    (N'1121-2', N'Sundry Creditors', N'1121', N'2021-2022', 0, 0, 0, 0),
-    (N'1132-2', N'Cash and Bank Accounts', N'1132', N'2021-2022', 0, 0, 0, 0),
+    (N'1121-2', N'Sundry Creditors', N'1121', N'2021-2022', 0, 0, 0, 1),
+    (N'1132-2', N'Cash and Bank Accounts', N'1132', N'2021-2022', 0, 0, 0, 1),
     (N'1132-2-1', N'Cash in Hand', N'1132', N'2021-2022', 0, 0, 0, 0),
     (N'1132-2-2', N'Federal Bank', N'1132', N'2021-2022', 0, 25000, 0, 0),
     (N'1132-2-3', N'ICICI Bank', N'1132', N'2021-2022', 0, 0, 0, 0),
@@ -846,7 +846,9 @@ INSERT INTO [dbo].[SubHeadMaster] ([SubHeadCode], [SubHead], [MinorHeadCode], [M
     (N'1301-B-002', N'Room 102', N'1301-B', N'1301', 0, 0, 0, 0, 0),
     (N'1121-2-001', N'Sundry Creditor', N'1121-2', N'1121', 0, 0, 0, 0, 0),
     (N'2001-1-001', N'General Donations', N'2001-1', N'2001', 0, 0, 0, 0, 1),
-    (N'2002-1-001', N'Staff Salary', N'2002-1', N'2002', 0, 0, 0, 0, 1);
+    (N'2002-1-001', N'Staff Salary', N'2002-1', N'2002', 0, 0, 0, 0, 1),
+    (N'1132-2-2', N'Federal Bank', N'1132-2', N'1132', 0, 0, 0, 0, 0),
+    (N'1132-2-3', N'ICICI Bank', N'1132-2', N'1132', 0, 0, 0, 0, 0);
 
 INSERT INTO [dbo].[tbl_OBCB] ([AccountID], [AccountName], [FinancialYear], [OpeningBalance], [ClosingBalance], [Status]) VALUES
     (N'1132-2-1', N'Cash in Hand', N'2021-2022', 0, 0, 1),
