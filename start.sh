@@ -29,5 +29,6 @@ wait_for "$run/azurite.log" "successfully listens"
 
 (cd "$root/src" && exec fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000 >"$run/fastcgi.log" 2>&1) &
 echo $! >"$run/fastcgi.pid"
+for _ in $(seq 1 120); do (exec 3<>/dev/tcp/127.0.0.1/9000) 2>/dev/null && break; sleep 0.5; done
 nginx -p "$root/" -c "$root/host/nginx.conf"
 echo "http://127.0.0.1:8080/"
