@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace SqlServerStandIn
 {
     // The SQL Server types this stand-in sends and receives.
-    public enum SqlType { Int, BigInt, SmallInt, TinyInt, Bit, Decimal, Money, Float, Real, NVarChar, VarChar, VarBinary, DateTime, DateTime2, Date, UniqueIdentifier, Table }
+    public enum SqlType { Int, Bit, Decimal, NVarChar, VarBinary, DateTime, Table }
 
     public class Column
     {
@@ -17,15 +17,12 @@ namespace SqlServerStandIn
     }
 
     // A parameter of an RPC call (sp_executesql or a stored procedure). Value is null (DBNull),
-    // int, long, short, byte, bool, decimal, double, float, string, byte[], DateTime or Guid.
-    // A table-valued parameter has Type Table, Columns (names usually empty: position counts) and Rows.
+    // int, bool, decimal, string, byte[] or DateTime. A table-valued parameter has Type Table and Rows.
     public class Param
     {
         public string Name;                      // with '@'; empty when passed by position
         public SqlType Type;
         public object Value;
-        public bool IsOutput;
-        public List<Column> Columns;             // Table only
         public List<object[]> Rows;              // Table only
     }
 
@@ -57,7 +54,7 @@ namespace SqlServerStandIn
     {
         List<Result> ExecuteBatch(string sql);                                   // SQL batch packet
         List<Result> Execute(string sql, IList<Param> parameters);               // sp_executesql
-        List<Result> ExecuteProcedure(string name, IList<Param> parameters, out int returnStatus);
+        List<Result> ExecuteProcedure(string name, IList<Param> parameters);
         void Begin();                                                            // transaction manager requests
         void Commit();
         void Rollback();
