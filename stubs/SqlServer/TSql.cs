@@ -1,4 +1,4 @@
-// T-SQL for SQLite: a tokenizer, statement boundaries, result-type inference (Analyzer) and the
+// Stand-in for SQL Server (see Program.cs): T-SQL for SQLite: a tokenizer, statement boundaries, result-type inference (Analyzer) and the
 // token-level rewrite of the EF6 provider's and the database script's T-SQL (Translate).
 using System;
 using System.Collections.Generic;

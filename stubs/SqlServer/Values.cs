@@ -1,4 +1,4 @@
-// Values between SQL Server and SQLite: parameters in, typed results out, T-SQL conversions (CAST/CONVERT)
+// Stand-in for SQL Server (see Program.cs): values between SQL Server and SQLite: parameters in, typed results out, T-SQL conversions (CAST/CONVERT)
 // and the T-SQL functions SQLite lacks, registered on each connection.
 using System;
 using System.Globalization;
