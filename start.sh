@@ -6,8 +6,11 @@ root=$(cd "$(dirname "$0")" && pwd)
 run=${BILLING_RUN:-$root/.run}
 stop() {
     for p in "$root/.run/nginx" "$run/fastcgi" "$run/azurite" "$run/sqlserver"; do
-        [ -f "$p.pid" ] && kill "$(cat "$p.pid")" 2>/dev/null || true
-        rm -f "$p.pid"
+        [ -f "$p.pid" ] || continue
+        pid=$(cat "$p.pid"); rm -f "$p.pid"
+        kill "$pid" 2>/dev/null || continue
+        for _ in $(seq 1 20); do kill -0 "$pid" 2>/dev/null || break; sleep 0.25; done
+        kill -9 "$pid" 2>/dev/null || true
     done
 }
 stop
