@@ -17,7 +17,7 @@ namespace BILLING.API.Tests
         void Receipt(int no, string date, string cr, string dr, decimal amount, string cheque = null) =>
             Post("api/Receipt/PostReceipt", new
             {
-                ReceiptDate = date, ChequeNumber = cheque,
+                ReceiptDate = date, ChequeNumber = cheque, modeofpayment = "Cash", BranchId = 1,
                 CreditList = new[] { new { ReceiptNumber = no, CreditToAccountId = cr, CreditAmount = amount, ReceiptDate = date, VoucherType = "Receipt" } },
                 DebitList = new[] { new { ReceiptNumber = no, DebitByAccountId = dr, DebitAmount = amount, ReceiptDate = date, VoucherType = "Receipt" } }
             });
@@ -25,7 +25,7 @@ namespace BILLING.API.Tests
         void Payment(int no, string date, string dr, string cr, decimal amount, string cheque = null) =>
             Post("api/Payment/PostPaymentData", new
             {
-                PaymentDate = date, ChequeNumber = cheque,
+                PaymentDate = date, ChequeNumber = cheque, BranchId = 1,
                 PaymentCreditList = new[] { new { PaymentNumber = no, CreditToAccountId = cr, CreditAmount = amount, PaymentDate = date, VoucherType = "Payment" } },
                 PaymentDebitList = new[] { new { PaymentNumber = no, DebitByAccountId = dr, DebitAmount = amount, PaymentDate = date, VoucherType = "Payment" } }
             });
@@ -279,11 +279,14 @@ namespace BILLING.API.Tests
         }
 
         [Fact]
-        public void ProfitAndLossAndBalanceSheetSumTheOnlineReceiptsOfTheRange()
+        public void ProfitAndLossBalanceSheetAndSummariesSumTheVouchersOfTheRange()
         {
             // online receipts book their accounts as MinorGroupMaster ids: 12 Donations, 7 Cash and Bank Accounts, 6 Sundry Creditors, 13 Salaries
             OnlineReceipt(71801, "17-11-2021", "12", "7", 500);
             OnlineReceipt(71802, "17-11-2021", "6", "13", 300);
+            // regular vouchers book sub-head ids: 8 General Donations, 9 Staff Salary, 1 Cash
+            Receipt(71803, "17-11-2021", "8", "1", 400);
+            Payment(71804, "17-11-2021", "9", "1", 250);
             var range = new { branchId = 1, financialyr = 2, fromdate = "2021-11-17", todate = "2021-11-17" };
 
             Assert.Equal(500m, (decimal)Minor(Post("api/Report/PostIncomesforProfitandLoss", range), "2001-1")["CreditBalance"]);
@@ -293,11 +296,11 @@ namespace BILLING.API.Tests
             Assert.Equal(300m, (decimal)liabilities["CreditBalance"]);
             Assert.Equal(JTokenType.Null, liabilities["DebitBalance"].Type);
 
-            // the summaries match sub-head codes, which online receipts do not book
+            // the summaries match sub-head codes, which only regular vouchers book
             var incomes = Minor(Post("api/Report/PostIncomesforSummary", range), "2001-1-001");
-            Assert.Equal("General Donations", (string)incomes["MinorHead"]);
-            Assert.Equal(JTokenType.Null, incomes["CreditBalance"].Type);
-            Assert.Equal("Staff Salary", (string)Minor(Post("api/Report/PostExpenditureforSummary", range), "2002-1-001")["MinorHead"]);
+            Assert.Equal("General Donations 400", $"{incomes["MinorHead"]} {(decimal)incomes["CreditBalance"]:0.##}");
+            var expenditure = Minor(Post("api/Report/PostExpenditureforSummary", range), "2002-1-001");
+            Assert.Equal("Staff Salary 250", $"{expenditure["MinorHead"]} {(decimal)expenditure["DebitBalance"]:0.##}");
             Assert.Null(Post("api/Report/Getbsperiod", new { financialyr = 2 }));
         }
 

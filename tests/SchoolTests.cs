@@ -193,9 +193,9 @@ namespace BILLING.API.Tests
                 Db.Query(Constr, "INSERT INTO tbl_Attendance (Sid, Standard, date) VALUES (@p0, @p1, @p2)", sid, standard, DateTime.Parse(date));
 
             var rows = (JArray)Post("api/ReportOne/Postattendance", new { FDate = "01-06-2026", TDate = "10-06-2026", grade = "T28-IX" });
-            // both ends of the range count; each day is listed once per row the student has in the grade (a slip, left alone)
+            // both ends of the range count, and each day once
             Assert.Equal(new[] { "T28-A 2026-06-01", "T28-A 2026-06-10", "T28-B 2026-06-05" },
-                rows.Select(r => (string)r["Sid"] + " " + ((DateTime)r["date"]).ToString("yyyy-MM-dd")).Distinct().OrderBy(s => s));
+                rows.Select(r => (string)r["Sid"] + " " + ((DateTime)r["date"]).ToString("yyyy-MM-dd")).OrderBy(s => s));
         }
 
         [Fact]

@@ -129,7 +129,7 @@ namespace BILLING.API.Tests
         public void VouchersAreDeleted()
         {
             var r = Next("Receipt");
-            Post("api/Receipt/PostReceiptpayu", Receipt(r, "22-09-2021", new[] { ("5", 200m) }, new[] { ("1", 200m) }, txn: "T1-DEL-" + r));
+            Post("api/Receipt/PostReceiptpayu", Receipt(r, "22-09-2021", new[] { ("5", 200m), ("6", 300m) }, new[] { ("1", 500m) }, txn: "T1-DEL-" + r));
             Post("api/Receipt/PostReceipt", Receipt(r + 1, "22-09-2021", new[] { ("6", 300m) }, new[] { ("1", 300m) }));
             Get($"api/Custom/deleteRecRow/{r}");
             var rec = Get($"api/Report/GetRecData/{r}-2");
@@ -139,9 +139,11 @@ namespace BILLING.API.Tests
             Assert.Equal(HttpStatusCode.NotFound, Raw(HttpMethod.Get, $"api/Custom/deleteRecRow/{r}").StatusCode);
 
             var p = Next("Payment");
-            Post("api/Payment/PostPaymentData", Payment(p, "25-07-2021", new[] { ("2", 400m) }, new[] { ("7", 400m) }));
+            Post("api/Payment/PostPaymentData", Payment(p, "25-07-2021", new[] { ("10", 400m) }, new[] { ("7", 150m), ("9", 250m) }));
             Post("api/Payment/PostPaymentData", Payment(p, "25-07-2022", new[] { ("3", 500m) }, new[] { ("7", 500m) }));
+            Assert.Equal(-400m, Balance("GetClosingBalance", "25-07-2021", "25-07-2021", "1132-2-2"));
             Get($"api/Custom/deletePayRow/{p}-2");
+            Assert.Equal(0m, Balance("GetClosingBalance", "25-07-2021", "25-07-2021", "1132-2-2"));
             var pay = Get($"api/Report/GetPayData/{p}-2");
             Assert.Equal(JTokenType.Null, pay["v"].Type);
             Assert.Equal(JTokenType.Null, pay["w"].Type);
@@ -149,7 +151,7 @@ namespace BILLING.API.Tests
             Assert.Equal(HttpStatusCode.NotFound, Raw(HttpMethod.Get, $"api/Custom/deletePayRow/{p}-2").StatusCode);
 
             var c = Next("ContraEntry");
-            Post("api/JournalEntry/PostContraEntryData/", Contra(c, new DateTime(2021, 9, 22), new[] { ("2", 700m) }, new[] { ("1", 700m) }));
+            Post("api/JournalEntry/PostContraEntryData/", Contra(c, new DateTime(2021, 9, 22), new[] { ("2", 300m), ("3", 400m) }, new[] { ("1", 700m) }));
             Get($"api/Custom/deletecontraRow/{c}");
             var con = Get($"api/Report/GetConData/{c}");
             Assert.Equal(JTokenType.Null, con["v"].Type);
@@ -194,23 +196,24 @@ namespace BILLING.API.Tests
         }
 
         [Fact]
-        public void OpeningAndClosingBalancesOfAccountsCountLedgerAndContra()
+        public void OpeningAndClosingBalancesOfAccountsCountReceiptsPaymentsAndContra()
         {
             var icici = Icici(Get("api/Report/getObCb/2"));
             Assert.Equal("1", (string)Post("api/Receipt/updateob", new { Id = (int)icici["Id"], AccountID = "1132-2-3", OpeningBalance = 1000m }));
             Assert.Equal(1000m, (decimal)Icici(Get("api/Report/getObCb/2"))["OpeningBalance"]);
 
-            // the ledger rows these balances read come from online receipts, whose ids are MinorGroupMaster ids
+            // regular vouchers book sub-head ids (11 = 1132-2-3 ICICI Bank), online receipts MinorGroupMaster ids (10 = 1132-2-3)
             var n = Next("Receipt");
-            Post("api/Receipt/PostReceiptpayu", Receipt(n, "02-04-2021", new[] { ("12", 800m) }, new[] { ("10", 800m) }, txn: "T1-OB-" + n));
-            Post("api/Receipt/PostReceiptpayu", Receipt(n + 1, "03-04-2021", new[] { ("10", 300m) }, new[] { ("13", 300m) }, txn: "T1-OB-" + (n + 1), type: "Payment"));
+            Post("api/Receipt/PostReceipt", Receipt(n, "02-04-2021", new[] { ("8", 800m) }, new[] { ("11", 800m) }));
+            Post("api/Payment/PostPaymentData", Payment(Next("Payment"), "03-04-2021", new[] { ("11", 300m) }, new[] { ("9", 300m) }));
+            Post("api/Receipt/PostReceiptpayu", Receipt(n + 1, "04-04-2021", new[] { ("12", 100m) }, new[] { ("10", 100m) }, txn: "T1-OB-" + n));
             Post("api/JournalEntry/PostContraEntryData/", Contra(Next("ContraEntry"), new DateTime(2021, 3, 15), new[] { ("10", 200m) }, new[] { ("8", 200m) }));
 
-            var closing = Icici(Post("api/Report/GetClosingBalance", new { financialyr = 2, fromdate = "01-04-2021", todate = "05-04-2021" }));
-            Assert.Equal(1500m, (decimal)closing["OpeningBalance"]);
-            var opening = Icici(Post("api/Report/GetOpeningBalance", new { financialyr = 2, fromdate = "06-04-2021", todate = "30-04-2021" }));
-            // 1000 + 800 - 300, and the contra of 15-03-2021 before the period (its sign is not asserted)
-            Assert.Equal(200m, Math.Abs((decimal)opening["OpeningBalance"] - 1500m));
+            // 1000 + 800 + 100 - 300; the online receipt counts once: booked again by sub-head id, its 10 would land on Federal Bank (1132-2-2)
+            Assert.Equal(new[] { 1600m, 0m, 1800m }, new[] { Balance("GetClosingBalance", "01-04-2021", "05-04-2021"),
+                Balance("GetClosingBalance", "01-04-2021", "05-04-2021", "1132-2-2"), Balance("GetClosingBalance", "01-04-2021", "02-04-2021") });
+            // the same vouchers before the period, and the contra of 15-03-2021 (its sign is not asserted)
+            Assert.Equal(new[] { 200m, 200m }, new[] { Balance("GetOpeningBalance", "06-04-2021", "30-04-2021") - 1600m, Balance("GetOpeningBalance", "03-04-2021", "30-04-2021") - 1800m }.Select(Math.Abs));
             Post("api/Receipt/updateob", new { Id = (int)icici["Id"], AccountID = "1132-2-3", OpeningBalance = (decimal)icici["OpeningBalance"] });
         }
 
@@ -239,6 +242,7 @@ namespace BILLING.API.Tests
         [Fact]
         public void CashBookClosingsKeepTheBankBalanceAndAreListedByPeriod()
         {
+            Assert.Empty((JArray)Get("api/Report/PostCashBookOpeningBalance/01-01-2019,31-01-2019"));
             foreach (var d in new[] { "10-01-2019", "25-01-2019", "05-02-2019" })
                 Post("api/TransactionOfAccounts/PostCashBookClosingData/", new { CashBookClosingDate = d });
             var rows = (JArray)Get("api/Report/PostCashBookOpeningBalance/01-01-2019,31-01-2019");
@@ -274,6 +278,9 @@ namespace BILLING.API.Tests
 
         static JToken Icici(JToken accounts) => accounts.Single(a => (string)a["AccountID"] == "1132-2-3");
 
+        decimal Balance(string report, string from, string to, string account = "1132-2-3") =>
+            (decimal)Post("api/Report/" + report, new { financialyr = 2, fromdate = from, todate = to }).Single(a => (string)a["AccountID"] == account)["OpeningBalance"];
+
         static string Line(JToken l, string side) => side == "Credit"
             ? $"{l["CreditToAccountId"]} {l["CreditToAccountName"]} {(decimal)l["CreditAmount"]:0.##}"
             : $"{l["DebitByAccountId"]} {l["DebitByAccountName"]} {(decimal)l["DebitAmount"]:0.##}";
@@ -287,11 +294,11 @@ namespace BILLING.API.Tests
                 [side == "Credit" ? "CreditToAccountId" : "DebitByAccountId"] = r.Id,
             }).ToArray();
 
-        static object Receipt(int n, string date, (string, decimal)[] credit, (string, decimal)[] debit, string name = "T1 donor", string txn = null, string type = "Receipt") => new
+        static object Receipt(int n, string date, (string, decimal)[] credit, (string, decimal)[] debit, string name = "T1 donor", string txn = null) => new
         {
-            ReceiptDate = date, Narration = "T1 receipt " + n, name, adharnum = "1111-2222-3333", areapin = "682001",
+            ReceiptDate = date, Narration = "T1 receipt " + n, name, adharnum = "1111-2222-3333", areapin = "682001", modeofpayment = "Cash",
             transactionId = txn, FileName = n + ".pdf", FileBlobLink = $"https://blob.test/receipts/{n}.pdf",
-            CreditList = Rows("Receipt", "Credit", n, date, type, credit), DebitList = Rows("Receipt", "Debit", n, date, type, debit),
+            CreditList = Rows("Receipt", "Credit", n, date, "Receipt", credit), DebitList = Rows("Receipt", "Debit", n, date, "Receipt", debit),
         };
 
         static object Payment(int n, string date, (string, decimal)[] credit, (string, decimal)[] debit, string areapin = "682001", string fyId = null) => new

@@ -675,6 +675,17 @@ INSERT INTO [dbo].[ReceiptDebitDetail] ([ReceiptNumber], [ReceiptDate], [DebitBy
 SELECT t.[ReceiptNumber], t.[ReceiptDate], s.[SubHeadCode], s.[SubHead], t.[DebitAmount], t.[DebitAccountCurrentBalance], t.[RemittanceDate], @ChequeNumber, @DDNumber, @Narration, @address, @areapin, @mobnum, @pannum, @adharnum, @name, @email, @modeofpayment, @FinancialYear
 FROM @DebList AS t
 LEFT JOIN [dbo].[SubHeadMaster] AS s ON s.[ID] = TRY_CAST(t.[DebitToAccountId] AS int);
+-- every line also goes to the ledger of all receipts and payments; PostReceiptpayu (no @modeofpayment) records its own
+INSERT INTO [dbo].[tbl_AllReceiptsAndPayments] ([TransactionNumber], [VoucherType], [DebitORCredit], [AccountId], [Amount], [BranchId], [TransDate])
+SELECT t.[ReceiptNumber], 'Receipt', 'Credit', s.[SubHeadCode], t.[CreditAmount], @BranchId, CONVERT(datetime, t.[ReceiptDate], 105)
+FROM @CredList AS t
+LEFT JOIN [dbo].[SubHeadMaster] AS s ON s.[ID] = TRY_CAST(t.[CreditToAccountId] AS int)
+WHERE @modeofpayment IS NOT NULL
+UNION ALL
+SELECT t.[ReceiptNumber], 'Receipt', 'Debit', s.[SubHeadCode], t.[DebitAmount], @BranchId, CONVERT(datetime, t.[ReceiptDate], 105)
+FROM @DebList AS t
+LEFT JOIN [dbo].[SubHeadMaster] AS s ON s.[ID] = TRY_CAST(t.[DebitToAccountId] AS int)
+WHERE @modeofpayment IS NOT NULL;
 GO
 
 CREATE PROCEDURE [dbo].[Proc_Payment]
@@ -705,6 +716,14 @@ FROM @PCredList AS t
 LEFT JOIN [dbo].[SubHeadMaster] AS s ON s.[ID] = TRY_CAST(t.[CreditToAccountId] AS int);
 INSERT INTO [dbo].[PaymentDebitDetail] ([PaymentNumber], [PaymentDate], [DebitByAccountId], [DebitByAccountName], [DebitAmount], [DebitAccountCurrentBalance], [RemittanceDate], [ChequeNumber], [DDNumber], [Narration], [address], [areapin], [mobnum], [pannum], [adharnum], [name], [email], [modeofpayment], [deductionamount], [vouchernumber], [Fy])
 SELECT t.[PaymentNumber], t.[PaymentDate], s.[SubHeadCode], s.[SubHead], t.[DebitAmount], t.[DebitAccountCurrentBalance], t.[RemittanceDate], @ChequeNumber, @DDNumber, @Narration, @address, @areapin, @mobnum, @pannum, @adharnum, @name, @email, @modeofpayment, @deductionamount, @vouchernumber, @FinancialYear
+FROM @PDebList AS t
+LEFT JOIN [dbo].[SubHeadMaster] AS s ON s.[ID] = TRY_CAST(t.[DebitToAccountId] AS int);
+INSERT INTO [dbo].[tbl_AllReceiptsAndPayments] ([TransactionNumber], [VoucherType], [DebitORCredit], [AccountId], [Amount], [BranchId], [TransDate])
+SELECT t.[PaymentNumber], 'Payment', 'Credit', s.[SubHeadCode], t.[CreditAmount], @BranchId, CONVERT(datetime, t.[PaymentDate], 105)
+FROM @PCredList AS t
+LEFT JOIN [dbo].[SubHeadMaster] AS s ON s.[ID] = TRY_CAST(t.[CreditToAccountId] AS int)
+UNION ALL
+SELECT t.[PaymentNumber], 'Payment', 'Debit', s.[SubHeadCode], t.[DebitAmount], @BranchId, CONVERT(datetime, t.[PaymentDate], 105)
 FROM @PDebList AS t
 LEFT JOIN [dbo].[SubHeadMaster] AS s ON s.[ID] = TRY_CAST(t.[DebitToAccountId] AS int);
 GO

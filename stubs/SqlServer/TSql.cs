@@ -125,6 +125,7 @@ namespace SqlServerStandIn
                 if (w == "VALUES") sawValues = true;
                 if (!Starters.Contains(w)) continue;
                 if (w == "SELECT" && f == "INSERT" && !sawValues && !sawSelect) { sawSelect = true; continue; }
+                if (w == "SELECT" && (t[j - 1].Is("UNION") || t[j - 1].Is("ALL"))) continue;
                 if (w == "SET" && f == "UPDATE" && !sawSet) { sawSet = true; continue; }
                 return j;
             }

@@ -168,7 +168,6 @@ namespace BILLING.API.Modules.Accounts
             var fromdate = new DateTime(fdate.Year, fdate.Month, fdate.Day);
             var tdate = DateTime.Parse(dates[1], CultureInfo.CreateSpecificCulture("en-IN"));
             var todate = tdate;
-            var openingbalid = db.CashBookClosings.Max(c => c.ID);
 
 
             List<CashbookClosingData> cashbookopeningbal = new List<CashbookClosingData>();

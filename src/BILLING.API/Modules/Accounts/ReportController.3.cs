@@ -124,9 +124,9 @@ namespace BILLING.API.Modules.Accounts
             {
                 int accId = GetDebitToMinorGroupName(item.AccountID);
 
-                var crd = db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate <= ttdate && c.AccountId == item.AccountID && c.VoucherType == "Receipt").Select(c => c.Amount).Sum();
+                var crd = db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate <= ttdate && c.AccountId == item.AccountID && c.VoucherType == "Receipt").Select(c => c.Amount).Sum() ?? 0;
 
-                var drd = db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate <= ttdate && c.AccountId == item.AccountID && c.VoucherType == "Payment").Select(c => c.Amount).Sum();
+                var drd = db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate <= ttdate && c.AccountId == item.AccountID && c.VoucherType == "Payment").Select(c => c.Amount).Sum() ?? 0;
 
                 var cr = db.ContraEntryCreditDetails.Where(c => c.ContraEntryDate <= ttdate && c.CreditToAccountId == accId.ToString()).Select(c => c.CreditAmount).Sum();
 

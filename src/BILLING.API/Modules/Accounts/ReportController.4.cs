@@ -29,8 +29,8 @@ namespace BILLING.API.Modules.Accounts
                
                 int accId = GetDebitToMinorGroupName(item.AccountID);
                 
-                var receiptTotal =  db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate >= fdate && c.TransDate <=tdate && c.AccountId == item.AccountID && c.VoucherType == "Receipt" ).Sum(c => c.Amount);
-                var paymentTotal = db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate >= fdate && c.TransDate <=tdate && c.AccountId == item.AccountID && c.VoucherType == "Payment").Sum(c => c.Amount);
+                var receiptTotal =  db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate >= fdate && c.TransDate <=tdate && c.AccountId == item.AccountID && c.VoucherType == "Receipt" ).Sum(c => c.Amount) ?? 0;
+                var paymentTotal = db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate >= fdate && c.TransDate <=tdate && c.AccountId == item.AccountID && c.VoucherType == "Payment").Sum(c => c.Amount) ?? 0;
                
                 var contraCredit = db.ContraEntryCreditDetails.Where(c => c.ContraEntryDate >= fdate &&c.ContraEntryDate <=tdate && c.CreditToAccountId ==accId.ToString()).Sum(c => c.CreditAmount);
                 var contraDebit = db.ContraEntryDebitDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= tdate && c.DebitByAccountId == accId.ToString()).Sum(c => c.DebitAmount);

@@ -432,13 +432,13 @@ namespace Application.Api.App.modules
         {
             try
             {
-                ContraEntryCreditDetail contracred = _db.ContraEntryCreditDetails.Where(c => c.ContraEntryNumber == id).Select(c => c).FirstOrDefault();
+                List<ContraEntryCreditDetail> contracred = _db.ContraEntryCreditDetails.Where(c => c.ContraEntryNumber == id).Select(c => c).ToList();
 
-                ContraEntryDebitDetail contradeb = _db.ContraEntryDebitDetails.Where(c => c.ContraEntryNumber == id).Select(c => c).FirstOrDefault();
+                List<ContraEntryDebitDetail> contradeb = _db.ContraEntryDebitDetails.Where(c => c.ContraEntryNumber == id).Select(c => c).ToList();
 
                 contrafolderdetail contrafolder = _db.contrafolderdetails.Where(c => c.Contranumber == id.ToString()).Select(c => c).FirstOrDefault();
 
-                if (contracred == null && contradeb== null)
+                if (contracred.Count == 0 && contradeb.Count == 0)
                 {
                     return NotFound();
                 }
@@ -446,12 +446,12 @@ namespace Application.Api.App.modules
                 {
                     if (contracred != null)
                     {
-                        _db.ContraEntryCreditDetails.Remove(contracred);
+                        _db.ContraEntryCreditDetails.RemoveRange(contracred);
                         await _db.SaveChangesAsync();
                     }
                     if (contradeb != null)
                     {
-                        _db.ContraEntryDebitDetails.Remove(contradeb);
+                        _db.ContraEntryDebitDetails.RemoveRange(contradeb);
                         await _db.SaveChangesAsync();
                     }
                     if (contrafolder != null)
@@ -473,15 +473,15 @@ namespace Application.Api.App.modules
         public async Task<IHttpActionResult> deleteRecRow(int id)
         {
             string recid = id.ToString();
-            ReceiptCreditDetail reccred = _db.ReceiptCreditDetails.Where(c => c.ReceiptNumber == id).Select(c => c).FirstOrDefault();
+            List<ReceiptCreditDetail> reccred = _db.ReceiptCreditDetails.Where(c => c.ReceiptNumber == id).Select(c => c).ToList();
 
-            ReceiptDebitDetail recdeb = _db.ReceiptDebitDetails.Where(c => c.ReceiptNumber == id).Select(c => c).FirstOrDefault();
+            List<ReceiptDebitDetail> recdeb = _db.ReceiptDebitDetails.Where(c => c.ReceiptNumber == id).Select(c => c).ToList();
 
             List<recieptfolderdetail> recdoc = _db.recieptfolderdetails.Where(c => c.Recieptnumber == recid).Select(c => c).ToList();
 
             List<tbl_AllReceiptsAndPayments> reclist = _db.tbl_AllReceiptsAndPayments.Where(c => c.TransactionNumber == id && c.VoucherType=="Receipt").Select(c => c).ToList();
 
-            if (reccred == null && recdeb == null)
+            if (reccred.Count == 0 && recdeb.Count == 0)
             {
                 return NotFound();
             }
@@ -499,9 +499,9 @@ namespace Application.Api.App.modules
                     await _db.SaveChangesAsync();
                 }
                 if (reccred != null)
-                    _db.ReceiptCreditDetails.Remove(reccred);
+                    _db.ReceiptCreditDetails.RemoveRange(reccred);
                 if (recdeb != null)
-                    _db.ReceiptDebitDetails.Remove(recdeb);
+                    _db.ReceiptDebitDetails.RemoveRange(recdeb);
 
                 await _db.SaveChangesAsync();
             }
@@ -518,15 +518,15 @@ namespace Application.Api.App.modules
             string fy = _db.FinancialYearMasters.Where(c => c.Id== fyid).Select(c => c.FinancialYear).FirstOrDefault();
 
 
-            PaymentCreditDetail paycred = _db.PaymentCreditDetails.Where(c => c.PaymentNumber == id && c.Fy== fy).Select(c => c).FirstOrDefault();
+            List<PaymentCreditDetail> paycred = _db.PaymentCreditDetails.Where(c => c.PaymentNumber == id && c.Fy== fy).Select(c => c).ToList();
 
-            PaymentDebitDetail paydeb = _db.PaymentDebitDetails.Where(c => c.PaymentNumber == id && c.Fy == fy).Select(c => c).FirstOrDefault();
+            List<PaymentDebitDetail> paydeb = _db.PaymentDebitDetails.Where(c => c.PaymentNumber == id && c.Fy == fy).Select(c => c).ToList();
 
             List<paymentfolderdetail> paydoc = _db.paymentfolderdetails.Where(c => c.Paymentnumber == payid).Select(c => c).ToList();
 
             List<tbl_AllReceiptsAndPayments> paylist = _db.tbl_AllReceiptsAndPayments.Where(c => c.TransactionNumber == id && c.VoucherType == "Payment").Select(c => c).ToList();
 
-            if (paycred == null && paydeb == null)
+            if (paycred.Count == 0 && paydeb.Count == 0)
             {
                 return NotFound();
             }
@@ -544,9 +544,9 @@ namespace Application.Api.App.modules
                     await _db.SaveChangesAsync();
                 }
                 if (paycred != null)
-                    _db.PaymentCreditDetails.Remove(paycred);
+                    _db.PaymentCreditDetails.RemoveRange(paycred);
                 if (paydeb != null)
-                    _db.PaymentDebitDetails.Remove(paydeb);
+                    _db.PaymentDebitDetails.RemoveRange(paydeb);
 
                 await _db.SaveChangesAsync();
             }

@@ -138,12 +138,12 @@ namespace BILLING.API.Modules.Accounts
                 List<tbl_Attendance> attlist = new List<tbl_Attendance>();
                 await Task.Run(() =>
                 {
-                    foreach (var i in db.tbl_Attendance.Where(c => c.Standard == sd))
+                    foreach (var i in db.tbl_Attendance.Where(c => c.Standard == sd).Select(c => c.Sid).Distinct())
                     {
                         foreach (var q in db.tbl_Attendance)
                         {
                             DateTime d = Convert.ToDateTime(q.date);
-                            if (d >= fdate && d <= tdate && q.Sid == i.Sid)
+                            if (d >= fdate && d <= tdate && q.Sid == i)
                             {
                                 attlist.Add(q);
                             }
