@@ -444,12 +444,12 @@ namespace Application.Api.App.modules
                 }
                 else
                 {
-                    if (contracred != null)
+                    if (contracred.Count > 0)
                     {
                         _db.ContraEntryCreditDetails.RemoveRange(contracred);
                         await _db.SaveChangesAsync();
                     }
-                    if (contradeb != null)
+                    if (contradeb.Count > 0)
                     {
                         _db.ContraEntryDebitDetails.RemoveRange(contradeb);
                         await _db.SaveChangesAsync();
@@ -498,9 +498,9 @@ namespace Application.Api.App.modules
                     _db.recieptfolderdetails.Remove(recdoc[i]);
                     await _db.SaveChangesAsync();
                 }
-                if (reccred != null)
+                if (reccred.Count > 0)
                     _db.ReceiptCreditDetails.RemoveRange(reccred);
-                if (recdeb != null)
+                if (recdeb.Count > 0)
                     _db.ReceiptDebitDetails.RemoveRange(recdeb);
 
                 await _db.SaveChangesAsync();
@@ -543,9 +543,9 @@ namespace Application.Api.App.modules
                     _db.paymentfolderdetails.Remove(paydoc[i]);
                     await _db.SaveChangesAsync();
                 }
-                if (paycred != null)
+                if (paycred.Count > 0)
                     _db.PaymentCreditDetails.RemoveRange(paycred);
-                if (paydeb != null)
+                if (paydeb.Count > 0)
                     _db.PaymentDebitDetails.RemoveRange(paydeb);
 
                 await _db.SaveChangesAsync();
