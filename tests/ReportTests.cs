@@ -108,7 +108,7 @@ namespace BILLING.API.Tests
             Assert.Equal(300m, (decimal)Row(cash, "ReceiptNumber", 71421)["RecCreditAmount"]);
             Assert.False(Has(cash, "ReceiptNumber", 71403));
 
-            var head = Get("api/Report/getOnlymonthwise/2023-07-01,2023-07-31,2001-1-001");
+            var head = Get("api/Report/getOnlymonthwise/2023-07-01,2023-07-31,2001-1-01-001");
             Assert.Equal(1000m, (decimal)Row(head, "ReceiptNumber", 71401)["RecCreditAmount"]);
             Assert.False(Has(head, "ReceiptNumber", 71402) || Has(head, "ReceiptNumber", 71403));
 
@@ -190,7 +190,7 @@ namespace BILLING.API.Tests
             Assert.True(ledger.IndexOf(paid) < ledger.IndexOf(received) && ledger.IndexOf(received) < ledger.IndexOf(journal));
 
             Assert.Equal(-1000m, (decimal)Get("api/Report/getPrevRecandPayCashforledger/2023-10-01,7") - before);
-            Assert.True(Has(Get("api/Report/GetLedgersfromMinorgroups"), "MinorGroupCode", "1121-2"));
+            Assert.True(Has(Get("api/Report/GetLedgersfromMinorgroups"), "MinorGroupCode", "1121-2-01"));
         }
 
         [Fact]
@@ -233,14 +233,14 @@ namespace BILLING.API.Tests
             Assert.Equal(70m, delta(0, subheads, "1001-A-002", "RecTotal"));
             Assert.Equal(200m, delta(0, subheads, "1001-A-003", "PayTotal"));
             Assert.Equal(200m, delta(0, subheads, "1001-A-004", "RecTotal"));
-            Assert.Equal(800m, delta(0, subheads, "2002-1-001", "RecTotal"));
-            Assert.Equal(200m, delta(0, subheads, "1121-2-001", "PayTotal"));
-            Assert.Equal(1500m, delta(0, subheads, "2001-1-001", "PayTotal"));
+            Assert.Equal(800m, delta(0, subheads, "2002-1-01-001", "RecTotal"));
+            Assert.Equal(200m, delta(0, subheads, "1121-2-01-001", "PayTotal"));
+            Assert.Equal(1500m, delta(0, subheads, "2001-1-01-001", "PayTotal"));
             Assert.True(JToken.DeepEquals(after[0], Post("api/Report/GetRandP", new { financialyr = 1 })));
 
             Assert.Equal(1850m, delta(1, subheads, "1001-A-001", "RecTotal"));
             Assert.Equal(200m, delta(1, subheads, "1001-A-003", "PayTotal"));
-            Assert.DoesNotContain(after[1].SelectTokens(subheads), s => (string)s["SubHeadCode"] == "2002-1-001");
+            Assert.DoesNotContain(after[1].SelectTokens(subheads), s => (string)s["SubHeadCode"] == "2002-1-01-001");
             Assert.Equal(350m, delta(2, subheads, "1301-B-001", "PayTotal"));
 
             // contras of every day from fromdate to todate count
@@ -251,7 +251,7 @@ namespace BILLING.API.Tests
             Assert.Equal(1850m, delta(4, "$[*]", "1001-A-001", "DebitAmount"));
             Assert.Equal(70m, delta(4, "$[*]", "1001-A-001", "CreditAmount"));
             Assert.Equal(200m, delta(4, "$[*]", "1001-A-004", "DebitAmount"));
-            Assert.Equal(800m, delta(4, "$[*]", "2002-1-001", "DebitAmount"));
+            Assert.Equal(800m, delta(4, "$[*]", "2002-1-01-001", "DebitAmount"));
 
             Assert.Equal(1850m, delta(5, "$..Subhead[*]", "1001-A-001", "closingCredit"));
             Assert.Equal(600m, delta(5, "$..Subhead[*]", "1001-A-002", "closingDebit"));
@@ -268,10 +268,10 @@ namespace BILLING.API.Tests
 
             var year = Post("api/Report/GetTrialBalance", new { financialyr = 1 });
             const string subheads = "$..SubHeadList[*]";
-            Assert.Equal(300m, Amount(year, subheads, "1121-2-001", "CrOpeningBalance"));
-            Assert.Equal(0m, Amount(year, subheads, "1121-2-001", "DrOpeningBalance"));
-            Assert.Equal(300m, Amount(year, subheads, "2002-1-001", "DrOpeningBalance"));
-            Assert.Equal(50m, Amount(year, subheads, "1121-2-001", "PayTotal") - Amount(before, subheads, "1121-2-001", "PayTotal"));
+            Assert.Equal(300m, Amount(year, subheads, "1121-2-01-001", "CrOpeningBalance"));
+            Assert.Equal(0m, Amount(year, subheads, "1121-2-01-001", "DrOpeningBalance"));
+            Assert.Equal(300m, Amount(year, subheads, "2002-1-01-001", "DrOpeningBalance"));
+            Assert.Equal(50m, Amount(year, subheads, "1121-2-01-001", "PayTotal") - Amount(before, subheads, "1121-2-01-001", "PayTotal"));
 
             // the balance sheet keeps only sub-heads that open the year at zero
             Assert.True(Amount(Post("api/Report/GetTrialBalance", new { financialyr = 2 }), subheads, "1001-A-004", "DrOpeningBalance") > 0);
@@ -284,22 +284,23 @@ namespace BILLING.API.Tests
             // online receipts book their accounts as MinorGroupMaster ids: 12 Donations, 7 Cash and Bank Accounts, 6 Sundry Creditors, 13 Salaries
             OnlineReceipt(71801, "17-11-2021", "12", "7", 500);
             OnlineReceipt(71802, "17-11-2021", "6", "13", 300);
-            // regular vouchers book sub-head ids: 8 General Donations, 9 Staff Salary, 1 Cash
-            Receipt(71803, "17-11-2021", "8", "1", 400);
-            Payment(71804, "17-11-2021", "9", "1", 250);
+            // regular vouchers book sub-head ids: 8 General Donations, 9 Staff Salary, 11 ICICI Bank, 7 Sundry Creditor
+            Receipt(71803, "17-11-2021", "8", "11", 400);
+            Payment(71804, "17-11-2021", "9", "7", 250);
             var range = new { branchId = 1, financialyr = 2, fromdate = "2021-11-17", todate = "2021-11-17" };
 
-            Assert.Equal(500m, (decimal)Minor(Post("api/Report/PostIncomesforProfitandLoss", range), "2001-1")["CreditBalance"]);
-            Assert.Equal(300m, (decimal)Minor(Post("api/Report/PostExpenditureforProfitandLoss", range), "2002-1")["DebitBalance"]);
-            Assert.Equal(500m, (decimal)Minor(Post("api/Report/PostNewAssetsBalanceSheet", range), "1132-2")["DebitBalance"]);
-            var liabilities = Minor(Post("api/Report/PostNewEquityLiabilityBalanceSheet", range), "1121-2");
-            Assert.Equal(300m, (decimal)liabilities["CreditBalance"]);
+            Assert.Equal(900m, (decimal)Minor(Post("api/Report/PostIncomesforProfitandLoss", range), "2001-1-01")["CreditBalance"]);
+            Assert.Equal(550m, (decimal)Minor(Post("api/Report/PostExpenditureforProfitandLoss", range), "2002-1-01")["DebitBalance"]);
+            var assets = Post("api/Report/PostNewAssetsBalanceSheet", range);
+            Assert.Equal(new[] { 500m, 400m }, new[] { (decimal)Minor(assets, "1132-2")["DebitBalance"], (decimal)Minor(assets, "1132-2-3")["DebitBalance"] });
+            var liabilities = Minor(Post("api/Report/PostNewEquityLiabilityBalanceSheet", range), "1121-2-01");
+            Assert.Equal(550m, (decimal)liabilities["CreditBalance"]);
             Assert.Equal(JTokenType.Null, liabilities["DebitBalance"].Type);
 
             // the summaries match sub-head codes, which only regular vouchers book
-            var incomes = Minor(Post("api/Report/PostIncomesforSummary", range), "2001-1-001");
+            var incomes = Minor(Post("api/Report/PostIncomesforSummary", range), "2001-1-01-001");
             Assert.Equal("General Donations 400", $"{incomes["MinorHead"]} {(decimal)incomes["CreditBalance"]:0.##}");
-            var expenditure = Minor(Post("api/Report/PostExpenditureforSummary", range), "2002-1-001");
+            var expenditure = Minor(Post("api/Report/PostExpenditureforSummary", range), "2002-1-01-001");
             Assert.Equal("Staff Salary 250", $"{expenditure["MinorHead"]} {(decimal)expenditure["DebitBalance"]:0.##}");
             Assert.Null(Post("api/Report/Getbsperiod", new { financialyr = 2 }));
         }
@@ -378,7 +379,7 @@ namespace BILLING.API.Tests
         public void SchedulesListMinorGroupsAndSundryCreditors()
         {
             var groups = Get("api/Report/GetMinorGroupsForSchedules");
-            Assert.True(Has(groups, "MinorGroupCode", "1121-2") && Has(groups, "MinorGroupCode", "1001-A"));
+            Assert.True(Has(groups, "MinorGroupCode", "1132-2") && Has(groups, "MinorGroupCode", "1001-A"));
             Assert.False(Has(groups, "MinorGroupCode", "1132-2-2"));
             Payment(72101, "20-11-2023", "9", "7", 750);
             Payment(72102, "21-11-2023", "9", "1", 60);

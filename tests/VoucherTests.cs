@@ -10,7 +10,7 @@ namespace BILLING.API.Tests
 {
     // Seed ids: SubHeadMaster 1 Cash, 2 Federal Bank, 3 ICICI Bank, 4 IndusInd Bank, 5 Room 101, 6 Room 102,
     // 7 Sundry Creditor, 8 General Donations, 9 Staff Salary; MinorGroupMaster 10 = 1132-2-3 ICICI Bank,
-    // 12 = 2001-1 Donations, 13 = 2002-1 Salaries; FinancialYearMaster 2 = 2021-2022, 3 = 2022-2023.
+    // 12 = 2001-1-01 Donations, 13 = 2002-1-01 Salaries; FinancialYearMaster 2 = 2021-2022, 3 = 2022-2023.
     public class VoucherTests : ApiTest
     {
         public VoucherTests(ApiFixture fixture) : base(fixture) { }
@@ -21,7 +21,7 @@ namespace BILLING.API.Tests
             var n = Next("Receipt");
             Assert.Equal(1, (int)Post("api/Receipt/PostReceipt", Receipt(n, "15-06-2021", new[] { ("8", 700m), ("5", 300m) }, new[] { ("1", 1000m) })));
             var rec = Get($"api/Report/GetRecData/{n}-2");
-            Assert.Equal(new[] { "2001-1-001 General Donations 700", "1301-B-001 Room 101 300" }, Lines(rec["v"], "Credit"));
+            Assert.Equal(new[] { "2001-1-01-001 General Donations 700", "1301-B-001 Room 101 300" }, Lines(rec["v"], "Credit"));
             Assert.Equal(new[] { "1001-A-001 Cash 1000" }, Lines(rec["w"], "Debit"));
             Assert.All(rec["v"].Concat(rec["w"]), l => Assert.Equal("2021-2022 T1 donor 682001", $"{l["Fy"]} {l["name"]} {l["areapin"]}"));
 
@@ -40,7 +40,7 @@ namespace BILLING.API.Tests
             var body = Receipt(n, "20-09-2021", new[] { ("8", 400m), ("5", 100m) }, new[] { ("1", 500m) }, txn: "T1-PAYU-" + n);
             Assert.Equal(1, (int)Post("api/Receipt/PostReceiptpayu", body));
             var rec = Get($"api/Report/GetRecData/{n}-2");
-            Assert.Equal(new[] { "2001-1-001 General Donations 400", "1301-B-001 Room 101 100" }, Lines(rec["v"], "Credit"));
+            Assert.Equal(new[] { "2001-1-01-001 General Donations 400", "1301-B-001 Room 101 100" }, Lines(rec["v"], "Credit"));
             Assert.Equal(new[] { "1001-A-001 Cash 500" }, Lines(rec["w"], "Debit"));
             Assert.All(rec["v"], l => Assert.Equal("2021-2022", (string)l["Fy"]));
             var doc = Get($"api/Custom/GetPerticularrecieptDocuments/{n}").Single();
@@ -67,14 +67,14 @@ namespace BILLING.API.Tests
             Assert.Equal(1, (int)Post("api/Payment/PostPaymentData", Payment(p, "20-07-2021", new[] { ("2", 900m) }, new[] { ("9", 600m), ("7", 300m) })));
             var pay = Get($"api/Report/GetPayData/{p}-2");
             Assert.Equal("1001-A-002 Federal Bank 900", Line(pay["v"], "Credit"));
-            Assert.Equal("2002-1-001 Staff Salary 600", Line(pay["w"], "Debit"));
+            Assert.Equal("2002-1-01-001 Staff Salary 600", Line(pay["w"], "Debit"));
             Assert.Equal("Salaries 50 2021-2022", $"{pay["a"]} {pay["w"]["deductionamount"]} {pay["v"]["Fy"]}");
 
             var edit = Payment(p, "21-07-2021", new[] { ("3", 950m) }, new[] { ("7", 650m) }, areapin: "682035", fyId: "2");
             Assert.Equal("success", (string)Post("api/Payment/PutPayment", edit));
             pay = Get($"api/Report/GetPayData/{p}-2");
             Assert.Equal("1001-A-003 ICICI Bank 950", Line(pay["v"], "Credit"));
-            Assert.Equal("1121-2-001 Sundry Creditor 650", Line(pay["w"], "Debit"));
+            Assert.Equal("1121-2-01-001 Sundry Creditor 650", Line(pay["w"], "Debit"));
             Assert.Equal("Sundry Creditors", (string)pay["a"]);
             foreach (var side in new[] { pay["v"], pay["w"] })
                 Assert.Equal("21-07-2021 1111-2222-3333 682035", $"{side["PaymentDate"]} {side["adharnum"]} {side["areapin"]}");
@@ -266,7 +266,7 @@ namespace BILLING.API.Tests
             Assert.Equal("1001-A-002 Federal Bank 100", Line(Get($"api/Report/GetPayData/{p}-2")["v"], "Credit"));
             Assert.Equal("1001-A-003 ICICI Bank 250", Line(Get($"api/Report/GetPayData/{p}-3")["v"], "Credit"));
 
-            decimal Salary(int fy) => (decimal)((JArray)Get($"api/Report/PostTrialBalance/{fy}")).Single(s => (string)s["SubHeadCode"] == "2002-1-001")["DebitAmount"];
+            decimal Salary(int fy) => (decimal)((JArray)Get($"api/Report/PostTrialBalance/{fy}")).Single(s => (string)s["SubHeadCode"] == "2002-1-01-001")["DebitAmount"];
             decimal before2 = Salary(2), before3 = Salary(3);
             var j = Next("JournalEntry");
             Post("api/JournalEntry/PostJournalEntryData/", Journal(j, "2022-03-31", new[] { ("8", 70m) }, new[] { ("9", 70m) }));

@@ -847,14 +847,14 @@ INSERT INTO [dbo].[MinorGroupMaster] ([MinorGroupCode], [MinorGroup], [ParentId]
     (N'1102-2', N'Furniture and Fixtures', N'1102', N'2021-2022', 0, 0, 0, 0),
     (N'1102-3', N'Vehicles', N'1102', N'2021-2022', 0, 0, 0, 0),
     (N'1112-1', N'Computer Software', N'1112', N'2021-2022', 0, 0, 0, 0),
-    (N'1121-2', N'Sundry Creditors', N'1121', N'2021-2022', 0, 0, 0, 1),
+    (N'1121-2-01', N'Sundry Creditors', N'1121', N'2021-2022', 0, 0, 0, 1),
     (N'1132-2', N'Cash and Bank Accounts', N'1132', N'2021-2022', 0, 0, 0, 1),
-    (N'1132-2-1', N'Cash in Hand', N'1132', N'2021-2022', 0, 0, 0, 0),
-    (N'1132-2-2', N'Federal Bank', N'1132', N'2021-2022', 0, 25000, 0, 0),
-    (N'1132-2-3', N'ICICI Bank', N'1132', N'2021-2022', 0, 0, 0, 0),
+    (N'1132-2-1', N'Cash in Hand', N'1132', N'2021-2022', 0, 0, 0, 1),
+    (N'1132-2-2', N'Federal Bank', N'1132', N'2021-2022', 0, 25000, 0, 1),
+    (N'1132-2-3', N'ICICI Bank', N'1132', N'2021-2022', 0, 0, 0, 1),
     (N'1301-B', N'Rooms', N'1301', N'2021-2022', 0, 0, 0, 0),
-    (N'2001-1', N'Donations', N'2001', N'2021-2022', 0, 0, 0, 1),
-    (N'2002-1', N'Salaries', N'2002', N'2021-2022', 0, 0, 0, 1);
+    (N'2001-1-01', N'Donations', N'2001', N'2021-2022', 0, 0, 0, 1),
+    (N'2002-1-01', N'Salaries', N'2002', N'2021-2022', 0, 0, 0, 1);
 
 INSERT INTO [dbo].[SubHeadMaster] ([SubHeadCode], [SubHead], [MinorHeadCode], [MajorHeadCode], [CrOpeningBalance], [DrOpeningBalance], [CreditBalance], [DebitBalance], [Flag]) VALUES
     (N'1001-A-001', N'Cash', N'1001-A', N'1001', 0, 0, 0, 0, 0),
@@ -863,9 +863,9 @@ INSERT INTO [dbo].[SubHeadMaster] ([SubHeadCode], [SubHead], [MinorHeadCode], [M
     (N'1001-A-004', N'IndusInd Bank', N'1001-A', N'1001', 0, 0, 0, 0, 0),
     (N'1301-B-001', N'Room 101', N'1301-B', N'1301', 0, 0, 0, 0, 0),
     (N'1301-B-002', N'Room 102', N'1301-B', N'1301', 0, 0, 0, 0, 0),
-    (N'1121-2-001', N'Sundry Creditor', N'1121-2', N'1121', 0, 0, 0, 0, 0),
-    (N'2001-1-001', N'General Donations', N'2001-1', N'2001', 0, 0, 0, 0, 1),
-    (N'2002-1-001', N'Staff Salary', N'2002-1', N'2002', 0, 0, 0, 0, 1),
+    (N'1121-2-01-001', N'Sundry Creditor', N'1121-2-01', N'1121', 0, 0, 0, 0, 0),
+    (N'2001-1-01-001', N'General Donations', N'2001-1-01', N'2001', 0, 0, 0, 0, 1),
+    (N'2002-1-01-001', N'Staff Salary', N'2002-1-01', N'2002', 0, 0, 0, 0, 1),
     (N'1132-2-2', N'Federal Bank', N'1132-2', N'1132', 0, 0, 0, 0, 0),
     (N'1132-2-3', N'ICICI Bank', N'1132-2', N'1132', 0, 0, 0, 0, 0);
 
