@@ -132,7 +132,7 @@ namespace BILLING.API.Tests
             var idA = (int)pdfs.Single(p => (string)p["EQFormNum"] == "T26-A")["Id"];
 
             // documentDownloadPath is empty in the tests' config, so files land in the working folder
-            var files = new[] { "T26-A.jpg", "T26-C.jpg", "T26-D.jpg" };
+            var files = new[] { "T26-A.jpg", "T26-C.jpg", "T26-D.jpg", "T26-E.jpg" };
             try
             {
                 Assert.Equal("T26-A", (string)Get("api/EnquiryForms/GetpdfEnquiryForm/" + idA)["EQFormNum"]);
@@ -141,6 +141,9 @@ namespace BILLING.API.Tests
                 Assert.Equal(photo, File.ReadAllBytes("T26-C.jpg"));
                 Assert.Equal("T26-D", (string)Post("api/EnquiryForms/DownloadandViewDocument", new { EQFormNum = "T26-D", EFPdf = Convert.ToBase64String(pdfB) }));
                 Assert.Equal(pdfB, File.ReadAllBytes("T26-D.jpg"));
+                // a number with folders in it still names a file in the documents folder
+                Assert.Equal("2026/T26-E", (string)Post("api/EnquiryForms/DownloadandViewDocument", new { EQFormNum = "2026/T26-E", EFPdf = Convert.ToBase64String(pdfA) }));
+                Assert.Equal(pdfA, File.ReadAllBytes("T26-E.jpg"));
             }
             finally
             {
@@ -228,6 +231,49 @@ namespace BILLING.API.Tests
         }
 
         [Fact]
+        public void TheFirstPunchOfADayStartsTheDaysRows()
+        {
+            // enrolled today, the first punch carries today's date
+            Post("api/Biometrics/PostBiometricsAuthentication", new { ID = 0, UserID = "T29-E3", UserName = "Geetha", Shift = "First Shift" });
+            Post("api/Biometrics/PostPunchData", new { UserID = "T29-E3", VerificationDate = DateTime.Today, Shift = "First Shift" });
+            var firstIn = Db.Query(Constr, "SELECT FirstIn FROM AttendanceMst WHERE EmpId = @p0", "T29-E3").Single()[0];
+            Assert.Equal(firstIn, Db.Query(Constr, "SELECT InOne FROM InOutData WHERE EmpId = @p0", "T29-E3").Single()[0]);
+
+            // yesterday's punches left without an out punch stay as they were
+            Post("api/Biometrics/PostBiometricsAuthentication", new { ID = 0, UserID = "T29-E4", UserName = "Hari", Shift = "Second Shift" });
+            Db.Query(Constr, "INSERT INTO InOutData (EmpId, InOne, LastUpdate) VALUES (@p0, @p1, @p2)", "T29-E4", "11:05", DateTime.Today.AddDays(-1).AddHours(11));
+            Post("api/Biometrics/PostPunchData", new { UserID = "T29-E4", VerificationDate = DateTime.Today.AddDays(-1), Shift = "Second Shift" });
+            var rows = Db.Query(Constr, "SELECT InOne, OutOne FROM InOutData WHERE EmpId = @p0 ORDER BY Id", "T29-E4");
+            Assert.Equal(new object[] { "11:05", DBNull.Value }, rows[0]);
+            Assert.Equal(new[] { Db.Query(Constr, "SELECT FirstIn FROM AttendanceMst WHERE EmpId = @p0", "T29-E4").Single()[0], DBNull.Value }, rows[1]);
+        }
+
+        [Fact]
+        public void BiometricTimesCountFromTheShiftStartAndTheBreakAllowance()
+        {
+            foreach (var (user, shift, start) in new[] { ("T29-E5", "First Shift", "09:45"), ("T29-E6", "Second Shift", "11:00") })
+            {
+                Post("api/Biometrics/PostBiometricsAuthentication", new { ID = 0, UserID = user, UserName = user, Shift = shift });
+                Post("api/Biometrics/PostPunchData", new { UserID = user, VerificationDate = DateTime.Today.AddDays(-1), Shift = shift });
+                var day = Db.Query(Constr, "SELECT FirstIn, EarlyIn, LateIn FROM AttendanceMst WHERE EmpId = @p0", user).Single();
+                Assert.Equal(new object[] { Span((string)day[0], start), Span(start, (string)day[0]) }, new[] { day[1], day[2] });
+            }
+
+            // a break of 70 minutes is 25 over the 45 allowed
+            Db.Query(Constr, "UPDATE AttendanceMst SET BreakOut = @p1 WHERE EmpId = @p0", "T29-E5", DateTime.Now.AddMinutes(-70).ToString("HH:mm"));
+            Post("api/Biometrics/PostPunchData", new { UserID = "T29-E5", VerificationDate = DateTime.Today, Shift = "First Shift" });
+            var breaks = Db.Query(Constr, "SELECT TotalBreak, ExtraBreak FROM AttendanceMst WHERE EmpId = @p0", "T29-E5").Single();
+            var extra = (int)TimeSpan.Parse((string)breaks[0]).TotalMinutes - 45;
+            Assert.Equal(extra > 0 ? extra / 60 + ":" + extra % 60 : "00:00", breaks[1]);
+        }
+
+        static string Span(string from, string to)
+        {
+            var span = TimeSpan.Parse(to) - TimeSpan.Parse(from);
+            return span > TimeSpan.Zero ? span.ToString(@"hh\:mm") : "00:00";
+        }
+
+        [Fact]
         public void BiometricsRejectAMalformedEnrolmentAndIgnorePunchesOfStrangers()
         {
             Assert.Equal(HttpStatusCode.BadRequest, Raw(HttpMethod.Post, "api/Biometrics/PostBiometricsAuthentication", new { ID = "first", UserID = "T29-X" }).StatusCode);
@@ -289,6 +335,7 @@ namespace BILLING.API.Tests
                 (HttpMethod.Put, "api/EnquiryForms/PutEnquiryForm", new { EFId = 990026, SLNum = "EF9999" }),
                 (HttpMethod.Delete, "api/EnquiryForms/DeleteEnquiryForm/990026", null),
                 (HttpMethod.Get, "api/EnquiryForms/GetpdfEnquiryForm/990026", null),
+                (HttpMethod.Get, "api/ProgressReport/GetStudentResult/June,T27-S9", null),
                 (HttpMethod.Post, "api/Custom/DeleteImage/990031", null),
                 (HttpMethod.Get, "api/FeeMasters/DeleteGallary/990031", null) };
             foreach (var (method, url, body) in calls)

@@ -117,7 +117,7 @@ namespace Application.Api.Controllers
             string SLPrefix;
             string InvoicenoWithoutDigits;
 
-            var EnquiryNo = db.EnquiryForms.Max(c => c.SLNum);
+            var EnquiryNo = db.EnquiryForms.OrderByDescending(c => c.SLNum.Length).ThenByDescending(c => c.SLNum).Select(c => c.SLNum).FirstOrDefault();
 
             if (EnquiryNo == null)
             {
@@ -218,7 +218,7 @@ namespace Application.Api.Controllers
 
             string EFormNum = doc.EQFormNum;
 
-            fileBase64String = downloadpath + doc.EQFormNum+ ".jpg";
+            fileBase64String = downloadpath + Path.GetFileName(doc.EQFormNum) + ".jpg";
 
             File.WriteAllBytes(fileBase64String, doc.EFPdf);
 
@@ -264,6 +264,10 @@ namespace Application.Api.Controllers
                 }
 
 
+            }
+            else
+            {
+                throw new HttpResponseException(HttpStatusCode.BadRequest);
             }
             if (ids > 0)
             {

@@ -58,7 +58,10 @@ namespace Application.Api.Controllers
             string month = f[0];
             string sid = f[1];
             var p = db.ProgressReports.Where(c => c.SID == sid && c.Month == month).FirstOrDefault();
-
+            if (p == null)
+            {
+                return NotFound();
+            }
 
             ReportData pr = new ReportData();
 
@@ -219,6 +222,15 @@ namespace Application.Api.Controllers
             mainList.Add(subgrade7);
 
             return Ok(mainList);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

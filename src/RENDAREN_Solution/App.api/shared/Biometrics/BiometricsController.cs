@@ -49,7 +49,7 @@ namespace Application.Api.App.shared.Biometrics
             foreach (var punchdata in biometrics)
             {
                 var lastPunch = db.InOutDatas.Where(c => c.EmpId == punch.UserID).OrderByDescending(C => C.Id).FirstOrDefault();
-                if (lastPunch != null)
+                if (lastPunch != null && lastPunch.LastUpdate >= today)
                 {
                     if (lastPunch.OutOne == null)
                     {
@@ -84,7 +84,7 @@ namespace Application.Api.App.shared.Biometrics
                 }
                 if (punch.Shift == "First Shift")
                 {
-                        if (verdate != today)
+                        if (verdate != today || !db.AttendanceMsts.Any(c => c.EmpId == punch.UserID && c.PunchDate == today))
                         {
                             AttendanceMst attMst = new AttendanceMst();
                             attMst.EmpId = punchdata.UserID;
@@ -143,7 +143,7 @@ namespace Application.Api.App.shared.Biometrics
                 }
                 else if(punch.Shift=="Second Shift")
                 {
-                    if (verdate != today)
+                    if (verdate != today || !db.AttendanceMsts.Any(c => c.EmpId == punch.UserID && c.PunchDate == today))
                     {
                         AttendanceMst attMst = new AttendanceMst();
                         attMst.EmpId = punchdata.UserID;
@@ -237,7 +237,7 @@ namespace Application.Api.App.shared.Biometrics
                 int calmin = mintutes;
                 lateouttime = GetActualValue(calhr) + ":" + GetActualValue(calmin);
             }
-            else if (hours < 21 && minutes > 0)
+            else
             {
                 lateouttime = "0" + 0.ToString() + ":0" + 0.ToString();
             }
@@ -293,19 +293,19 @@ namespace Application.Api.App.shared.Biometrics
 
                 hour = hours;
                 mintutes = minutes;
-                if (mintutes < 59 && mintutes > 0)
+                if (mintutes > 0)
                 {
-                    cal = 0;
+                    cal = 20 - hour;
                 }
                 else
                 {
                     cal = 21 - hour;
                 }
-                int calmin = Gettoutmin(mintutes, 60);
+                int calmin = Gettoutmin(mintutes, 60) % 60;
                 earlyouttime = GetActualValue(cal) + ":" + GetActualValue(calmin);
 
             }
-            else if (hours <= 19 && minutes > 30)
+            else
             {
                 earlyouttime = "0" + 0.ToString() + ":0" + 0.ToString();
             }
@@ -338,7 +338,13 @@ namespace Application.Api.App.shared.Biometrics
                 earlyintime = GetActualValue(calhr) + ":" + GetActualValue(calmin);
 
             }
-            else if (hours >= 9 && minutes >= 45)
+            else if (hours < 9)
+            {
+                int calhr = 8 - hours;
+                int calmin = 60 - Gettoutmin(minutes, 45);
+                earlyintime = GetActualValue(calhr) + ":" + GetActualValue(calmin);
+            }
+            else
             {
                
                 earlyintime = "0" + 0.ToString() + ":0" + 0.ToString(); ;
@@ -369,9 +375,15 @@ namespace Application.Api.App.shared.Biometrics
 
                 int calhr = hour - 9;
                 int calmin = Gettoutmin(mintutes, 45);
-                lateintime = "0" + GetActualValue(calhr) + ":0" + GetActualValue(calmin);
+                lateintime = GetActualValue(calhr) + ":" + GetActualValue(calmin);
             }
-            else if (hours <= 9 && minutes <= 45)
+            else if (hours > 9)
+            {
+                int calhr = hours - 10;
+                int calmin = 60 - Gettoutmin(minutes, 45);
+                lateintime = GetActualValue(calhr) + ":" + GetActualValue(calmin);
+            }
+            else
             {
                 lateintime = "0" + 0.ToString() + ":0" + 0.ToString(); ;
             }
@@ -436,7 +448,7 @@ namespace Application.Api.App.shared.Biometrics
             int min = Convert.ToInt32(parts[1]);
             int second = Convert.ToInt32(parts[2]);
 
-            int mints = min;
+            int mints = hrs * 60 + min;
             if (mints <= 45)
             {
                 extratime = "0" + 0.ToString() + ":0" + 0.ToString();
@@ -444,7 +456,7 @@ namespace Application.Api.App.shared.Biometrics
             else if (mints > 45)
             {
                 int calmints = mints - 45;
-                extratime = Convert.ToString(hrs) + ":" + Convert.ToString(calmints);
+                extratime = Convert.ToString(calmints / 60) + ":" + Convert.ToString(calmints % 60);
 
 
             }
@@ -487,15 +499,15 @@ namespace Application.Api.App.shared.Biometrics
 
                 hour = hours;
                 mintutes = minutes;
-                if (mintutes < 59 && mintutes > 0)
+                if (mintutes > 0)
                 {
-                    cal = 0;
+                    cal = 10 - hour;
                 }
                 else
                 {
                     cal = 11 - hour;
                 }
-                int calmin = Gettoutmin(mintutes, 60);
+                int calmin = Gettoutmin(mintutes, 60) % 60;
                 earlyintime = GetActualValue(cal) + ":" + GetActualValue(calmin);
 
             }
@@ -515,7 +527,7 @@ namespace Application.Api.App.shared.Biometrics
                 earlyintime = GetActualValue(cal) + ":" + calmin.ToString();
 
             }
-            else if (hours >= 11 && minutes > 0)
+            else
             {
                 
                 earlyintime = "0" + 0.ToString() + ":0" + 0.ToString(); ;
@@ -535,7 +547,7 @@ namespace Application.Api.App.shared.Biometrics
 
             int hours = DateTime.Now.TimeOfDay.Hours;
             int minutes = DateTime.Now.TimeOfDay.Minutes;
-            if (hours >= 11 && minutes > 0)
+            if (hours > 11 || hours == 11 && minutes > 0)
             {
 
 
@@ -547,7 +559,7 @@ namespace Application.Api.App.shared.Biometrics
                 int calmin = mintutes;
                 lateintime = GetActualValue(calhr) + ":" + GetActualValue(calmin);
             }
-            else if (hours <= 11 && minutes > 0)
+            else
             {
                 lateintime = "0" + 0.ToString() + ":0" + 0.ToString(); ;
             }
@@ -576,7 +588,7 @@ namespace Application.Api.App.shared.Biometrics
                 earlyouttime = GetActualValue(calhr) + ":" + Convert.ToString(calmin);
 
             }
-            else if (hours <= 19 && minutes > 30)
+            else
             {
                 earlyouttime = "0" + 0.ToString() + ":0" + 0.ToString(); ;
             }
@@ -606,7 +618,7 @@ namespace Application.Api.App.shared.Biometrics
                 int calmin = Gettoutmin(mintutes,30);
                 lateouttime =  GetActualValue(calhr) + ":" + Convert.ToString(calmin);
             }
-            else if (hours >= 19 && minutes < 30)
+            else if (hours > 19 && minutes < 30)
             {
 
 
@@ -615,8 +627,8 @@ namespace Application.Api.App.shared.Biometrics
 
 
 
-                int calhr = hour - 19;
-                int calmin = Gettoutmin(mintutes, 30);
+                int calhr = hour - 20;
+                int calmin = 60 - Gettoutmin(mintutes, 30);
                 lateouttime = Convert.ToString(calhr) + ":" + Convert.ToString(calmin);
             }
             else
@@ -630,6 +642,15 @@ namespace Application.Api.App.shared.Biometrics
 
       
     
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
 
         public class PunchDetails
         {
