@@ -60,9 +60,9 @@ namespace BILLING.API.Tests
             return JToken.Parse(text);
         }
 
-        JToken TrialBalanceReports(string financialYear, string financialYear1)
+        JToken TrialBalanceReports(string financialYear, string financialYear1, object body = null)
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, "Report/TrialBalanceReports") { Content = new StringContent("{}", Encoding.UTF8, "application/json") };
+            var request = new HttpRequestMessage(HttpMethod.Post, "Report/TrialBalanceReports") { Content = new StringContent(JToken.FromObject(body ?? new { }).ToString(), Encoding.UTF8, "application/json") };
             request.Headers.Add("financialYear", financialYear);
             request.Headers.Add("financialYear1", financialYear1);
             var response = Client.SendAsync(request).Result;
@@ -222,6 +222,7 @@ namespace BILLING.API.Tests
             Contra(71731, new DateTime(2020, 8, 1), "3", "4", 120);
             Contra(71732, new DateTime(2020, 8, 20), "3", "4", 80);
             Contra(71733, new DateTime(2020, 9, 1), "1", "2", 70);
+            Receipt(71703, "10-06-2022", "5", "1", 90);
             var after = reports();
             Func<int, string, string, string, decimal> delta = (i, rows, code, field) => Amount(after[i], rows, code, field) - Amount(before[i], rows, code, field);
             const string subheads = "$..SubHeadList[*]";
@@ -243,6 +244,11 @@ namespace BILLING.API.Tests
             Assert.DoesNotContain(after[1].SelectTokens(subheads), s => (string)s["SubHeadCode"] == "2002-1-01-001");
             Assert.Equal(350m, delta(2, subheads, "1301-B-001", "PayTotal"));
 
+            // minor-head totals take the year's vouchers of the minor head's own sub-heads
+            Func<int, string, string, decimal> minor = (i, code, field) => (decimal)Minor(after[i], code)[field] - (decimal)Minor(before[i], code)[field];
+            Assert.Equal(new[] { 1850m, 1850m, 1850m }, new[] { 0, 1, 3 }.Select(i => minor(i, "1001-A", "recMinorTotal")));
+            Assert.Equal(350m, minor(2, "1301-B", "payMinorTotal"));
+
             // contras of every day from fromdate to todate count
             Assert.Equal(200m, delta(3, subheads, "1001-A-003", "PayTotal"));
             Assert.Equal(200m, delta(3, subheads, "1001-A-004", "RecTotal"));
@@ -255,7 +261,7 @@ namespace BILLING.API.Tests
 
             Assert.Equal(1850m, delta(5, "$..Subhead[*]", "1001-A-001", "closingCredit"));
             Assert.Equal(600m, delta(5, "$..Subhead[*]", "1001-A-002", "closingDebit"));
-            Assert.Equal(200m, delta(5, "$..Subhead[*]", "1001-A-004", "openingCredit"));
+            Assert.Equal(200m, delta(5, "$..Subhead[*]", "1001-A-004", "closingCredit"));
         }
 
         [Fact]
@@ -264,7 +270,7 @@ namespace BILLING.API.Tests
             var before = Post("api/Report/GetTrialBalance", new { financialyr = 1 });
             Payment(71751, "31-03-2020", "9", "7", 300);
             Payment(71752, "01-04-2020", "9", "7", 50);
-            Receipt(71753, "15-03-2021", "8", "4", 400);
+            Receipt(71753, "15-03-2021", "5", "4", 400);
 
             var year = Post("api/Report/GetTrialBalance", new { financialyr = 1 });
             const string subheads = "$..SubHeadList[*]";
@@ -273,9 +279,27 @@ namespace BILLING.API.Tests
             Assert.Equal(300m, Amount(year, subheads, "2002-1-01-001", "DrOpeningBalance"));
             Assert.Equal(50m, Amount(year, subheads, "1121-2-01-001", "PayTotal") - Amount(before, subheads, "1121-2-01-001", "PayTotal"));
 
-            // the balance sheet keeps only sub-heads that open the year at zero
+            // every sub-head is listed with its opening balance, on the balance sheets too
             Assert.True(Amount(Post("api/Report/GetTrialBalance", new { financialyr = 2 }), subheads, "1001-A-004", "DrOpeningBalance") > 0);
-            Assert.DoesNotContain(Post("api/Report/Getbs", new { financialyr = 2 }).SelectTokens(subheads), s => (string)s["SubHeadCode"] == "1001-A-004");
+            Assert.True(Amount(Post("api/Report/Getbs", new { financialyr = 2 }), subheads, "1001-A-004", "DrOpeningBalance") > 0);
+            var data = GetWithBody("api/Report/getTrialBalanceData", new { fromdate = "2021-04-01", todate = "2022-03-31", financialyrstring = "2021-2022", branchId = 1 });
+            Assert.True(Amount(data, subheads, "1001-A-004", "DrOpeningBalance") > 0);
+            Assert.True(Amount(Post("api/Report/GetAssetAndDep", new { financialyr = 2 }), subheads, "1301-B-001", "CrOpeningBalance") > 0);
+        }
+
+        [Fact]
+        public void TrialBalanceReportsBookThePeriodsVouchersToTheClosingColumns()
+        {
+            // 2025-2026: a year no other test books vouchers in
+            Receipt(71761, "10-06-2025", "3", "9", 45);
+            Payment(71762, "11-06-2025", "3", "7", 30);
+            var year = TrialBalanceReports("2025", "2026-03-31");
+            Assert.Equal(new[] { 45m, 30m, 0m, 0m }, new[] { "closingDebit", "closingCredit", "openingDebit", "openingCredit" }.Select(f => Amount(year, "$..Subhead[*]", "1001-A-003", f)));
+            var cashAndBank = year.Single(m => (int)m["majorheadid"] == 1);
+            Assert.Equal(15m, (decimal)cashAndBank["totalminorheadclosingDebit"]);
+            Assert.Equal(JTokenType.Null, cashAndBank["totalminorheadclosingCredit"].Type);
+            // a to-date posted in the body ends the period
+            Assert.Equal(0m, Amount(TrialBalanceReports("2025", "2026-03-31", new { todate = "2025-06-10" }), "$..Subhead[*]", "1001-A-003", "closingCredit"));
         }
 
         [Fact]

@@ -212,8 +212,12 @@ namespace BILLING.API.Tests
             // 1000 + 800 + 100 - 300; the online receipt counts once: booked again by sub-head id, its 10 would land on Federal Bank (1132-2-2)
             Assert.Equal(new[] { 1600m, 0m, 1800m }, new[] { Balance("GetClosingBalance", "01-04-2021", "05-04-2021"),
                 Balance("GetClosingBalance", "01-04-2021", "05-04-2021", "1132-2-2"), Balance("GetClosingBalance", "01-04-2021", "02-04-2021") });
-            // the same vouchers before the period, and the contra of 15-03-2021 (its sign is not asserted)
-            Assert.Equal(new[] { 200m, 200m }, new[] { Balance("GetOpeningBalance", "06-04-2021", "30-04-2021") - 1600m, Balance("GetOpeningBalance", "03-04-2021", "30-04-2021") - 1800m }.Select(Math.Abs));
+            // the same vouchers before the period, less the contra of 15-03-2021 out of ICICI Bank
+            Assert.Equal(new[] { 1400m, 1600m }, new[] { Balance("GetOpeningBalance", "06-04-2021", "30-04-2021"), Balance("GetOpeningBalance", "03-04-2021", "30-04-2021") });
+            Post("api/Payment/PostPaymentData", Payment(Next("Payment"), "06-04-2021", new[] { ("11", 1000m) }, new[] { ("9", 1000m) }));
+            Assert.Equal(400m, Balance("GetOpeningBalance", "07-04-2021", "30-04-2021"));
+            // only the accounts of the year asked for
+            Assert.All(new[] { "GetOpeningBalance", "GetClosingBalance" }, r => Assert.Empty(Post("api/Report/" + r, new { financialyr = 3, fromdate = "01-04-2022", todate = "05-04-2022" })));
             Post("api/Receipt/updateob", new { Id = (int)icici["Id"], AccountID = "1132-2-3", OpeningBalance = (decimal)icici["OpeningBalance"] });
         }
 

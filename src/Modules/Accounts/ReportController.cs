@@ -88,7 +88,7 @@ namespace BILLING.API.Modules.Accounts
         public async Task<IHttpActionResult> GetLedgersfromMinorgroups()
         {
             var minorgroupsforledgers = await Task.Run(() => (from c in db.MinorGroupMasters
-                                                              where c.MinorGroupCode.Length >= 6 || c.MinorGroupCode.Length > 7
+                                                              where c.MinorGroupCode.Length > 7
                                                               select c).ToList());
             return Ok(minorgroupsforledgers);
         }

@@ -71,13 +71,14 @@ namespace
                         var minorid = minorgroupdata[minorHeadIndex].MinorGroupCode;
                         var major = minorgroupdata[minorHeadIndex].ParentId;
                         var subgroupdata = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid && c.MajorHeadCode == major).ToList();
+                        List<string> subheadcodes = subgroupdata.Select(c => c.SubHeadCode).ToList();
 
                         var CrminorheadTotal = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid).Sum(c => c.CrOpeningBalance);
                         var DrminorheadTotal = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid).Sum(c => c.DrOpeningBalance);
-                        var recCrTotal = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId.Contains(minorid)).Sum(c => c.CreditAmount);
-                        var recDrTotal = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId.Contains(minorid)).Sum(c => c.DebitAmount);
-                        var payCrTotal = db.PaymentCreditDetails.Where(c => c.CreditToAccountId.Contains(minorid)).Sum(c => c.CreditAmount);
-                        var payDrTotal = db.PaymentDebitDetails.Where(c => c.DebitByAccountId.Contains(minorid)).Sum(c => c.DebitAmount);
+                        var recCrTotal = db.ReceiptCreditDetails.Where(c => subheadcodes.Contains(c.CreditToAccountId) && c.Fy == finyr).Sum(c => c.CreditAmount);
+                        var recDrTotal = db.ReceiptDebitDetails.Where(c => subheadcodes.Contains(c.DebitByAccountId) && c.Fy == finyr).Sum(c => c.DebitAmount);
+                        var payCrTotal = db.PaymentCreditDetails.Where(c => subheadcodes.Contains(c.CreditToAccountId) && c.Fy == finyr).Sum(c => c.CreditAmount);
+                        var payDrTotal = db.PaymentDebitDetails.Where(c => subheadcodes.Contains(c.DebitByAccountId) && c.Fy == finyr).Sum(c => c.DebitAmount);
                         if (recCrTotal == null)
                         {
                             recCrTotal = 0;

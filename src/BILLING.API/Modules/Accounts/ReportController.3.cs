@@ -117,7 +117,7 @@ namespace BILLING.API.Modules.Accounts
             DateTime ttdate = fdate.AddDays(-1);
             DateTime tttdate = tdate.AddDays(-1);
 
-            List<tbl_OBCB> ob = db.tbl_OBCB.Where(c => c.Status == true).ToList();
+            List<tbl_OBCB> ob = db.tbl_OBCB.Where(c => c.Status == true && c.FinancialYear == f).ToList();
 
 
             foreach (var item in ob)
@@ -135,18 +135,11 @@ namespace BILLING.API.Modules.Accounts
                 decimal? pd = 0;
                 decimal? sd = 0;
 
-                if (drd >= crd)
-                {
-                    pd = drd - crd;
-                }
-                else
-                {
-                    pd = crd - drd;
-                }
+                pd = crd - drd;
 
                 if (dr != null && cr != null)
                 {
-                    sd = cr - dr;
+                    sd = dr - cr;
                 }
 
                 if (pd != null)
@@ -157,7 +150,7 @@ namespace BILLING.API.Modules.Accounts
                         {
                             AccountID = item.AccountID,
                             AccountName = item.AccountName,
-                            OpeningBalance = item.OpeningBalance + pd + cr,
+                            OpeningBalance = item.OpeningBalance + pd - cr,
                             Id = item.Id
                         };
 
@@ -169,7 +162,7 @@ namespace BILLING.API.Modules.Accounts
                         {
                             AccountID = item.AccountID,
                             AccountName = item.AccountName,
-                            OpeningBalance = item.OpeningBalance + pd - dr,
+                            OpeningBalance = item.OpeningBalance + pd + dr,
                             Id = item.Id
                         };
 

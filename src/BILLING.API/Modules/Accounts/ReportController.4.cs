@@ -20,7 +20,7 @@ namespace BILLING.API.Modules.Accounts
             DateTime tdate = DateTime.Parse(bs.todate, CultureInfo.CreateSpecificCulture("en-IN"));
             DateTime dayBeforeFrom = fdate.AddDays(-1);
             DateTime dayBeforeTo = tdate.AddDays(-1);
-            List<tbl_OBCB> gt = db.tbl_OBCB.Where(c => c.Status == true).ToList();
+            List<tbl_OBCB> gt = db.tbl_OBCB.Where(c => c.Status == true && c.FinancialYear == finyr).ToList();
             tbl_OBCB rtbl;
             tbl_OBCB rtb2;
             tbl_OBCB rtb3;
@@ -243,7 +243,7 @@ namespace BILLING.API.Modules.Accounts
             {
                 Models.CashbookReceipt model = new Models.CashbookReceipt();
                 DateTime Receiptdate = DateTime.Parse(result.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                total = db.ReceiptDebitDetails.Where(c => Receiptdate < fdate && c.DebitByAccountId == "1032-2").Sum(c => c.DebitAmount);
+                if (Receiptdate < fdate && result.DebitByAccountId == "1032-2") total += result.DebitAmount;
                 
             }
             return total;

@@ -54,12 +54,13 @@ namespace BILLING.API.Modules.Accounts
                         string minorid = minorgroupdata[minorHeadIndex].MinorGroupCode;
                         string major = minorgroupdata[minorHeadIndex].ParentId;
                         var subgroupdata = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid && c.MajorHeadCode == major).ToList();
+                        List<string> subheadcodes = subgroupdata.Select(c => c.SubHeadCode).ToList();
                         decimal? CrminorheadTotal = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid).Sum(c => c.CrOpeningBalance);
                         decimal? DrminorheadTotal = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid).Sum(c => c.DrOpeningBalance);
-                        decimal? recCrTotal = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId.Contains(minorid)).Sum(a => a.CreditAmount);
-                        decimal? recDrTotal = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId.Contains(minorid)).Sum(a => a.DebitAmount);
-                        decimal? payCrTotal = db.PaymentCreditDetails.Where(c => c.CreditToAccountId.Contains(minorid)).Sum(a => a.CreditAmount);
-                        decimal? payDrTotal = db.PaymentDebitDetails.Where(c => c.DebitByAccountId.Contains(minorid)).Sum(a => a.DebitAmount);
+                        decimal? recCrTotal = db.ReceiptCreditDetails.Where(c => subheadcodes.Contains(c.CreditToAccountId) && c.Fy == finyr).Sum(a => a.CreditAmount);
+                        decimal? recDrTotal = db.ReceiptDebitDetails.Where(c => subheadcodes.Contains(c.DebitByAccountId) && c.Fy == finyr).Sum(a => a.DebitAmount);
+                        decimal? payCrTotal = db.PaymentCreditDetails.Where(c => subheadcodes.Contains(c.CreditToAccountId) && c.Fy == finyr).Sum(a => a.CreditAmount);
+                        decimal? payDrTotal = db.PaymentDebitDetails.Where(c => subheadcodes.Contains(c.DebitByAccountId) && c.Fy == finyr).Sum(a => a.DebitAmount);
 
 
                         if (recCrTotal == null)
@@ -276,23 +277,20 @@ namespace BILLING.API.Modules.Accounts
                                 dr = 0;
                                 cr = 0;
                             }
-                            if (cr == 0 && dr == 0)
+                            SubheadListDataTB svb = new SubheadListDataTB()
                             {
-                                SubheadListDataTB svb = new SubheadListDataTB()
-                                {
-                                    SubHead = subgroupdata[subheadIndex].SubHead,
-                                    SubHeadCode = subgroupdata[subheadIndex].SubHeadCode,
-                                    CreditBalance = subgroupdata[subheadIndex].CreditBalance,
-                                    DebitBalance = subgroupdata[subheadIndex].DebitBalance,
-                                    CrOpeningBalance = cr,
-                                    DrOpeningBalance = dr,
-                                    PayTotal = PayTotalnew,
-                                    RecTotal = RecTotalnew,
-                                    cashContraTotal = PayTotalcashcrcon
-                                };
+                                SubHead = subgroupdata[subheadIndex].SubHead,
+                                SubHeadCode = subgroupdata[subheadIndex].SubHeadCode,
+                                CreditBalance = subgroupdata[subheadIndex].CreditBalance,
+                                DebitBalance = subgroupdata[subheadIndex].DebitBalance,
+                                CrOpeningBalance = cr,
+                                DrOpeningBalance = dr,
+                                PayTotal = PayTotalnew,
+                                RecTotal = RecTotalnew,
+                                cashContraTotal = PayTotalcashcrcon
+                            };
 
-                                ml.SubHeadList.Add(svb);
-                            }
+                            ml.SubHeadList.Add(svb);
                         }//subhead
                         bd.MinorHeadList.Add(ml);
                     }//minorhead

@@ -82,6 +82,7 @@ namespace BILLING.API.Modules.Accounts
                         string minorid = minorgroupdata[minorHeadIndex].MinorGroupCode;
                         string major = minorgroupdata[minorHeadIndex].ParentId;
                         var subgroupdata = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid && c.MajorHeadCode == major).ToList();
+                        List<string> subheadcodes = subgroupdata.Select(c => c.SubHeadCode).ToList();
 
 
                         decimal? CrminorheadTotal = db.SubHeadMasters
@@ -94,19 +95,19 @@ namespace BILLING.API.Modules.Accounts
 
 
                         var recCrTotal = db.ReceiptCreditDetails
-                                          .Where(c => c.CreditToAccountId.Contains(minorid))
+                                          .Where(c => subheadcodes.Contains(c.CreditToAccountId) && c.Fy == finyr)
                                           .Sum(c => (decimal?)c.CreditAmount);
 
                         var recDrTotal = db.ReceiptDebitDetails
-                            .Where(c => c.DebitByAccountId.Contains(minorid))
+                            .Where(c => subheadcodes.Contains(c.DebitByAccountId) && c.Fy == finyr)
                             .Sum(c => (decimal?)c.DebitAmount);
 
                         var payCrTotal = db.PaymentCreditDetails
-                                          .Where(c => c.CreditToAccountId.Contains(minorid))
+                                          .Where(c => subheadcodes.Contains(c.CreditToAccountId) && c.Fy == finyr)
                                           .Sum(c => (decimal?)c.CreditAmount);
 
                         var payDrTotal = db.PaymentDebitDetails
-                            .Where(c => c.DebitByAccountId.Contains(minorid))
+                            .Where(c => subheadcodes.Contains(c.DebitByAccountId) && c.Fy == finyr)
                             .Sum(c => (decimal?)c.DebitAmount);
 
                         if (recCrTotal == null) { recCrTotal = 0; }
@@ -372,25 +373,22 @@ namespace BILLING.API.Modules.Accounts
 
                             }
 
-                            if (cr == 0 && dr == 0)
+
+
+                            ml.SubHeadList.Add(new SubheadListDataTB()
                             {
 
+                                SubHead = subgroupdata[subheadIndex].SubHead,
+                                SubHeadCode = subgroupdata[subheadIndex].SubHeadCode,
+                                CreditBalance = subgroupdata[subheadIndex].CreditBalance,
+                                DebitBalance = subgroupdata[subheadIndex].DebitBalance,
+                                CrOpeningBalance = cr,
+                                DrOpeningBalance = dr,
+                                PayTotal = PayTotalnew,
+                                RecTotal = RecTotalnew,
+                                cashContraTotal = PayTotalcashcrcon
 
-                                ml.SubHeadList.Add(new SubheadListDataTB()
-                                {
-
-                                    SubHead = subgroupdata[subheadIndex].SubHead,
-                                    SubHeadCode = subgroupdata[subheadIndex].SubHeadCode,
-                                    CreditBalance = subgroupdata[subheadIndex].CreditBalance,
-                                    DebitBalance = subgroupdata[subheadIndex].DebitBalance,
-                                    CrOpeningBalance = cr,
-                                    DrOpeningBalance = dr,
-                                    PayTotal = PayTotalnew,
-                                    RecTotal = RecTotalnew,
-                                    cashContraTotal = PayTotalcashcrcon
-
-                                });
-                            }
+                            });
 
 
 

@@ -44,12 +44,13 @@ namespace BILLING.API.Modules.Accounts
                     {
                         string minorid = mnrdat[n].MinorGroupCode, major = mnrdat[n].ParentId;
                         var sbhddat = db.SubHeadMasters.Where(c => ((c.MinorHeadCode == minorid) && (c.MajorHeadCode == major))).ToList();
+                        List<string> subheadcodes = sbhddat.Select(c => c.SubHeadCode).ToList();
                         decimal? CrMnrTot = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid).Sum(c => c.CrOpeningBalance);
                         decimal? DrMnrTot = db.SubHeadMasters.Where(c => c.MinorHeadCode == minorid).Sum(c => c.DrOpeningBalance);
-                        decimal? MnrCrBals = db.ReceiptCreditDetails.Where(c => (c.CreditToAccountId.Contains(minorid))).Sum(c => c.CreditAmount) ?? 0;
-                        decimal? MnrDbBals = db.ReceiptDebitDetails.Where(c => (c.DebitByAccountId.Contains(minorid))).Sum(c => c.DebitAmount) ?? 0;
-                        decimal? cMnrCrBals = db.PaymentCreditDetails.Where(c => (c.CreditToAccountId.Contains(minorid))).Sum(c => c.CreditAmount) ?? 0;
-                        decimal? cMnrDbBals = db.PaymentDebitDetails.Where(c => (c.DebitByAccountId.Contains(minorid))).Sum(c => c.DebitAmount) ?? 0;
+                        decimal? MnrCrBals = db.ReceiptCreditDetails.Where(c => (subheadcodes.Contains(c.CreditToAccountId) && c.Fy == ffy)).Sum(c => c.CreditAmount) ?? 0;
+                        decimal? MnrDbBals = db.ReceiptDebitDetails.Where(c => (subheadcodes.Contains(c.DebitByAccountId) && c.Fy == ffy)).Sum(c => c.DebitAmount) ?? 0;
+                        decimal? cMnrCrBals = db.PaymentCreditDetails.Where(c => (subheadcodes.Contains(c.CreditToAccountId) && c.Fy == ffy)).Sum(c => c.CreditAmount) ?? 0;
+                        decimal? cMnrDbBals = db.PaymentDebitDetails.Where(c => (subheadcodes.Contains(c.DebitByAccountId) && c.Fy == ffy)).Sum(c => c.DebitAmount) ?? 0;
                         if (!MnrCrBals.HasValue) MnrCrBals = 0;
                         if (!MnrDbBals.HasValue) MnrDbBals = 0;
                         if (!cMnrCrBals.HasValue) cMnrCrBals = 0;
@@ -187,22 +188,19 @@ namespace BILLING.API.Modules.Accounts
                                 DrfinBal = 0;
                                 CrfinBal = 0;
                             }
-                            if ((CrfinBal == 0 && DrfinBal == 0))
+                            mnrhdlst.SubHeadList.Add(new SubheadListDataTB
                             {
-                                mnrhdlst.SubHeadList.Add(new SubheadListDataTB
-                                {
-                                    SubHead = sbhddat[bo].SubHead,
-                                    SubHeadCode = sbhddat[bo].SubHeadCode,
-                                    CreditBalance = sbhddat[bo].CreditBalance,
-                                    DebitBalance = sbhddat[bo].DebitBalance,
-                                    CrOpeningBalance = CrfinBal,
-                                    DrOpeningBalance = DrfinBal,
-                                    PayTotal = sbtotaldrb,
-                                    RecTotal = sbtotalcrb,
-                                    cashContraTotal = cashTotalCr
+                                SubHead = sbhddat[bo].SubHead,
+                                SubHeadCode = sbhddat[bo].SubHeadCode,
+                                CreditBalance = sbhddat[bo].CreditBalance,
+                                DebitBalance = sbhddat[bo].DebitBalance,
+                                CrOpeningBalance = CrfinBal,
+                                DrOpeningBalance = DrfinBal,
+                                PayTotal = sbtotaldrb,
+                                RecTotal = sbtotalcrb,
+                                cashContraTotal = cashTotalCr
 
-                                });
-                            }
+                            });
                         }
                         mhtitm.MinorHeadList.Add(mnrhdlst);
                     }

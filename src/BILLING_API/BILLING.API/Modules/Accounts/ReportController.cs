@@ -79,7 +79,7 @@ namespace BILLING.API.Modules.Accounts
                     DateTime? fdate, tdate;
                     DateTime? endDate, startDate;
                     fdate = NonFormatDate(Request.Headers.GetValues("financialYear").First());
-                    tdate = NonFormatDate(Request.Headers.GetValues("financialYear1").First());
+                    tdate = tb?.todate ?? NonFormatDate(Request.Headers.GetValues("financialYear1").First());
                     fdate = Convert.ToDateTime(fdate).Date;
                     tdate = Convert.ToDateTime(tdate).Date;
                     endDate = Convert.ToDateTime(tdate);
@@ -178,7 +178,7 @@ namespace BILLING.API.Modules.Accounts
                             cashbook.ReceiptNumber = receiptdatadebit.ReceiptNumber;
                             cashbook.ReceiptDate = receiptdatadebit.ReceiptDate;
 
-                            DateTime dt = Convert.ToDateTime(receiptdatadebit.ReceiptDate);
+                            DateTime dt = DateTime.ParseExact(receiptdatadebit.ReceiptDate, "dd-MM-yyyy", CultureInfo.InvariantCulture);
                             cashbook.changedate = dt;
                             cashbook.CreditAmount = totalgrid;
                             cashbook.CreditHead = "NA";
@@ -201,7 +201,7 @@ namespace BILLING.API.Modules.Accounts
                             cashbook2.CreditHead = subheaddetails.SubHeadName;
                             cashbook2.PaymentNumber = paymentcreditdata.PaymentNumber;
                             cashbook2.PaymentDate = paymentcreditdata.PaymentDate;
-                            DateTime dt2 = Convert.ToDateTime(paymentcreditdata.PaymentDate);
+                            DateTime dt2 = DateTime.ParseExact(paymentcreditdata.PaymentDate, "dd-MM-yyyy", CultureInfo.InvariantCulture);
                             cashbook2.changedate = dt2;
                             cashbook2.DebitAmount = totalgrid2;
                             cashbook2.DebitHead = "NA";
@@ -227,7 +227,7 @@ namespace BILLING.API.Modules.Accounts
                             cashbook3.ReceiptNumber = receiptdata.ReceiptNumber;
                             cashbook3.ReceiptDate = receiptdata.ReceiptDate;
 
-                            DateTime dt = Convert.ToDateTime(receiptdata.ReceiptDate);
+                            DateTime dt = DateTime.ParseExact(receiptdata.ReceiptDate, "dd-MM-yyyy", CultureInfo.InvariantCulture);
                             cashbook3.changedate = dt;
                             cashbook3.CreditAmount = 0;
                             cashbook3.CreditHead = subheaddetails.SubHeadName;
@@ -235,11 +235,11 @@ namespace BILLING.API.Modules.Accounts
 
                             if (dt >= startDate && dt <= endDate)
                             {
-                                subheadcodeopeningDebitAmount = subheadcodeopeningDebitAmount + receiptdata.CreditAmount;
+                                subheadcodeclosingDebitAmount = subheadcodeclosingDebitAmount + receiptdata.CreditAmount;
                             }
                             else
                             {
-                                subheadcodeclosingDebitAmount = subheadcodeclosingDebitAmount + receiptdata.CreditAmount;
+                                subheadcodeopeningDebitAmount = subheadcodeopeningDebitAmount + receiptdata.CreditAmount;
                             }
 
                         }
@@ -254,18 +254,18 @@ namespace BILLING.API.Modules.Accounts
                             cashbook4.CreditHead = "NA";
                             cashbook4.PaymentNumber = paymentdata.PaymentNumber;
                             cashbook4.PaymentDate = paymentdata.PaymentDate;
-                            DateTime dt = Convert.ToDateTime(paymentdata.PaymentDate);
+                            DateTime dt = DateTime.ParseExact(paymentdata.PaymentDate, "dd-MM-yyyy", CultureInfo.InvariantCulture);
                             cashbook4.changedate = dt;
                             cashbook4.DebitAmount = 0;
                             cashbook4.CreditAmount = totalgrid4;
                             cashbook4.DebitHead = subheaddetails.SubHeadName;
                             if (dt >= startDate && dt <= endDate)
                             {
-                                subheadcodeopeningCreditAmount = subheadcodeopeningCreditAmount + paymentdata.DebitAmount;
+                                subheadcodeclosingCreditAmount = subheadcodeclosingCreditAmount + paymentdata.DebitAmount;
                             }
                             else
                             {
-                                subheadcodeclosingCreditAmount = subheadcodeclosingCreditAmount + paymentdata.DebitAmount;
+                                subheadcodeopeningCreditAmount = subheadcodeopeningCreditAmount + paymentdata.DebitAmount;
                             }
                         }
 
@@ -315,11 +315,11 @@ namespace BILLING.API.Modules.Accounts
                             cashbook6.DebitAmount = totalgrid6;
                             if (dt >= startDate && dt <= endDate)
                             {
-                                subheadcodeopeningCreditAmount = subheadcodeopeningCreditAmount + contraentrydebitdata.DebitAmount;
+                                subheadcodeclosingCreditAmount = subheadcodeclosingCreditAmount + contraentrydebitdata.DebitAmount;
                             }
                             else
                             {
-                                subheadcodeclosingCreditAmount = subheadcodeclosingCreditAmount + contraentrydebitdata.DebitAmount;
+                                subheadcodeopeningCreditAmount = subheadcodeopeningCreditAmount + contraentrydebitdata.DebitAmount;
                             }
                         }
                         remainingcontra(cashbook6);
@@ -368,11 +368,11 @@ namespace BILLING.API.Modules.Accounts
 
                             if (dt >= startDate && dt <= endDate)
                             {
-                                subheadcodeopeningCreditAmount = subheadcodeopeningCreditAmount + journalentrydebitdata.DebitAmount;
+                                subheadcodeclosingCreditAmount = subheadcodeclosingCreditAmount + journalentrydebitdata.DebitAmount;
                             }
                             else
                             {
-                                subheadcodeclosingCreditAmount = subheadcodeclosingCreditAmount + journalentrydebitdata.DebitAmount;
+                                subheadcodeopeningCreditAmount = subheadcodeopeningCreditAmount + journalentrydebitdata.DebitAmount;
                             }
                         }
                         remainingpayment(cashbook8);
@@ -421,7 +421,8 @@ namespace BILLING.API.Modules.Accounts
                         MajorHeadName = major,
                         MinorHead = minorheadTbdata,
                         totalminorheadopeningDebit = Math.Abs(totalminorheadopenigDebit.Value - totalminorheadopenigCredit.Value),
-                        totalminorheadclosingDebit = Math.Abs(totalminorheadclosingDebit.Value - totalminorheadclosingCredit.Value),
+                        totalminorheadclosingDebit = totalminorheadclosingDebit > totalminorheadclosingCredit ? totalminorheadclosingDebit - totalminorheadclosingCredit : null,
+                        totalminorheadclosingCredit = totalminorheadclosingDebit > totalminorheadclosingCredit ? null : totalminorheadclosingCredit - totalminorheadclosingDebit,
                     });
                 }
                 else
@@ -432,7 +433,8 @@ namespace BILLING.API.Modules.Accounts
                         MajorHeadName = major,
                         MinorHead = minorheadTbdata,
                         totalminorheadopeningCredit = Math.Abs(totalminorheadopenigCredit.Value - totalminorheadopenigDebit.Value),
-                        totalminorheadclosingCredit = Math.Abs(totalminorheadclosingCredit.Value - totalminorheadclosingDebit.Value),
+                        totalminorheadclosingDebit = totalminorheadclosingDebit > totalminorheadclosingCredit ? totalminorheadclosingDebit - totalminorheadclosingCredit : null,
+                        totalminorheadclosingCredit = totalminorheadclosingDebit > totalminorheadclosingCredit ? null : totalminorheadclosingCredit - totalminorheadclosingDebit,
                     });
                 }
 

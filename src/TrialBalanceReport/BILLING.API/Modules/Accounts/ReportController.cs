@@ -61,7 +61,7 @@ namespace BILLING.API.Modules.Accounts
         string GetAccountName(string creditToAccountId)
         {
             var id = creditToAccountId;
-            var credittoAccount = db.MinorGroupMasters.Where(c => c.ID.ToString() == id).Select(c => c.MinorGroupCode).FirstOrDefault();
+            var credittoAccount = db.MinorGroupMasters.Where(c => c.MinorGroupCode == id).Select(c => c.MinorGroup).FirstOrDefault();
             return credittoAccount;
         }
 
