@@ -277,20 +277,22 @@ namespace BILLING.API.Modules.Accounts
                                 dr = 0;
                                 cr = 0;
                             }
-                            SubheadListDataTB svb = new SubheadListDataTB()
                             {
-                                SubHead = subgroupdata[subheadIndex].SubHead,
-                                SubHeadCode = subgroupdata[subheadIndex].SubHeadCode,
-                                CreditBalance = subgroupdata[subheadIndex].CreditBalance,
-                                DebitBalance = subgroupdata[subheadIndex].DebitBalance,
-                                CrOpeningBalance = cr,
-                                DrOpeningBalance = dr,
-                                PayTotal = PayTotalnew,
-                                RecTotal = RecTotalnew,
-                                cashContraTotal = PayTotalcashcrcon
-                            };
+                                SubheadListDataTB svb = new SubheadListDataTB()
+                                {
+                                    SubHead = subgroupdata[subheadIndex].SubHead,
+                                    SubHeadCode = subgroupdata[subheadIndex].SubHeadCode,
+                                    CreditBalance = subgroupdata[subheadIndex].CreditBalance,
+                                    DebitBalance = subgroupdata[subheadIndex].DebitBalance,
+                                    CrOpeningBalance = cr,
+                                    DrOpeningBalance = dr,
+                                    PayTotal = PayTotalnew,
+                                    RecTotal = RecTotalnew,
+                                    cashContraTotal = PayTotalcashcrcon
+                                };
 
-                            ml.SubHeadList.Add(svb);
+                                ml.SubHeadList.Add(svb);
+                            }
                         }//subhead
                         bd.MinorHeadList.Add(ml);
                     }//minorhead

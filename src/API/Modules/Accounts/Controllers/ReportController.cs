@@ -373,22 +373,24 @@ namespace BILLING.API.Modules.Accounts
 
                             }
 
-
-
-                            ml.SubHeadList.Add(new SubheadListDataTB()
                             {
 
-                                SubHead = subgroupdata[subheadIndex].SubHead,
-                                SubHeadCode = subgroupdata[subheadIndex].SubHeadCode,
-                                CreditBalance = subgroupdata[subheadIndex].CreditBalance,
-                                DebitBalance = subgroupdata[subheadIndex].DebitBalance,
-                                CrOpeningBalance = cr,
-                                DrOpeningBalance = dr,
-                                PayTotal = PayTotalnew,
-                                RecTotal = RecTotalnew,
-                                cashContraTotal = PayTotalcashcrcon
 
-                            });
+                                ml.SubHeadList.Add(new SubheadListDataTB()
+                                {
+
+                                    SubHead = subgroupdata[subheadIndex].SubHead,
+                                    SubHeadCode = subgroupdata[subheadIndex].SubHeadCode,
+                                    CreditBalance = subgroupdata[subheadIndex].CreditBalance,
+                                    DebitBalance = subgroupdata[subheadIndex].DebitBalance,
+                                    CrOpeningBalance = cr,
+                                    DrOpeningBalance = dr,
+                                    PayTotal = PayTotalnew,
+                                    RecTotal = RecTotalnew,
+                                    cashContraTotal = PayTotalcashcrcon
+
+                                });
+                            }
 
 
 

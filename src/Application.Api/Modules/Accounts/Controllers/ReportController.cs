@@ -188,19 +188,21 @@ namespace BILLING.API.Modules.Accounts
                                 DrfinBal = 0;
                                 CrfinBal = 0;
                             }
-                            mnrhdlst.SubHeadList.Add(new SubheadListDataTB
                             {
-                                SubHead = sbhddat[bo].SubHead,
-                                SubHeadCode = sbhddat[bo].SubHeadCode,
-                                CreditBalance = sbhddat[bo].CreditBalance,
-                                DebitBalance = sbhddat[bo].DebitBalance,
-                                CrOpeningBalance = CrfinBal,
-                                DrOpeningBalance = DrfinBal,
-                                PayTotal = sbtotaldrb,
-                                RecTotal = sbtotalcrb,
-                                cashContraTotal = cashTotalCr
+                                mnrhdlst.SubHeadList.Add(new SubheadListDataTB
+                                {
+                                    SubHead = sbhddat[bo].SubHead,
+                                    SubHeadCode = sbhddat[bo].SubHeadCode,
+                                    CreditBalance = sbhddat[bo].CreditBalance,
+                                    DebitBalance = sbhddat[bo].DebitBalance,
+                                    CrOpeningBalance = CrfinBal,
+                                    DrOpeningBalance = DrfinBal,
+                                    PayTotal = sbtotaldrb,
+                                    RecTotal = sbtotalcrb,
+                                    cashContraTotal = cashTotalCr
 
-                            });
+                                });
+                            }
                         }
                         mhtitm.MinorHeadList.Add(mnrhdlst);
                     }
