@@ -14,19 +14,19 @@ namespace BILLING.API.Tests
     {
         public ReportTests(ApiFixture fixture) : base(fixture) { }
 
-        void Receipt(int no, string date, string cr, string dr, decimal amount, string cheque = null) =>
+        void Receipt(int no, string date, string cr, string dr, decimal amount, string cheque = null, int? drNo = null) =>
             Post("api/Receipt/PostReceipt", new
             {
                 ReceiptDate = date, ChequeNumber = cheque, modeofpayment = "Cash", BranchId = 1,
                 CreditList = new[] { new { ReceiptNumber = no, CreditToAccountId = cr, CreditAmount = amount, ReceiptDate = date, VoucherType = "Receipt" } },
-                DebitList = new[] { new { ReceiptNumber = no, DebitByAccountId = dr, DebitAmount = amount, ReceiptDate = date, VoucherType = "Receipt" } }
+                DebitList = new[] { new { ReceiptNumber = drNo ?? no, DebitByAccountId = dr, DebitAmount = amount, ReceiptDate = date, VoucherType = "Receipt" } }
             });
 
-        void Payment(int no, string date, string dr, string cr, decimal amount, string cheque = null) =>
+        void Payment(int no, string date, string dr, string cr, decimal amount, string cheque = null, int? crNo = null) =>
             Post("api/Payment/PostPaymentData", new
             {
                 PaymentDate = date, ChequeNumber = cheque, BranchId = 1,
-                PaymentCreditList = new[] { new { PaymentNumber = no, CreditToAccountId = cr, CreditAmount = amount, PaymentDate = date, VoucherType = "Payment" } },
+                PaymentCreditList = new[] { new { PaymentNumber = crNo ?? no, CreditToAccountId = cr, CreditAmount = amount, PaymentDate = date, VoucherType = "Payment" } },
                 PaymentDebitList = new[] { new { PaymentNumber = no, DebitByAccountId = dr, DebitAmount = amount, PaymentDate = date, VoucherType = "Payment" } }
             });
 
@@ -37,10 +37,10 @@ namespace BILLING.API.Tests
                 JournalEntryDebitList = debits.Select(d => new { JournalEntryNumber = no, DebitByAccountId = d.account, DebitAmount = d.amount, JournalEntryDate = date, VoucherType = "Journal" })
             });
 
-        void Contra(int no, DateTime date, string cr, string dr, decimal amount) =>
+        void Contra(int no, DateTime date, string cr, string dr, decimal amount, DateTime? crDate = null) =>
             Post("api/JournalEntry/PostContraEntryData/", new
             {
-                ContraEntryCreditList = new[] { new { ContraEntryNumber = no, CreditToAccountId = cr, CreditAmount = amount, ContraEntryDate = date, VoucherType = "Contra" } },
+                ContraEntryCreditList = new[] { new { ContraEntryNumber = no, CreditToAccountId = cr, CreditAmount = amount, ContraEntryDate = crDate ?? date, VoucherType = "Contra" } },
                 ContraEntryDebitList = new[] { new { ContraEntryNumber = no, DebitByAccountId = dr, DebitAmount = amount, ContraEntryDate = date, VoucherType = "Contra" } }
             });
 
@@ -126,14 +126,78 @@ namespace BILLING.API.Tests
         }
 
         [Fact]
-        public void CashBookTakesTheFinancialYearFromTheFromDate()
+        public void CashBookBankBookAndLedgerTakeEveryFinancialYearOfTheRange()
         {
             Receipt(71451, "28-03-2024", "8", "1", 110);
             Receipt(71452, "02-04-2024", "8", "1", 120);
+            Receipt(71453, "03-04-2024", "8", "3", 130);
             var book = Get("api/Report/GetCashBookReceipts/2024-03-25,2024-04-05");
-            Assert.True(Has(book, "ReceiptNumber", 71451));
-            Assert.False(Has(book, "ReceiptNumber", 71452));
-            Assert.True(Has(Get("api/Report/GetCashBookReceipts/2024-04-01,2024-04-05"), "ReceiptNumber", 71452));
+            Assert.True(Has(book, "ReceiptNumber", 71451) && Has(book, "ReceiptNumber", 71452));
+            Assert.True(Has(Get("api/Report/getOnlyCashbook/2024-03-25,2024-04-05"), "ReceiptNumber", 71452));
+            Assert.True(Has(Get("api/Report/getOnlybankbook/2024-03-25,2024-04-05,1001-A-003"), "ReceiptNumber", 71453));
+            var ledger = Post("api/Report/PostLedgerData", new { subgroupid = "8", FromDate = "2024-03-25", ToDate = "2024-04-05" });
+            Assert.True(Has(ledger, "PaymentNumber", 71452) && Has(ledger, "PaymentNumber", 71453));
+        }
+
+        [Fact]
+        public void CashBooksLedgerAndBankReconciliationTakeVouchersWhoseOtherSideIsMissing()
+        {
+            // the receipt's debit line and the payment's credit line carry another number; the contra's credit line is dated before the range
+            Receipt(72402, "10-02-2023", "5", "1", 450, drNo: 72401);
+            Payment(72412, "11-02-2023", "5", "1", 350, crNo: 72411);
+            Contra(72421, new DateTime(2023, 2, 12), "2", "1", 250, crDate: new DateTime(2023, 1, 31));
+            Contra(72431, new DateTime(2023, 2, 13), "1", "99", 150);  // 99 is no sub-head
+            const string range = "2023-02-01,2023-02-28";
+
+            var book = Get("api/Report/GetCashBookReceipts/" + range);
+            Assert.Equal(450m, (decimal)Row(book, "ReceiptNumber", 72402)["RecCreditAmount"]);
+            Assert.Equal(350m, (decimal)Row(book, "PaymentNumber", 72412)["PayDebitAmount"]);
+            Assert.Equal(250m, (decimal)Row(book, "ContraEntryNumber", 72421)["PayDebitAmount"]);
+            Assert.Equal(150m, (decimal)Row(book, "ContraEntryNumber", 72431)["PayDebitAmount"]);
+            foreach (var rooms in new[] { Get("api/Report/getOnlymonthwise/" + range + ",1301-B-001"), Get("api/Report/getOnlyRoomwise/" + range) })
+                Assert.True(Has(rooms, "ReceiptNumber", 72402) && Has(rooms, "PaymentNumber", 72412));
+            Assert.Equal(350m, (decimal)Row(Get("api/Report/PostPaymentsCashBook/" + range), "PaymentNumber", 72412)["DebitAmount"]);
+            Assert.Equal(250m, (decimal)Row(Get("api/Report/GetbankreconiliationDataPay/" + range + ",1001-A-002"), "PaymentNumber", 72421)["PayDebitAmount"]);
+            Post("api/Report/PostLedgerData", new { subgroupid = "5", FromDate = "2023-02-01", ToDate = "2023-02-28" });  // leaves such lines out, as for every side
+        }
+
+        [Fact]
+        public void CashBooksListEachLineOfAVoucherSplitOverHeads()
+        {
+            Post("api/Receipt/PostReceipt", new
+            {
+                ReceiptDate = "06-03-2023", modeofpayment = "Cash", BranchId = 1,
+                CreditList = new[] { ("8", 700m), ("5", 300m) }.Select(l => new { ReceiptNumber = 72501, CreditToAccountId = l.Item1, CreditAmount = l.Item2, ReceiptDate = "06-03-2023", VoucherType = "Receipt" }),
+                DebitList = new[] { new { ReceiptNumber = 72501, DebitByAccountId = "1", DebitAmount = 1000m, ReceiptDate = "06-03-2023", VoucherType = "Receipt" } }
+            });
+            Post("api/Payment/PostPaymentData", new
+            {
+                PaymentDate = "07-03-2023", BranchId = 1,
+                PaymentCreditList = new[] { new { PaymentNumber = 72511, CreditToAccountId = "1", CreditAmount = 400m, PaymentDate = "07-03-2023", VoucherType = "Payment" } },
+                PaymentDebitList = new[] { ("9", 250m), ("5", 150m) }.Select(l => new { PaymentNumber = 72511, DebitByAccountId = l.Item1, DebitAmount = l.Item2, PaymentDate = "07-03-2023", VoucherType = "Payment" })
+            });
+            Post("api/JournalEntry/PostContraEntryData/", new
+            {
+                ContraEntryCreditList = new[] { new { ContraEntryNumber = 72522, CreditToAccountId = "1", CreditAmount = 500m, ContraEntryDate = new DateTime(2023, 3, 9), VoucherType = "Contra" } },
+                ContraEntryDebitList = new[] { ("2", 200m), ("3", 300m) }.Select(l => new { ContraEntryNumber = 72522, DebitByAccountId = l.Item1, DebitAmount = l.Item2, ContraEntryDate = new DateTime(2023, 3, 9), VoucherType = "Contra" })
+            });
+            const string range = "2023-03-01,2023-03-31";
+            Func<JToken, string, int, string, string, string[]> lines = (rows, number, n, account, amount) =>
+                rows.Where(r => (int?)r[number] == n).Select(r => $"{r[account]} {(decimal)r[amount]:0}").OrderBy(l => l).ToArray();
+
+            var book = Get("api/Report/GetCashBookReceipts/" + range);
+            Assert.Equal(new[] { "General Donations 700", "Room 101 300" }, lines(book, "ReceiptNumber", 72501, "RecCreditToAccountName", "RecCreditAmount"));
+            Assert.Equal(new[] { "Room 101 150", "Staff Salary 250" }, lines(book, "PaymentNumber", 72511, "PayDebitByAccountName", "PayDebitAmount"));
+            Assert.Equal(new[] { "Federal Bank 200", "ICICI Bank 300" }, lines(book, "ContraEntryNumber", 72522, "PayDebitByAccountName", "PayDebitAmount"));
+            var rooms = Get("api/Report/getOnlyRoomwise/" + range);
+            Assert.Equal(new[] { "Room 101 300" }, lines(rooms, "ReceiptNumber", 72501, "RecCreditToAccountName", "RecCreditAmount"));
+            Assert.Equal(new[] { "Room 101 150" }, lines(rooms, "PaymentNumber", 72511, "PayDebitByAccountName", "PayDebitAmount"));
+            var head = Get("api/Report/getOnlymonthwise/" + range + ",1301-B-001");
+            Assert.Equal(new[] { "Room 101 300" }, lines(head, "ReceiptNumber", 72501, "RecCreditToAccountName", "RecCreditAmount"));
+            Assert.Equal(new[] { "Room 101 150" }, lines(head, "PaymentNumber", 72511, "PayDebitByAccountName", "PayDebitAmount"));
+            Assert.Equal(new[] { "Room 101 150", "Staff Salary 250" }, lines(Get("api/Report/PostPaymentsCashBook/" + range), "PaymentNumber", 72511, "DebitByAccountName", "DebitAmount"));
+            var ledger = Post("api/Report/PostLedgerData", new { subgroupid = "5", FromDate = "2023-03-01", ToDate = "2023-03-31" });
+            Assert.Equal(300m, (decimal)Row(ledger, "PaymentNumber", 72501)["PayDebitAmount"]);
         }
 
         [Fact]
@@ -158,14 +222,13 @@ namespace BILLING.API.Tests
         }
 
         [Fact]
-        public void BankBookShowsReceiptsCreditedToTheBankOnlyWhenNoneAreDebitedToItInTheYear()
+        public void BankBookShowsReceiptsCreditedToTheBankBesideThoseDebitedToIt()
         {
             Receipt(71551, "10-06-2024", "4", "1", 600);
-            Assert.Equal(600m, (decimal)Row(Get("api/Report/getOnlybankbook/2024-06-01,2024-06-30,1001-A-004"), "ReceiptNumber", 71551)["RecCreditAmount"]);
             Receipt(71552, "20-06-2024", "8", "4", 900);
             var book = Get("api/Report/getOnlybankbook/2024-06-01,2024-06-30,1001-A-004");
+            Assert.Equal(600m, (decimal)Row(book, "ReceiptNumber", 71551)["RecCreditAmount"]);
             Assert.True(Has(book, "ReceiptNumber", 71552));
-            Assert.False(Has(book, "ReceiptNumber", 71551));
         }
 
         [Fact]
@@ -325,6 +388,8 @@ namespace BILLING.API.Tests
             Receipt(71903, "09-01-2024", "8", "10", 100, "CHQ-71903");
             Payment(71911, "11-12-2023", "9", "10", 1500, "CHQ-71911");
             Payment(71912, "12-12-2023", "9", "10", 400, "CHQ-71912");
+            Receipt(71905, "18-12-2023", "8", "10", 300, "CHQ-71905");  // never realised
+            Payment(71914, "19-12-2023", "9", "10", 200, "CHQ-71914");
             Post("api/TransactionOfAccounts/PostUpdateReceiptData/", new { ReceiptNumber = 71901, RealisationDate = "05-01-2024" });
             Post("api/TransactionOfAccounts/PostUpdateReceiptData/", new { ReceiptNumber = 71902, RealisationDate = "10-12-2023" });
             Post("api/TransactionOfAccounts/PostUpdatePaymentData/", new { PaymentNumber = 71911, RealisationDate = "03-01-2024" });
@@ -337,12 +402,14 @@ namespace BILLING.API.Tests
             var uncredited = Post("api/ReportOne/PostReconcilUnCreditedCheques/", new { BankReconcilReceiptFDate = "01-12-2023", BankReconcilReceiptTDate = "31-12-2023", BankId = bank });
             Assert.Equal("CHQ-71901", (string)Row(uncredited, "ReceiptNumber", 71901)["ChequeNumber"]);
             Assert.False(Has(uncredited, "ReceiptNumber", 71902));
+            Assert.True(Has(uncredited, "ReceiptNumber", 71905));
             var payments = Post("api/ReportOne/PostBankReconcilPayments/", new { BankReconcilPaymentFDate = "01-12-2023", BankReconcilPaymentTDate = "31-12-2023", BankId = bank });
             Assert.Equal(1500m, (decimal)Row(payments, "PaymentNumber", 71911)["DebitAmount"]);
             Assert.True(Has(payments, "PaymentNumber", 71912));
             var unpaid = Post("api/ReportOne/PostReconcilUnPayedCheques/", new { BankReconcilPaymentFDate = "01-12-2023", BankReconcilPaymentTDate = "31-12-2023", BankId = bank });
             Assert.True(Has(unpaid, "PaymentNumber", 71911));
             Assert.False(Has(unpaid, "PaymentNumber", 71912));
+            Assert.True(Has(unpaid, "PaymentNumber", 71914));
 
             Receipt(71904, "14-12-2023", "8", "2", 650);
             Payment(71913, "15-12-2023", "9", "2", 220);

@@ -253,10 +253,11 @@ namespace BILLING.API.Tests
         [Fact]
         public void VouchersFallIntoTheFinancialYearStartingInApril()
         {
+            // so does a receipt number: the loader takes the voucher of the year asked for
             var r = Next("Receipt");
             Post("api/Receipt/PostReceipt", Receipt(r, "31-03-2022", new[] { ("5", 10m) }, new[] { ("1", 10m) }));
-            Post("api/Receipt/PostReceipt", Receipt(r + 1, "01-04-2022", new[] { ("5", 10m) }, new[] { ("1", 10m) }));
-            Assert.Equal(new[] { "2021-2022", "2022-2023" }, new[] { r, r + 1 }.Select(n => (string)Get($"api/Report/GetRecData/{n}-2")["v"][0]["Fy"]));
+            Post("api/Receipt/PostReceipt", Receipt(r, "01-04-2022", new[] { ("6", 20m) }, new[] { ("1", 20m) }));
+            Assert.Equal(new[] { "2021-2022 Room 101", "2022-2023 Room 102" }, new[] { 2, 3 }.Select(fy => Get($"api/Report/GetRecData/{r}-{fy}")).Select(rec => $"{rec["w"].Single()["Fy"]} {rec["v"].Single()["CreditToAccountName"]}"));
 
             // a payment number counts per year: the same number in two years is two vouchers
             var p = Next("Payment");

@@ -44,7 +44,7 @@ namespace BILLING.API.Modules.Accounts
                 var DebitBalance = db.BranchTransactions.Where(c => c.SubGroupCode == subgrpcode).Select(c => c.DebitBalance);
 
                 Application.Dal.DataModel.SubHeadMaster ob = db.SubHeadMasters.Where(c => c.SubHeadCode == subgrpcode).Select(c => c).FirstOrDefault();
-                var cashbookreceiptt = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == subgrpcode && c.Fy == financiallyear).ToList();
+                var cashbookreceiptt = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == subgrpcode && string.Compare(c.Fy, financiallyear) >= 0).ToList();
                 foreach (Application.Dal.DataModel.ReceiptDebitDetail item in cashbookreceiptt)
                 {
 
@@ -52,8 +52,8 @@ namespace BILLING.API.Modules.Accounts
                     DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
 
-                    var cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                    var cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                    var cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
+                    var cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
                     int? T = item.ReceiptNumber;
                     var recint = T.ToString();
                     var reciept = db.recieptfolderdetails.Where(c => c.Recieptnumber == recint).Select(c => c.FileBlobLink).FirstOrDefault();
@@ -93,20 +93,20 @@ namespace BILLING.API.Modules.Accounts
                         comm.Add(cbr);
                     }
                 }
-                var cashbookpaymenttrec = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId == subgrpcode && c.Fy == financiallyear).ToList();
+                var cashbookpaymenttrec = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId == subgrpcode && string.Compare(c.Fy, financiallyear) >= 0).ToList();
                 foreach (Application.Dal.DataModel.ReceiptCreditDetail items in cashbookpaymenttrec)
                 {
                     commonvm cbp = new commonvm();
                     DateTime Paymentdate = DateTime.Parse(items.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
-                    var cashbookpymnt = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ReceiptNumber == items.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                    var cashbookpymntcred = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ReceiptNumber == items.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                    var cashbookpymnt = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ReceiptNumber == items.ReceiptNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
+                    var cashbookpymntcred = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ID == items.ID).Select(c => c).FirstOrDefault());
                     int? T = items.ReceiptNumber;
                     var payint = T.ToString();
                     var voucher = db.recieptfolderdetails.Where(c => c.Recieptnumber == payint).Select(c => c.FileBlobLink).FirstOrDefault();
                     var vouchername = db.recieptfolderdetails.Where(c => c.Recieptnumber == payint).Select(c => c.FileName).FirstOrDefault();
 
-                    if (cashbookpymntcred != null)
+                    if (cashbookpymnt != null)
                     {
                         DateTime pdatee = DateTime.Parse(cashbookpymnt.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
@@ -141,13 +141,13 @@ namespace BILLING.API.Modules.Accounts
                     }
                 }//Creditamount=====================================================================
                 List<Models.CashbookPayment> cashbookpymt = new List<Models.CashbookPayment>();
-                var cashbookpaymentt = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == subgrpcode && c.Fy == financiallyear).ToList();
+                var cashbookpaymentt = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == subgrpcode && string.Compare(c.Fy, financiallyear) >= 0).ToList();
                 foreach (Application.Dal.DataModel.PaymentCreditDetail items in cashbookpaymentt)
                 {
                     commonvm cbp = new commonvm();
                     DateTime Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                    var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                    var cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                    var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
+                    var cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
                     int? T = items.PaymentNumber;
                     var payint = T.ToString();
                     var voucher = db.paymentfolderdetails.Where(c => c.Paymentnumber == payint).Select(c => c.FileBlobLink).FirstOrDefault();
@@ -191,7 +191,7 @@ namespace BILLING.API.Modules.Accounts
                     }
                 }
                 //=================================Debit Amount=================================
-                var cashbookpayreceiptt = db.PaymentDebitDetails.Where(c => c.DebitByAccountId == subgrpcode && c.Fy == financiallyear).ToList();
+                var cashbookpayreceiptt = db.PaymentDebitDetails.Where(c => c.DebitByAccountId == subgrpcode && string.Compare(c.Fy, financiallyear) >= 0).ToList();
                 foreach (Application.Dal.DataModel.PaymentDebitDetail item in cashbookpayreceiptt)
                 {
 
@@ -200,8 +200,8 @@ namespace BILLING.API.Modules.Accounts
                     DateTime Receiptdate = DateTime.Parse(item.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
 
-                    var cashbookreceipt = await Task.Run(() => db.PaymentCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.PaymentNumber == item.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                    var cashbookreceiptdeb = await Task.Run(() => db.PaymentDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.PaymentNumber == item.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                    var cashbookreceipt = await Task.Run(() => db.PaymentCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.PaymentNumber == item.PaymentNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
+                    var cashbookreceiptdeb = await Task.Run(() => db.PaymentDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.PaymentNumber == item.PaymentNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
                     T = item.PaymentNumber;
                     var recint = T.ToString();
                     var reciept = db.paymentfolderdetails.Where(c => c.Paymentnumber == recint).Select(c => c.FileBlobLink).FirstOrDefault();
@@ -387,9 +387,6 @@ namespace BILLING.API.Modules.Accounts
                     int? T = items.JournalEntryNumber;
                     var conint = T.ToString();
 
-                    var voucher = db.contrafolderdetails.Where(c => c.Contranumber == conint).Select(c => c.FileBlobLink).FirstOrDefault();
-                    var vouchername = db.contrafolderdetails.Where(c => c.Contranumber == conint).Select(c => c.FileName).FirstOrDefault();
-
                     if (jedeb != null)
                     {
                         DateTime? RDate = jedate;
@@ -403,8 +400,6 @@ namespace BILLING.API.Modules.Accounts
                         cbp.DebitAccountCurrentBalance = jedeb.DebitAccountCurrentBalance;
                         cbp.Narration = jedeb.Narration;
                         cbp.sortdate = jedate;
-                        cbp.Voucher = voucher;
-                        cbp.VoucherName = vouchername;
                         cbp.CreditBalance = CreditBalance;
                         cbp.DebitBalance = DebitBalance;
                         cbp.dropeningBalance = ob.DrOpeningBalance;

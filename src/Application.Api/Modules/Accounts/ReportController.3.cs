@@ -49,8 +49,8 @@ namespace BILLING.API.Modules.Accounts
                     financiallyear = string.Format("{0}-{1}", year - 1, year);
                 //<Receipt>
                 List<commonvm> comm = new List<commonvm>();
-                List<ReceiptDebitDetail> cashbookreceiptt = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == bankHead).Where(c => c.Fy == financiallyear).ToList();
-                List<ReceiptCreditDetail> cashbookreceipttcred = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId == bankHead).Where(c => c.Fy == financiallyear).ToList();
+                List<ReceiptDebitDetail> cashbookreceiptt = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == bankHead).Where(c => string.Compare(c.Fy, financiallyear) >= 0).ToList();
+                List<ReceiptCreditDetail> cashbookreceipttcred = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId == bankHead).Where(c => string.Compare(c.Fy, financiallyear) >= 0).ToList();
 
                 var CreditBalance = db.BranchTransactions.Where(c => c.SubGroupCode == bankHead).Select(c => c.CreditBalance);
                 var DebitBalance = db.BranchTransactions.Where(c => c.SubGroupCode == bankHead).Select(c => c.DebitBalance);
@@ -71,8 +71,8 @@ namespace BILLING.API.Modules.Accounts
                         commonvm cbr = new commonvm();
 
                         DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                        ReceiptCreditDetail cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                        ReceiptDebitDetail cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                        ReceiptCreditDetail cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
+                        ReceiptDebitDetail cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
                         var recint = item.ReceiptNumber.ToString();
                         var reciept = db.recieptfolderdetails.Where(c => c.Recieptnumber == recint).Select(c => c.FileBlobLink).FirstOrDefault();
                         var recieptname = db.recieptfolderdetails.Where(c => c.Recieptnumber == recint).Select(c => c.FileName).FirstOrDefault();
@@ -110,15 +110,14 @@ namespace BILLING.API.Modules.Accounts
                     }
                 }
 
-                else
                 {
                     foreach (var item in cashbookreceipttcred)
                     {
                         commonvm cbr = new commonvm();
 
                         DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                        ReceiptCreditDetail cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                        ReceiptDebitDetail cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                        ReceiptCreditDetail cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ID == item.ID).Select(c => c).FirstOrDefault());
+                        ReceiptDebitDetail cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
                         var recint = item.ReceiptNumber.ToString();
                         var reciept = db.recieptfolderdetails.Where(c => c.Recieptnumber == recint).Select(c => c.FileBlobLink).FirstOrDefault();
                         var recieptname = db.recieptfolderdetails.Where(c => c.Recieptnumber == recint).Select(c => c.FileName).FirstOrDefault();
@@ -130,7 +129,7 @@ namespace BILLING.API.Modules.Accounts
                             cbr.ReceiptNumber = cashbookreceipt.ReceiptNumber;
                             cbr.RecCreditToAccountId = cashbookreceipt.CreditToAccountId;
                             cbr.RecCreditToAccountName = cashbookreceipt.CreditToAccountName;
-                            cbr.RecDebitByAccountName = cashbookreceiptdeb.DebitByAccountName;
+                            cbr.RecDebitByAccountName = cashbookreceiptdeb?.DebitByAccountName;
                             cbr.RecCreditAmount = cashbookreceipt.CreditAmount;
                             cbr.CreditAccountCurrentBalance = cashbookreceipt.CreditAccountCurrentBalance;
                             cbr.ChequeNumber = cashbookreceipt.ChequeNumber;
@@ -160,14 +159,14 @@ namespace BILLING.API.Modules.Accounts
                 //Payment
 
                 List<CashbookPayment> cashbookpymt = new List<CashbookPayment>();
-                List<PaymentCreditDetail> cashbookpaymentt = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == bankHead).Where(c => c.Fy == financiallyear).ToList();
+                List<PaymentCreditDetail> cashbookpaymentt = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == bankHead).Where(c => string.Compare(c.Fy, financiallyear) >= 0).ToList();
                 foreach (var items in cashbookpaymentt)
                 {
                     commonvm cbp = new commonvm();
                     
                     DateTime Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                    PaymentDebitDetail cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                    PaymentCreditDetail cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                    PaymentDebitDetail cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
+                    PaymentCreditDetail cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
                     var payint = items.PaymentNumber.ToString();
                     var voucher = db.paymentfolderdetails.Where(c => c.Paymentnumber == payint).Select(c => c.FileBlobLink).FirstOrDefault();
                     var vouchername = db.paymentfolderdetails.Where(c => c.Paymentnumber == payint).Select(c => c.FileName).FirstOrDefault();

@@ -98,7 +98,7 @@ namespace BILLING.API.Modules.Accounts
                         cbp.PaymentNumber = cashbookpymntCon.ContraEntryNumber;
                         cbp.PayDebitByAccountId = cashbookpymntCon.DebitByAccountId;
                         cbp.PayDebitByAccountName = cashbookpymntCon.DebitByAccountName;
-                        cbp.PayCreditToAccountName = cashbookpymntcredCon.CreditToAccountName;
+                        cbp.PayCreditToAccountName = cashbookpymntcredCon?.CreditToAccountName;
                         cbp.PayDebitAmount = cashbookpymntCon.DebitAmount;
                         cbp.DebitAccountCurrentBalance = cashbookpymntCon.DebitAccountCurrentBalance;
                         cbp.Narration = cashbookpymntCon.Narration;

@@ -55,7 +55,7 @@ namespace BILLING.API.Modules.Accounts
                 }
                 List<commonvm> comm = new List<commonvm>();
                 
-                List<ReceiptCreditDetail> cashbookreceiptt = db.ReceiptCreditDetails.Where(c=>c.Fy == financiallyear).ToList();
+                List<ReceiptCreditDetail> cashbookreceiptt = db.ReceiptCreditDetails.Where(c=>string.Compare(c.Fy, financiallyear) >= 0).ToList();
                 var cashCreditBalance = db.BranchTransactions.Where(c=>c.SubGroupCode == "1001-A-001").Select(c=>c.CreditBalance);
                 var cashDebitBalance = db.BranchTransactions.Where(c=>c.SubGroupCode == "1001-A-001").Select(c=>c.DebitBalance);
                 var cashob = db.SubHeadMasters.Where(c=>c.SubHeadCode == "1001-A-001").Select(c=>c.DrOpeningBalance);
@@ -74,8 +74,8 @@ namespace BILLING.API.Modules.Accounts
                 {
                     commonvm cbr = new commonvm();
                     DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                    ReceiptCreditDetail cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                    ReceiptDebitDetail cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                    ReceiptCreditDetail cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ID == item.ID).Select(c => c).FirstOrDefault());
+                    ReceiptDebitDetail cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
                     string recint = item.ReceiptNumber.ToString();
                     string reciept = db.recieptfolderdetails.Where(c=>c.Recieptnumber == recint).Select(c=>c.FileBlobLink).FirstOrDefault();
                     string recieptname = db.recieptfolderdetails.Where(c=>c.Recieptnumber == recint).Select(c=>c.FileName).FirstOrDefault();
@@ -91,8 +91,8 @@ namespace BILLING.API.Modules.Accounts
                         cbr.ReceiptNumber = cashbookreceipt.ReceiptNumber;
                         cbr.RecCreditToAccountId = cashbookreceipt.CreditToAccountId;
                         cbr.RecCreditToAccountName = cashbookreceipt.CreditToAccountName;
-                        cbr.RecDebitByAccountName = cashbookreceiptdeb.DebitByAccountName;
-                        cbr.RecDebitByAccountId = cashbookreceiptdeb.DebitByAccountId;
+                        cbr.RecDebitByAccountName = cashbookreceiptdeb?.DebitByAccountName;
+                        cbr.RecDebitByAccountId = cashbookreceiptdeb?.DebitByAccountId;
                         cbr.RecCreditAmount = cashbookreceipt.CreditAmount;
                         cbr.CreditAccountCurrentBalance = cashbookreceipt.CreditAccountCurrentBalance;
                         cbr.ChequeNumber = cashbookreceipt.ChequeNumber;
@@ -129,14 +129,14 @@ namespace BILLING.API.Modules.Accounts
                 }
 
                 List<CashbookPayment> cashbookpymt = new List<CashbookPayment>();
-                List<PaymentDebitDetail> cashbookpaymentt = db.PaymentDebitDetails.Where(c => c.Fy == financiallyear).ToList();
+                List<PaymentDebitDetail> cashbookpaymentt = db.PaymentDebitDetails.Where(c => string.Compare(c.Fy, financiallyear) >= 0).ToList();
                 foreach (var items in cashbookpaymentt)
                 {
                     commonvm cbp = new commonvm();
                     DateTime Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                    var l = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                    var l = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ID == items.ID).Select(c => c).FirstOrDefault());
                     var cashbookpymnt = l;
-                    PaymentCreditDetail cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                    PaymentCreditDetail cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
                     string payint = items.PaymentNumber.ToString();
                     string voucher = db.paymentfolderdetails.Where(c=>c.Paymentnumber == payint ).Select(c=>c.FileBlobLink).FirstOrDefault();
                     string vouchername = db.paymentfolderdetails.Where(c => c.Paymentnumber == payint).Select(c => c.FileName).FirstOrDefault();
@@ -152,8 +152,8 @@ namespace BILLING.API.Modules.Accounts
                         cbp.PaymentNumber = cashbookpymnt.PaymentNumber;
                         cbp.PayDebitByAccountId = cashbookpymnt.DebitByAccountId;
                         cbp.PayDebitByAccountName = cashbookpymnt.DebitByAccountName;
-                        cbp.PayCreditToAccountName = cashbookpymntcred.CreditToAccountName;
-                        cbp.PayCreditToAccountId = cashbookpymntcred.CreditToAccountId;
+                        cbp.PayCreditToAccountName = cashbookpymntcred?.CreditToAccountName;
+                        cbp.PayCreditToAccountId = cashbookpymntcred?.CreditToAccountId;
                         cbp.PayDebitAmount = cashbookpymnt.DebitAmount;
                         cbp.DebitAccountCurrentBalance = cashbookpymnt.DebitAccountCurrentBalance;
                         cbp.ChequeNumber = cashbookpymnt.ChequeNumber;
@@ -182,7 +182,7 @@ namespace BILLING.API.Modules.Accounts
                 {
                     commonvm cbp = new commonvm();
 
-                    var v = await Task.Run(() => db.ContraEntryDebitDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= tdate && c.ContraEntryNumber == items.ContraEntryNumber).Select(c => c).FirstOrDefault());
+                    var v = await Task.Run(() => db.ContraEntryDebitDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= tdate && c.ID == items.ID).Select(c => c).FirstOrDefault());
                     var contradeb = v;
                     var contracred = await Task.Run(() => db.ContraEntryCreditDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= tdate && c.ContraEntryNumber == items.ContraEntryNumber).Select(c => c).FirstOrDefault());
                     string conint = items.ContraEntryNumber.ToString();
@@ -191,9 +191,9 @@ namespace BILLING.API.Modules.Accounts
                         var minorhead = db.MinorGroupMasters.Where(c => c.MinorGroupCode.Contains(contradeb.DebitByAccountId)).Select(c => c.MinorGroup).FirstOrDefault();
                         int contraid = Convert.ToInt32(contradeb.DebitByAccountId);
                         var subgrpcode = db.SubHeadMasters.Where(c => c.ID == contraid).Select(c => c.SubHeadCode).FirstOrDefault();
-                        string[] subgrpcode1 = subgrpcode.Split('-');
+                        string[] subgrpcode1 = (subgrpcode ?? "-").Split('-');
                         var minorgrpcode = subgrpcode1[0] + "-" + subgrpcode1[1];
-                        var minorhead2 = db.MinorGroupMasters.Where(c => c.MinorGroupCode.Contains(minorgrpcode)).Select(c => c.MinorGroup).FirstOrDefault();
+                        var minorhead2 = subgrpcode == null ? null : db.MinorGroupMasters.Where(c => c.MinorGroupCode.Contains(minorgrpcode)).Select(c => c.MinorGroup).FirstOrDefault();
                         string pdatee = contradeb.ContraEntryDate.ToString();
                         string[] revdate = pdatee.Split(' ');
                         string newdate = revdate[0];
@@ -201,12 +201,12 @@ namespace BILLING.API.Modules.Accounts
                         cbp.ContraEntryNumber = contradeb.ContraEntryNumber;
                         cbp.PayDebitByAccountId = contradeb.DebitByAccountId;
                         cbp.PayDebitByAccountName = contradeb.DebitByAccountName;
-                        cbp.PayCreditToAccountName = contracred.CreditToAccountName;
+                        cbp.PayCreditToAccountName = contracred?.CreditToAccountName;
                         cbp.PayDebitAmount = contradeb.DebitAmount;
-                        cbp.PayCreditAmount = contracred.CreditAmount;
+                        cbp.PayCreditAmount = contracred?.CreditAmount;
                         cbp.DebitAccountCurrentBalance = contradeb.DebitAccountCurrentBalance;
                         cbp.Narration = contradeb.Narration;
-                        cbp.sortdate = contracred.ContraEntryDate;
+                        cbp.sortdate = contradeb.ContraEntryDate;
                         cbp.VoucherType = "C";
                         cbp.address = contradeb.address;
                         cbp.adharnum = contradeb.adharnum;

@@ -42,7 +42,7 @@ namespace BILLING.API.Modules.Accounts
 
                 var Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
-                var cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber).Select(c => c).FirstOrDefault());
+                var cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ID == item.ID).Select(c => c).FirstOrDefault());
 
                 var cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber).Select(c => c).FirstOrDefault());
                 var recint = item.ReceiptNumber.ToString();
@@ -58,7 +58,7 @@ namespace BILLING.API.Modules.Accounts
                     cbr.ReceiptNumber = cashbookreceipt.ReceiptNumber;
                     cbr.RecCreditToAccountId = cashbookreceipt.CreditToAccountId;
                     cbr.RecCreditToAccountName = cashbookreceipt.CreditToAccountName;
-                    cbr.RecDebitByAccountName = cashbookreceiptdeb.DebitByAccountName;
+                    cbr.RecDebitByAccountName = cashbookreceiptdeb?.DebitByAccountName;
                     cbr.RecCreditAmount = cashbookreceipt.CreditAmount;
                     cbr.CreditAccountCurrentBalance = cashbookreceipt.CreditAccountCurrentBalance;
                     cbr.ChequeNumber = cashbookreceipt.ChequeNumber;
@@ -96,7 +96,7 @@ namespace BILLING.API.Modules.Accounts
                 var Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
                 
-                var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber).Select(c => c).FirstOrDefault());
+                var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ID == items.ID).Select(c => c).FirstOrDefault());
                 var cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber).Select(c => c).FirstOrDefault());
 
                 var payint = items.PaymentNumber.ToString();
@@ -114,7 +114,7 @@ namespace BILLING.API.Modules.Accounts
                     cbp.PaymentNumber = cashbookpymnt.PaymentNumber;
                         cbp.PayDebitByAccountId = cashbookpymnt.DebitByAccountId;
                         cbp.PayDebitByAccountName = cashbookpymnt.DebitByAccountName;
-                        cbp.PayCreditToAccountName = cashbookpymntcred.CreditToAccountName;
+                        cbp.PayCreditToAccountName = cashbookpymntcred?.CreditToAccountName;
                         cbp.PayDebitAmount = cashbookpymnt.DebitAmount;
                         cbp.DebitAccountCurrentBalance = cashbookpymnt.DebitAccountCurrentBalance;
                         cbp.ChequeNumber = cashbookpymnt.ChequeNumber;
@@ -221,7 +221,7 @@ namespace BILLING.API.Modules.Accounts
 
                     var Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
-                    var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber).Select(c => c).FirstOrDefault());
+                    var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ID == items.ID).Select(c => c).FirstOrDefault());
                     var cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber).Select(c => c).FirstOrDefault());
 
 
@@ -237,7 +237,7 @@ namespace BILLING.API.Modules.Accounts
                         cbp.PaymentNumber = cashbookpymnt.PaymentNumber;
                         cbp.DebitByAccountId = cashbookpymnt.DebitByAccountId;
                         cbp.DebitByAccountName = cashbookpymnt.DebitByAccountName;
-                        cbp.CreditToAccountName = cashbookpymntcred.CreditToAccountName;
+                        cbp.CreditToAccountName = cashbookpymntcred?.CreditToAccountName;
                         cbp.DebitAmount = cashbookpymnt.DebitAmount;
                         cbp.DebitAccountCurrentBalance = cashbookpymnt.DebitAccountCurrentBalance;
                         cbp.ChequeNumber = cashbookpymnt.ChequeNumber;

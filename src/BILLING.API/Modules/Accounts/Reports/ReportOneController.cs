@@ -38,6 +38,7 @@ namespace BILLING.API.Modules.Accounts
                         int month = Convert.ToInt32(a[1]);
                         int day = Convert.ToInt32(a[0]);
                         DateTime chequedate = new DateTime(year, month, day);
+                        DateTime realisationdate = DateTime.MaxValue; // never realised
 
                         if (q.RealisationDate != null)
                         {
@@ -45,12 +46,12 @@ namespace BILLING.API.Modules.Accounts
                             int year1 = Convert.ToInt32(b[2]);
                             int month1 = Convert.ToInt32(b[1]);
                             int day1 = Convert.ToInt32(b[0]);
-                            DateTime realisationdate = new DateTime(year1, month1, day1);
+                            realisationdate = new DateTime(year1, month1, day1);
+                        }
 
-                            if (chequedate >= fdate && chequedate <= tdate && q.ChequeNumber != "" && q.ReceiptNumber == i.ReceiptNumber && realisationdate > tdate)
-                            {
-                                receiptslist.Add(q);
-                            }
+                        if (chequedate >= fdate && chequedate <= tdate && q.ChequeNumber != "" && q.ReceiptNumber == i.ReceiptNumber && realisationdate > tdate)
+                        {
+                            receiptslist.Add(q);
                         }
                     }
                 }
@@ -182,6 +183,7 @@ namespace BILLING.API.Modules.Accounts
                         int month = Convert.ToInt32(a[1]);
                         int day = Convert.ToInt32(a[0]);
                         DateTime chequedate = new DateTime(year, month, day);
+                        DateTime realisationdate = DateTime.MaxValue; // never realised
 
                         if (q.RealisationDate != null)
                         {
@@ -189,18 +191,27 @@ namespace BILLING.API.Modules.Accounts
                             int year1 = Convert.ToInt32(b[2]);
                             int month1 = Convert.ToInt32(b[1]);
                             int day1 = Convert.ToInt32(b[0]);
-                            DateTime realisationdate = new DateTime(year1, month1, day1);
+                            realisationdate = new DateTime(year1, month1, day1);
+                        }
 
-                            if (chequedate >= fdate && chequedate <= tdate && q.ChequeNumber != "" && q.PaymentNumber == i.PaymentNumber && realisationdate > tdate)
-                            {
-                                paymentslist.Add(q);
-                            }
+                        if (chequedate >= fdate && chequedate <= tdate && q.ChequeNumber != "" && q.PaymentNumber == i.PaymentNumber && realisationdate > tdate)
+                        {
+                            paymentslist.Add(q);
                         }
 
                     }
                 }
             });
             return Ok(paymentslist);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -54,8 +54,8 @@ namespace BILLING.API.Modules.Accounts
                 {
                     var cbr = new commonvm();
                     var Receiptdate = DateTime.Parse(item.ReceiptDate, System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
-                    var cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                    var cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                    var cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
+                    var cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
 
                     {
                         string recint = item.ReceiptNumber.ToString();
@@ -102,8 +102,8 @@ namespace BILLING.API.Modules.Accounts
                 {
                     var cbp = new commonvm();
                     var Paymentdate = DateTime.Parse(items.PaymentDate, System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
-                    var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                    var cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                    var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
+                    var cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
                     string payint = items.PaymentNumber.ToString();
                     var voucher = db.paymentfolderdetails.Where(c => c.Paymentnumber == payint).Select(c => c.FileBlobLink).FirstOrDefault();
                     var vouchername = db.paymentfolderdetails.Where(c => c.Paymentnumber == payint).Select(c => c.FileName).FirstOrDefault();
@@ -148,8 +148,8 @@ namespace BILLING.API.Modules.Accounts
                         var cbr = new commonvm();
 
                         var Receiptdate = DateTime.Parse(item.PaymentDate, System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
-                        var cashbookreceipt = await Task.Run(() => db.PaymentCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.PaymentNumber == item.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
-                        var cashbookreceiptdeb = await Task.Run(() => db.PaymentDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.PaymentNumber == item.PaymentNumber && c.Fy == financiallyear).Select(c => c).FirstOrDefault());
+                        var cashbookreceipt = await Task.Run(() => db.PaymentCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.PaymentNumber == item.PaymentNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
+                        var cashbookreceiptdeb = await Task.Run(() => db.PaymentDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.PaymentNumber == item.PaymentNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
 
 
                         string recint = item.PaymentNumber.ToString();

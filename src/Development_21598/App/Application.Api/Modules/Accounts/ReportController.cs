@@ -111,8 +111,8 @@ namespace BILLING.API.Modules.Accounts
                 var data = datee;
                 var dates = data.Split(',');
                 DateTime fdate = DateTime.Parse(dates[0], CultureInfo.CreateSpecificCulture("en-IN"));
-                DateTime tdate = DateTime.Parse(dates[1], CultureInfo.CreateSpecificCulture("en-IN"));
-                List<Table_RoomHistory> roomHistory = db.Table_RoomHistory.Where(c => c.CreatedOn >= fdate && c.CreatedOn <= tdate).ToList();
+                DateTime tdate = DateTime.Parse(dates[1], CultureInfo.CreateSpecificCulture("en-IN")).AddDays(1);
+                List<Table_RoomHistory> roomHistory = db.Table_RoomHistory.Where(c => c.CreatedOn >= fdate && c.CreatedOn < tdate).ToList();
                 return Ok(roomHistory);
             }
             catch (Exception e)
@@ -189,8 +189,10 @@ namespace BILLING.API.Modules.Accounts
             var a = rnum;
             string[] rnumber = a.Split('-');
             var rn = Convert.ToInt32(rnumber[0]);
-            List<ReceiptCreditDetail> credit = db.ReceiptCreditDetails.Where(c => c.ReceiptNumber == rn).ToList();
-            List<ReceiptDebitDetail> debit = db.ReceiptDebitDetails.Where(c => c.ReceiptNumber == rn).ToList();
+            var financialYearId = Convert.ToInt32(rnumber[1]);
+            var financialYear = db.FinancialYearMasters.Where(c => c.Id == financialYearId).Select(c => c.FinancialYear).FirstOrDefault();
+            List<ReceiptCreditDetail> credit = db.ReceiptCreditDetails.Where(c => c.ReceiptNumber == rn && c.Fy == financialYear).ToList();
+            List<ReceiptDebitDetail> debit = db.ReceiptDebitDetails.Where(c => c.ReceiptNumber == rn && c.Fy == financialYear).ToList();
 
             var q = new { v = credit, w = debit };
 
