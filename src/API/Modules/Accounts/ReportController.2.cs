@@ -387,6 +387,9 @@ namespace BILLING.API.Modules.Accounts
                     int? T = items.JournalEntryNumber;
                     var conint = T.ToString();
 
+                    var voucher = db.contrafolderdetails.Where(c => c.Contranumber == conint).Select(c => c.FileBlobLink).FirstOrDefault();
+                    var vouchername = db.contrafolderdetails.Where(c => c.Contranumber == conint).Select(c => c.FileName).FirstOrDefault();
+
                     if (jedeb != null)
                     {
                         DateTime? RDate = jedate;
@@ -400,6 +403,8 @@ namespace BILLING.API.Modules.Accounts
                         cbp.DebitAccountCurrentBalance = jedeb.DebitAccountCurrentBalance;
                         cbp.Narration = jedeb.Narration;
                         cbp.sortdate = jedate;
+                        cbp.Voucher = voucher;
+                        cbp.VoucherName = vouchername;
                         cbp.CreditBalance = CreditBalance;
                         cbp.DebitBalance = DebitBalance;
                         cbp.dropeningBalance = ob.DrOpeningBalance;
