@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -13,6 +14,8 @@ namespace BILLING.API.Tests
     // 12 = 2001-1-01 Donations, 13 = 2002-1-01 Salaries; FinancialYearMaster 2 = 2021-2022, 3 = 2022-2023.
     public class VoucherTests : ApiTest
     {
+        static readonly string Constr = ConfigurationManager.ConnectionStrings["constr"].ConnectionString;
+
         public VoucherTests(ApiFixture fixture) : base(fixture) { }
 
         [Fact]
@@ -37,12 +40,14 @@ namespace BILLING.API.Tests
         public void PayuReceiptStoresTheVoucherAndItsAttachment()
         {
             var n = Next("Receipt");
-            var body = Receipt(n, "20-09-2021", new[] { ("8", 400m), ("5", 100m) }, new[] { ("1", 500m) }, txn: "T1-PAYU-" + n);
+            var body = Receipt(n, "20-09-2021", new[] { ("8", 400m), ("5", 100m) }, new[] { ("1", 500m) }, txn: "T1-PAYU-" + n, branch: 2);
             Assert.Equal(1, (int)Post("api/Receipt/PostReceiptpayu", body));
             var rec = Get($"api/Report/GetRecData/{n}-2");
             Assert.Equal(new[] { "2001-1-01-001 General Donations 400", "1301-B-001 Room 101 100" }, Lines(rec["v"], "Credit"));
             Assert.Equal(new[] { "1001-A-001 Cash 500" }, Lines(rec["w"], "Debit"));
             Assert.All(rec["v"], l => Assert.Equal("2021-2022", (string)l["Fy"]));
+            // its lines reach the ledger of all receipts and payments under the branch it was posted for
+            Assert.Equal(new[] { 2, 2, 2 }, Db.Query(Constr, "SELECT BranchId FROM tbl_AllReceiptsAndPayments WHERE TransactionNumber = @p0 AND VoucherType = 'Receipt'", n).Select(r => (int)r[0]));
             var doc = Get($"api/Custom/GetPerticularrecieptDocuments/{n}").Single();
             Assert.Equal($"{n} {n}.pdf https://blob.test/receipts/{n}.pdf", $"{doc["Recieptnumber"]} {doc["FileName"]} {doc["FileBlobLink"]}");
         }
@@ -58,6 +63,14 @@ namespace BILLING.API.Tests
             Assert.Single(Get($"api/Report/GetRecData/{n}-2")["v"]);
             Assert.Empty(Get($"api/Report/GetRecData/{n + 1}-2")["v"]);
             Assert.Empty(Get($"api/Report/GetRecData/{n + 2}-3")["v"]);
+
+            // a refused or failed online receipt keeps neither its transaction id nor an attachment: it is posted again
+            Assert.Equal(1, (int)Post("api/Receipt/PostReceiptpayu", Receipt(n + 2, "31-03-2022", new[] { ("8", 10m) }, new[] { ("1", 10m) }, txn: "T1-TXN-" + (n + 2))));
+            var failed = JObject.FromObject(Receipt(n + 3, "31-03-2022", new[] { ("8", 10m), ("5", 5m) }, new[] { ("1", 15m) }, txn: "T1-TXN-" + (n + 3)));
+            failed["CreditList"][1]["ReceiptDate"] = null;
+            Assert.Equal(HttpStatusCode.InternalServerError, Raw(HttpMethod.Post, "api/Receipt/PostReceiptpayu", failed).StatusCode);
+            Assert.Equal(1, (int)Post("api/Receipt/PostReceiptpayu", Receipt(n + 3, "31-03-2022", new[] { ("8", 15m) }, new[] { ("1", 15m) }, txn: "T1-TXN-" + (n + 3))));
+            Assert.Single(Db.Query(Constr, "SELECT Id FROM recieptfolderdetail WHERE Recieptnumber = @p0", (n + 3).ToString()));
         }
 
         [Fact]
@@ -78,6 +91,24 @@ namespace BILLING.API.Tests
             Assert.Equal("Sundry Creditors", (string)pay["a"]);
             foreach (var side in new[] { pay["v"], pay["w"] })
                 Assert.Equal("21-07-2021 1111-2222-3333 682035", $"{side["PaymentDate"]} {side["adharnum"]} {side["areapin"]}");
+        }
+
+        [Fact]
+        public void EditsOfVouchersWithoutADebitRowAreRefusedAndChangeNothing()
+        {
+            var p = Next("Payment");
+            Post("api/Payment/PostPaymentData", Payment(p, "26-07-2021", new[] { ("2", 70m) }, new[] { ("7", 70m) }));
+            Db.Query(Constr, "DELETE FROM PaymentDebitDetail WHERE PaymentNumber = @p0", p);
+            Assert.Equal(HttpStatusCode.NotFound, Raw(HttpMethod.Post, "api/Payment/PutPayment", Payment(p, "27-07-2021", new[] { ("3", 80m) }, new[] { ("7", 80m) }, fyId: "2")).StatusCode);
+            Assert.Equal("1001-A-002 Federal Bank 70", Line(Get($"api/Report/GetPayData/{p}-2")["v"], "Credit"));
+            Get($"api/Custom/deletePayRow/{p}-2");
+
+            var r = Next("Receipt");
+            Post("api/Receipt/PostReceipt", Receipt(r, "26-07-2021", new[] { ("5", 60m) }, new[] { ("1", 60m) }));
+            Db.Query(Constr, "DELETE FROM ReceiptDebitDetail WHERE ReceiptNumber = @p0", r);
+            Assert.Equal(HttpStatusCode.NotFound, Raw(HttpMethod.Post, "api/Receipt/PutReceipt", Receipt(r, "27-07-2021", new[] { ("6", 90m) }, new[] { ("2", 90m) })).StatusCode);
+            Assert.Equal(new[] { "1301-B-001 Room 101 60" }, Lines(Get($"api/Report/GetRecData/{r}-2")["v"], "Credit"));
+            Get($"api/Custom/deleteRecRow/{r}");
         }
 
         [Fact]
@@ -148,6 +179,7 @@ namespace BILLING.API.Tests
             Assert.Equal(JTokenType.Null, pay["v"].Type);
             Assert.Equal(JTokenType.Null, pay["w"].Type);
             Assert.Equal("1001-A-003 ICICI Bank 500", Line(Get($"api/Report/GetPayData/{p}-3")["v"], "Credit"));
+            Assert.Equal(2, Db.Query(Constr, "SELECT Id FROM tbl_AllReceiptsAndPayments WHERE TransactionNumber = @p0 AND VoucherType = 'Payment'", p).Count);
             Assert.Equal(HttpStatusCode.NotFound, Raw(HttpMethod.Get, $"api/Custom/deletePayRow/{p}-2").StatusCode);
 
             var c = Next("ContraEntry");
@@ -171,11 +203,13 @@ namespace BILLING.API.Tests
             Assert.Equal($"{r}.pdf", (string)second["FileName"]);
             Get($"api/Custom/Deleterecdoc/{r}");
             Assert.Equal(HttpStatusCode.NotFound, Raw(HttpMethod.Get, $"api/Custom/Deleterecdoc/{r}").StatusCode);
+            Assert.Empty(Get($"api/Custom/GetPerticularrecieptDocuments/{r}"));
 
             // payment and contra attachments come only from uploads: a voucher without one has none to delete
             var p = Next("Payment");
             Assert.DoesNotContain((JArray)Get("api/Custom/GetpaymentDocuments"), d => (string)d["Paymentnumber"] == p.ToString());
             Assert.Equal(HttpStatusCode.NotFound, Raw(HttpMethod.Get, $"api/Custom/Deletepaydoc/{p}").StatusCode);
+            Assert.Empty(Get($"api/Custom/GetPerticularpaymentDocuments/{p}"));
             var c = Next("ContraEntry");
             Assert.DoesNotContain((JArray)Get("api/Custom/GetPerticularcontraDocuments"), d => (string)d["Contranumber"] == c.ToString());
             Assert.Equal(HttpStatusCode.NotFound, Raw(HttpMethod.Get, $"api/Custom/Deletecontradoc/{c}").StatusCode);
@@ -220,8 +254,11 @@ namespace BILLING.API.Tests
         [Fact]
         public void DepreciationIsChargedOnAssetsWithADebitBalance()
         {
+            // the asset groups are those whose codes start with 1102-1, 1102-2 or 1102-3, nine-character ones too
+            Db.Query(Constr, "INSERT INTO MinorGroupMaster (MinorGroupCode, MinorGroup, ParentId, FinancialYear) VALUES (@p0, @p1, @p2, @p3)", "1102-1-01", "Office Building", "1102", "2021-2022");
             var heads = (JArray)Get("api/TransactionOfAccounts/GetAssetsSubHeads/");
-            Assert.Equal(new[] { "1102-1", "1102-2", "1102-3" }, heads.Select(h => (string)h["MinorGroupCode"]).OrderBy(c => c));
+            Db.Query(Constr, "DELETE FROM MinorGroupMaster WHERE MinorGroupCode = @p0", "1102-1-01");
+            Assert.Equal(new[] { "1102-1", "1102-1-01", "1102-2", "1102-3" }, heads.Select(h => (string)h["MinorGroupCode"]).OrderBy(c => c));
             var land = heads.Single(h => (string)h["MinorGroupCode"] == "1102-1");
             decimal ob = (decimal)land["OpeningBalance"], dr = (decimal)land["DebitBalance"], dep = ob * 12.5m / 100;
             Post("api/TransactionOfAccounts/PostDeprecationData/", new { AssetsSubHead = (string)land["ID"], RateofDepreciation = 12.5m });
@@ -294,10 +331,10 @@ namespace BILLING.API.Tests
                 [side == "Credit" ? "CreditToAccountId" : "DebitByAccountId"] = r.Id,
             }).ToArray();
 
-        static object Receipt(int n, string date, (string, decimal)[] credit, (string, decimal)[] debit, string name = "T1 donor", string txn = null) => new
+        static object Receipt(int n, string date, (string, decimal)[] credit, (string, decimal)[] debit, string name = "T1 donor", string txn = null, int? branch = null) => new
         {
             ReceiptDate = date, Narration = "T1 receipt " + n, name, adharnum = "1111-2222-3333", areapin = "682001", modeofpayment = "Cash",
-            transactionId = txn, FileName = n + ".pdf", FileBlobLink = $"https://blob.test/receipts/{n}.pdf",
+            transactionId = txn, BranchId = branch, FileName = n + ".pdf", FileBlobLink = $"https://blob.test/receipts/{n}.pdf",
             CreditList = Rows("Receipt", "Credit", n, date, "Receipt", credit), DebitList = Rows("Receipt", "Debit", n, date, "Receipt", debit),
         };
 

@@ -24,6 +24,15 @@ namespace Application.Api.App.modules
             _db = new CpsEntities();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         public UserViewModel GetUserDetails([FromUri(Name = "id")]int id)
     {
         A_U_Management User = _db.A_U_Management.FirstOrDefault(c => c.UserID == id);
@@ -355,6 +364,10 @@ namespace Application.Api.App.modules
             List<Document> l = new List<Document>();
 
         var data = _db.paymentfolderdetails.Where(c => c.Paymentnumber == paymentnumber.ToString()).Select(c => c).FirstOrDefault();
+            if (data == null)
+            {
+                return l;
+            }
 
             Document d1 = new Document();
         {
@@ -373,6 +386,10 @@ namespace Application.Api.App.modules
             List<Documentr> l = new List<Documentr>();
 
             var data = _db.recieptfolderdetails.Where(c => c.Recieptnumber == recieptnumber.ToString()).Select(c => c).FirstOrDefault();
+            if (data == null)
+            {
+                return l;
+            }
 
         Documentr d1 = new Documentr();
         {
@@ -524,7 +541,8 @@ namespace Application.Api.App.modules
 
             List<paymentfolderdetail> paydoc = _db.paymentfolderdetails.Where(c => c.Paymentnumber == payid).Select(c => c).ToList();
 
-            List<tbl_AllReceiptsAndPayments> paylist = _db.tbl_AllReceiptsAndPayments.Where(c => c.TransactionNumber == id && c.VoucherType == "Payment").Select(c => c).ToList();
+            DateTime fyfrom = new DateTime(fy == null ? 1 : Convert.ToInt32(fy.Substring(0, 4)), 4, 1), fyto = fyfrom.AddYears(1);
+            List<tbl_AllReceiptsAndPayments> paylist = _db.tbl_AllReceiptsAndPayments.Where(c => c.TransactionNumber == id && c.VoucherType == "Payment" && c.TransDate >= fyfrom && c.TransDate < fyto).Select(c => c).ToList();
 
             if (paycred.Count == 0 && paydeb.Count == 0)
             {

@@ -19,6 +19,10 @@ namespace BILLING.API.Modules.Accounts
         [Route("api/JournalEntry/PostJournalEntryData/")]
         public IHttpActionResult PostJournalEntryData(JournalEntryCreditDebitList journalentrydata)
         {
+            if (journalentrydata.JournalEntryCreditList.Count == 0)
+            {
+                return Ok();
+            }
             string[] Dtsplit = (journalentrydata.JournalEntryCreditList[0].JournalEntryDate).Split('-');
             string d = Dtsplit[2];
             int mm = Convert.ToInt32(Dtsplit[1]);
@@ -278,6 +282,10 @@ namespace BILLING.API.Modules.Accounts
             {
                 ContraEntryCreditDetail concreddata = db.ContraEntryCreditDetails.Where(c => c.ContraEntryNumber == data1.ContraEntryNumber).FirstOrDefault();
                 ContraEntryDebitDetail condebdata = db.ContraEntryDebitDetails.Where(c => c.ContraEntryNumber == data1.ContraEntryNumber).FirstOrDefault();
+                if (concreddata == null || condebdata == null)
+                {
+                    return NotFound();
+                }
 
 
                 concreddata.ContraEntryDate = data1.ContraEntryDate;
@@ -287,7 +295,6 @@ namespace BILLING.API.Modules.Accounts
                 concreddata.Narration = data1.Narration;
 
                 await Task.Run(() => db.Entry(concreddata).State = System.Data.Entity.EntityState.Modified);
-                await db.SaveChangesAsync();
 
 
 
@@ -347,6 +354,15 @@ namespace BILLING.API.Modules.Accounts
         }
 
         CpsEntities db = new CpsEntities();
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
 
         public class ContraEntryCreditList
         {

@@ -46,7 +46,7 @@ namespace BILLING.API.Modules.Accounts
         public async Task<IHttpActionResult> GetAssetsSubHeads()
         {
 
-            var assetssubhead = await Task.Run(() => (from c in db.MinorGroupMasters where c.MinorGroupCode.Substring(0,9) == "1102-1" || c.MinorGroupCode.Substring(0, 9) == "1102-2" || c.MinorGroupCode.Substring(0, 9) == "1102-3" select c).ToList());
+            var assetssubhead = await Task.Run(() => (from c in db.MinorGroupMasters where c.MinorGroupCode.Substring(0, 6) == "1102-1" || c.MinorGroupCode.Substring(0, 6) == "1102-2" || c.MinorGroupCode.Substring(0, 6) == "1102-3" select c).ToList());
             return Ok(assetssubhead);
         }
 
@@ -62,6 +62,10 @@ namespace BILLING.API.Modules.Accounts
 
                 var assetsubhead = GetAssetSubHeadCode(depredata.AssetsSubHead);
                 var assetmajorhead = GetAssetMajorHeadCode(depredata.AssetsSubHead);
+                if (assetsubhead == null)
+                {
+                    return NotFound();
+                }
                 decimal? reteofdep = depredata.RateofDepreciation;
                 var assetdata = (from c in db.MinorGroupMasters where c.MinorGroupCode == assetsubhead.ToString() select c).FirstOrDefault();
 
@@ -188,6 +192,15 @@ namespace BILLING.API.Modules.Accounts
             var id = assetsSubHead;
             var assetmajorheadcode = (from c in db.MinorGroupMasters where c.ID.ToString() == id select c.ParentId).FirstOrDefault();
             return assetmajorheadcode;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -301,6 +301,10 @@ namespace BILLING.API.Modules.Accounts
                 var fyid = Convert.ToInt32(data1.Financialyear);
                 var fy = db.FinancialYearMasters.Where(c => c.Id == fyid).Select(c => c.FinancialYear).FirstOrDefault();
                 PaymentCreditDetail data = db.PaymentCreditDetails.Where(c => c.PaymentNumber == paynum && c.Fy == fy).FirstOrDefault();
+                if (data == null)
+                {
+                    return NotFound();
+                }
                 data.address = data1.address;
                 data.adharnum = data1.adharnum;
                 data.areapin = data1.areapin;
@@ -318,11 +322,14 @@ namespace BILLING.API.Modules.Accounts
                 data.CreditToAccountId = GetCreditToMinorGroupCode(data1.PaymentCreditList[0].CreditToAccountId);
                 data.CreditToAccountName = GetDebitToMinorGroupName(data1.PaymentCreditList[0].CreditToAccountId);
                 await Task.Run(() => db.Entry(data).State = EntityState.Modified);
-                await db.SaveChangesAsync();
 
 
 
                 PaymentDebitDetail data2 = db.PaymentDebitDetails.Where(c => c.PaymentNumber == paynum && c.Fy == fy).FirstOrDefault();
+                if (data2 == null)
+                {
+                    return NotFound();
+                }
                 data2.address = data1.address;
                 data2.adharnum = data1.adharnum;
                 data2.areapin = data1.areapin;
@@ -373,6 +380,15 @@ namespace BILLING.API.Modules.Accounts
             string result = db.SubHeadMasters.Where(c => c.ID.ToString() == id).Select(c => c.SubHead).FirstOrDefault();
 
             return result;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 

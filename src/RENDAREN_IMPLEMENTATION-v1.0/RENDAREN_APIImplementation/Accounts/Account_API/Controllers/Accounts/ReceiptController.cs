@@ -518,7 +518,7 @@ namespace BILLING.API.Modules.Accounts
                                     cmd.Parameters.AddWithValue("@ChequeNumber", receiptdata.ChequeNumber);
                                     cmd.Parameters.AddWithValue("@DDNumber", receiptdata.DDNumber);
                                     cmd.Parameters.AddWithValue("@Narration", receiptdata.Narration);
-                                    cmd.Parameters.AddWithValue("@BranchId", 1);
+                                    cmd.Parameters.AddWithValue("@BranchId", receiptdata.BranchId ?? 1);
                                     cmd.Parameters.AddWithValue("@CreatedOn", DateTime.Now);
                                     cmd.Parameters.AddWithValue("@TransDate", receiptdt);
                                     con.Open();
@@ -557,7 +557,7 @@ namespace BILLING.API.Modules.Accounts
                                     cmd.Parameters.AddWithValue("@ChequeNumber", receiptdata.ChequeNumber);
                                     cmd.Parameters.AddWithValue("@DDNumber", receiptdata.DDNumber);
                                     cmd.Parameters.AddWithValue("@Narration", receiptdata.Narration);
-                                    cmd.Parameters.AddWithValue("@BranchId", 1);
+                                    cmd.Parameters.AddWithValue("@BranchId", receiptdata.BranchId ?? 1);
                                     cmd.Parameters.AddWithValue("@CreatedOn", DateTime.Now);
                                     cmd.Parameters.AddWithValue("@TransDate", receiptdt);
                                     con.Open();
@@ -572,12 +572,17 @@ namespace BILLING.API.Modules.Accounts
                     }
                     catch (Exception ex)
                     {
+                        db.recieptfolderdetails.RemoveRange(db.recieptfolderdetails.Local.ToList());
+                        db.OnlineDonations.Remove(onlineDonation);
+                        db.SaveChanges();
                         throw ex;
                     }
 
                 }
                 else
                 {
+                    db.OnlineDonations.Remove(onlineDonation);
+                    db.SaveChanges();
                     i8x = 0;
                 }
 
@@ -637,6 +642,10 @@ namespace BILLING.API.Modules.Accounts
                 var data = db.ReceiptCreditDetails.Where(c =>
 
                c.ReceiptNumber == recnum).FirstOrDefault();
+                if (data == null)
+                {
+                    return NotFound();
+                }
 
                 data.ReceiptDate = data1.ReceiptDate;
                 data.name = data1.name;
@@ -652,13 +661,16 @@ namespace BILLING.API.Modules.Accounts
                 data.CreditToAccountId = GetCreditToMinorGroupCode(data1.CreditList[0].CreditToAccountId);
                 await Task.Run(
                        () => db.Entry(data).State = System.Data.Entity.EntityState.Modified);
-                await db.SaveChangesAsync();
 
 
 
                 var data2 = db.ReceiptDebitDetails.Where(c =>
 
                c.ReceiptNumber == recnum).FirstOrDefault();
+                if (data2 == null)
+                {
+                    return NotFound();
+                }
 
                 data2.ReceiptDate = data1.ReceiptDate;
                 data2.name = data1.name;
@@ -715,6 +727,15 @@ namespace BILLING.API.Modules.Accounts
             var subgroupId = debitByAccountId;
             var subgroupName = db.SubHeadMasters.Where(c => c.ID.ToString() == subgroupId).Select(c => c.SubHeadCode).FirstOrDefault();
             return subgroupName;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }
