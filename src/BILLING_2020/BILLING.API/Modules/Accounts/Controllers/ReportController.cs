@@ -18,29 +18,10 @@ namespace BILLING.API.Modules.Accounts
         {
             try
             {
-                string financiallyear = "";
-
                 string data = datee;
                 string[] dates = data.Split(',');
                 DateTime fdate = DateTime.Parse(dates[0], System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
                 DateTime tdate = DateTime.Parse(dates[1], System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
-
-                string[] dateenew = dates[0].Split('-');
-                string dd = dateenew[2];
-                int mm = Convert.ToInt32(dateenew[1]);
-                int yy = Convert.ToInt32(dateenew[0]);
-
-                int year = yy;
-                int month = mm;
-                int startMonth = 4;
-                if (month >= startMonth)
-                {
-                    financiallyear = $"{year}-{year + 1}";
-                }
-                else
-                {
-                    financiallyear = $"{year - 1}-{year}";
-                }
 
                 var comm = new List<commonvm>();
 
