@@ -100,7 +100,7 @@ namespace BILLING.API.Modules.Accounts
                     DateTime Paymentdate = DateTime.Parse(items.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
                     var cashbookpymnt = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ReceiptNumber == items.ReceiptNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
-                    var cashbookpymntcred = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ID == items.ID).Select(c => c).FirstOrDefault());
+                    var cashbookpymntcred = Paymentdate >= fdate && Paymentdate <= tdate ? items : null;
                     int? T = items.ReceiptNumber;
                     var payint = T.ToString();
                     var voucher = db.recieptfolderdetails.Where(c => c.Recieptnumber == payint).Select(c => c.FileBlobLink).FirstOrDefault();

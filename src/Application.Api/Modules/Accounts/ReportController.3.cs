@@ -116,7 +116,7 @@ namespace BILLING.API.Modules.Accounts
                         commonvm cbr = new commonvm();
 
                         DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                        ReceiptCreditDetail cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ID == item.ID).Select(c => c).FirstOrDefault());
+                        ReceiptCreditDetail cashbookreceipt = Receiptdate >= fdate && Receiptdate <= tdate ? item : null;
                         ReceiptDebitDetail cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
                         var recint = item.ReceiptNumber.ToString();
                         var reciept = db.recieptfolderdetails.Where(c => c.Recieptnumber == recint).Select(c => c.FileBlobLink).FirstOrDefault();

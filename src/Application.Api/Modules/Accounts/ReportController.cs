@@ -74,7 +74,7 @@ namespace BILLING.API.Modules.Accounts
                 {
                     commonvm cbr = new commonvm();
                     DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                    ReceiptCreditDetail cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ID == item.ID).Select(c => c).FirstOrDefault());
+                    ReceiptCreditDetail cashbookreceipt = Receiptdate >= fdate && Receiptdate <= tdate ? item : null;
                     ReceiptDebitDetail cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
                     string recint = item.ReceiptNumber.ToString();
                     string reciept = db.recieptfolderdetails.Where(c=>c.Recieptnumber == recint).Select(c=>c.FileBlobLink).FirstOrDefault();
@@ -134,7 +134,7 @@ namespace BILLING.API.Modules.Accounts
                 {
                     commonvm cbp = new commonvm();
                     DateTime Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                    var l = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ID == items.ID).Select(c => c).FirstOrDefault());
+                    var l = Paymentdate >= fdate && Paymentdate <= tdate ? items : null;
                     var cashbookpymnt = l;
                     PaymentCreditDetail cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
                     string payint = items.PaymentNumber.ToString();
@@ -182,7 +182,7 @@ namespace BILLING.API.Modules.Accounts
                 {
                     commonvm cbp = new commonvm();
 
-                    var v = await Task.Run(() => db.ContraEntryDebitDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= tdate && c.ID == items.ID).Select(c => c).FirstOrDefault());
+                    var v = items.ContraEntryDate >= fdate && items.ContraEntryDate <= tdate ? items : null;
                     var contradeb = v;
                     var contracred = await Task.Run(() => db.ContraEntryCreditDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= tdate && c.ContraEntryNumber == items.ContraEntryNumber).Select(c => c).FirstOrDefault());
                     string conint = items.ContraEntryNumber.ToString();

@@ -42,7 +42,7 @@ namespace BILLING.API.Modules.Accounts
 
                 var Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
-                var cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ID == item.ID).Select(c => c).FirstOrDefault());
+                var cashbookreceipt = Receiptdate >= fdate && Receiptdate <= tdate ? item : null;
 
                 var cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber).Select(c => c).FirstOrDefault());
                 var recint = item.ReceiptNumber.ToString();
@@ -96,7 +96,7 @@ namespace BILLING.API.Modules.Accounts
                 var Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
                 
-                var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ID == items.ID).Select(c => c).FirstOrDefault());
+                var cashbookpymnt = Paymentdate >= fdate && Paymentdate <= tdate ? items : null;
                 var cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber).Select(c => c).FirstOrDefault());
 
                 var payint = items.PaymentNumber.ToString();
@@ -221,7 +221,7 @@ namespace BILLING.API.Modules.Accounts
 
                     var Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
-                    var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ID == items.ID).Select(c => c).FirstOrDefault());
+                    var cashbookpymnt = Paymentdate >= fdate && Paymentdate <= tdate ? items : null;
                     var cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber).Select(c => c).FirstOrDefault());
 
 

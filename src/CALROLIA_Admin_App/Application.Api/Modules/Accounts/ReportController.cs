@@ -33,7 +33,7 @@ namespace BILLING.API.Modules.Accounts
                 {
                     commonvm cbr = new commonvm();
                     DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                    ReceiptCreditDetail cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => (Receiptdate >= fdate && Receiptdate <= tdate) && c.ID == item.ID).Select(c => c).FirstOrDefault());
+                    ReceiptCreditDetail cashbookreceipt = Receiptdate >= fdate && Receiptdate <= tdate ? item : null;
 
                     ReceiptDebitDetail cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => (Receiptdate >= fdate && Receiptdate <= tdate) && c.ReceiptNumber == item.ReceiptNumber).Select(c => c).FirstOrDefault());
                     string recint = item.ReceiptNumber.ToString();
@@ -80,7 +80,7 @@ namespace BILLING.API.Modules.Accounts
 
                     DateTime Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
-                    PaymentDebitDetail cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => (Paymentdate >= fdate && Paymentdate <= tdate) && c.ID == items.ID).Select(c => c).FirstOrDefault());
+                    PaymentDebitDetail cashbookpymnt = Paymentdate >= fdate && Paymentdate <= tdate ? items : null;
                     PaymentCreditDetail cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => (Paymentdate >= fdate && Paymentdate <= tdate) && c.PaymentNumber == items.PaymentNumber).Select(c => c).FirstOrDefault());
                     string payint = items.PaymentNumber.ToString();
                     string voucher = db.paymentfolderdetails.Where(c => c.Paymentnumber == payint).Select(c => c.FileBlobLink).FirstOrDefault();
