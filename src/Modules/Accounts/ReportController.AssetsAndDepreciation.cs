@@ -56,15 +56,15 @@ namespace BILLING.API.Modules.Accounts
                 {
 
 
-                    string majorids = majorgroupdata[majorHeadIndex].MajorGroupCode;
-                    var minorgroupdata = db.MinorGroupMasters.Where(c => c.ParentId == majorids).ToList();
+                    string majorCode = majorgroupdata[majorHeadIndex].MajorGroupCode;
+                    var minorgroupdata = db.MinorGroupMasters.Where(c => c.ParentId == majorCode).ToList();
 
                     decimal? CrmajorheadTotal = db.SubHeadMasters
 
-   .Where(c => c.MajorHeadCode == majorids).Sum(c => c.CrOpeningBalance);
+   .Where(c => c.MajorHeadCode == majorCode).Sum(c => c.CrOpeningBalance);
 
                     decimal? DrmajorheadTotal = db.SubHeadMasters
-                   .Where(c => c.MajorHeadCode == majorids)
+                   .Where(c => c.MajorHeadCode == majorCode)
                    .Sum(c => c.DrOpeningBalance);
 
 
@@ -96,19 +96,19 @@ namespace BILLING.API.Modules.Accounts
 
                         var recCrTotal = db.ReceiptCreditDetails
                                           .Where(c => subheadcodes.Contains(c.CreditToAccountId) && c.Fy == finyr)
-                                          .Sum(c => (decimal?)c.CreditAmount);
+                                          .Sum(c => c.CreditAmount);
 
                         var recDrTotal = db.ReceiptDebitDetails
                             .Where(c => subheadcodes.Contains(c.DebitByAccountId) && c.Fy == finyr)
-                            .Sum(c => (decimal?)c.DebitAmount);
+                            .Sum(c => c.DebitAmount);
 
                         var payCrTotal = db.PaymentCreditDetails
                                           .Where(c => subheadcodes.Contains(c.CreditToAccountId) && c.Fy == finyr)
-                                          .Sum(c => (decimal?)c.CreditAmount);
+                                          .Sum(c => c.CreditAmount);
 
                         var payDrTotal = db.PaymentDebitDetails
                             .Where(c => subheadcodes.Contains(c.DebitByAccountId) && c.Fy == finyr)
-                            .Sum(c => (decimal?)c.DebitAmount);
+                            .Sum(c => c.DebitAmount);
 
                         if (recCrTotal == null) { recCrTotal = 0; }
                         if (recDrTotal == null) { recDrTotal = 0; }
@@ -137,26 +137,26 @@ namespace BILLING.API.Modules.Accounts
                             string subheadcodeId = Convert.ToString(subgroupdata[subheadIndex].ID);
 
                             var reccrTotal = db.ReceiptCreditDetails.Where(c => (c.CreditToAccountId == subheadcode)&& (c.Fy == finyr))                             
-                           .Sum(c => (decimal?)c.CreditAmount);
+                           .Sum(c => c.CreditAmount);
                             var recdrTotal = db.ReceiptDebitDetails.Where(c => (c.DebitByAccountId == subheadcode) && (c.Fy == finyr))
                               
-                            .Sum(c => (decimal?)c.DebitAmount);
+                            .Sum(c => c.DebitAmount);
 
                             if (reccrTotal == null) { reccrTotal = 0; }
                             if (recdrTotal == null) { recdrTotal = 0; }
 
 
                             var recTotalcrcon = db.ContraEntryCreditDetails.Where(c => (c.CreditToAccountId == subheadcodeId)  && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate))
-                              .Sum(c => (decimal?)c.CreditAmount);
-                            var recTotaldrcon = db.ContraEntryDebitDetails.Where(c => (c.DebitByAccountId == subheadcodeId) && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate)).Sum(c => (decimal?)c.DebitAmount);
+                              .Sum(c => c.CreditAmount);
+                            var recTotaldrcon = db.ContraEntryDebitDetails.Where(c => (c.DebitByAccountId == subheadcodeId) && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate)).Sum(c => c.DebitAmount);
 
                             if (recTotalcrcon == null) { recTotalcrcon = 0; }
                             if (recTotaldrcon == null) { recTotaldrcon = 0; }
                             var PaycrTotal = db.PaymentCreditDetails.Where(c => (c.CreditToAccountId == subheadcode) && (c.Fy == finyr))
-                               .Sum(c => (decimal?)c.CreditAmount);
+                               .Sum(c => c.CreditAmount);
 
                             var PaydrTotal = db.PaymentDebitDetails.Where(c => (c.DebitByAccountId == subheadcode)&& (c.Fy == finyr))
-                            .Sum(c => (decimal?)c.DebitAmount);
+                            .Sum(c => c.DebitAmount);
 
 
 
@@ -164,16 +164,16 @@ namespace BILLING.API.Modules.Accounts
                             if (PaycrTotal == null) { PaycrTotal = 0; }
                             if (PaydrTotal == null) { PaydrTotal = 0; }
                             var PayTotalcrcon = db.ContraEntryCreditDetails.Where(c => (c.CreditToAccountId == subheadcodeId) && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate))
-                                 .Sum(c => (decimal?)c.CreditAmount);
-                            var PayTotaldrcon = db.ContraEntryDebitDetails.Where(c => (c.DebitByAccountId == subheadcodeId) && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate)).Sum(c => (decimal?)c.DebitAmount);
+                                 .Sum(c => c.CreditAmount);
+                            var PayTotaldrcon = db.ContraEntryDebitDetails.Where(c => (c.DebitByAccountId == subheadcodeId) && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate)).Sum(c => c.DebitAmount);
 
 
                             var jecrTotal = db.JournalEntryCreditDetails.Where(c => (c.CreditToAccountId == subheadcode) && (c.fy == finyr))
-                                .Sum(c => (decimal?)c.CreditAmount);
+                                .Sum(c => c.CreditAmount);
 
                             var jedrTotal = db.JournalEntryDebitDetails.Where(c => (c.DebitByAccountId == subheadcode) && (c.fy == finyr))
                             
-                            .Sum(c => (decimal?)c.DebitAmount);
+                            .Sum(c => c.DebitAmount);
 
                             if (jecrTotal == null) { jecrTotal = 0; }
                             if (jedrTotal == null) { jedrTotal = 0; }
@@ -196,7 +196,7 @@ namespace BILLING.API.Modules.Accounts
                             RecTotalnew = PaydrTotal + recdrTotal + recTotaldrcon + jedrTotal;
 
                             var PayTotalcashcrcon = db.ContraEntryCreditDetails.Where(c => (c.CreditToAccountId == "1") && (c.ContraEntryDate >= startDate && c.ContraEntryDate <= endDate))
-                               .Sum(c => (decimal?)c.CreditAmount);
+                               .Sum(c => c.CreditAmount);
 
 
                             var bankbookreceiptt = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == subheadcode).ToList();

@@ -13,7 +13,7 @@ namespace BILLING.API.Modules.Accounts
         [HttpPost]
         public async Task<IHttpActionResult> Getbs(TrailBalanceVM tb)
         {
-            int ii = -1;
+            int minusOne = -1;
             string financiallyear = db.FinancialYearMasters.Where(c => c.Id == tb.financialyr).Select(c => c.FinancialYear).FirstOrDefault();
             var datee = financiallyear.Split('-');
             var startYear = datee.First();
@@ -38,10 +38,10 @@ namespace BILLING.API.Modules.Accounts
             {
                 for (int majorHeadIndex = 0; majorHeadIndex < majorgroupdata.Count(); majorHeadIndex++)
                 {
-                    string majorids = majorgroupdata[majorHeadIndex].MajorGroupCode;
-                    var minorgroupdata = db.MinorGroupMasters.Where(c => c.ParentId == majorids).ToList();
-                    decimal? CrmajorheadTotal = db.SubHeadMasters.Where(c => c.MajorHeadCode == majorids).Sum(c => c.CrOpeningBalance);
-                    decimal? DrmajorheadTotal = db.SubHeadMasters.Where(c => c.MajorHeadCode == majorids).Sum(c => c.DrOpeningBalance);
+                    string majorCode = majorgroupdata[majorHeadIndex].MajorGroupCode;
+                    var minorgroupdata = db.MinorGroupMasters.Where(c => c.ParentId == majorCode).ToList();
+                    decimal? CrmajorheadTotal = db.SubHeadMasters.Where(c => c.MajorHeadCode == majorCode).Sum(c => c.CrOpeningBalance);
+                    decimal? DrmajorheadTotal = db.SubHeadMasters.Where(c => c.MajorHeadCode == majorCode).Sum(c => c.DrOpeningBalance);
                     TrialBalanceData bd = new TrialBalanceData()
                     {
                         MajoHead = majorgroupdata[majorHeadIndex].MajorGroup,
@@ -79,7 +79,7 @@ namespace BILLING.API.Modules.Accounts
                         {
                             payDrTotal = 0;
                         }
-                        MinorheadListDataTB lt = new MinorheadListDataTB()
+                        MinorheadListDataTB ml = new MinorheadListDataTB()
                         {
                             MinorHead = minorgroupdata[minorHeadIndex].MinorGroup,
                             MinorHeadCode = minorgroupdata[minorHeadIndex].MinorGroupCode,
@@ -88,7 +88,6 @@ namespace BILLING.API.Modules.Accounts
                             recMinorTotal = recDrTotal + payDrTotal,
                             payMinorTotal = recCrTotal + payCrTotal
                         };
-                        MinorheadListDataTB ml = lt;
                         for (int subheadIndex = 0; subheadIndex < subgroupdata.Count(); subheadIndex++)
                         {
                             string subheadcode = subgroupdata[subheadIndex].SubHeadCode;
@@ -218,8 +217,7 @@ namespace BILLING.API.Modules.Accounts
                                     obbanktotalpaydeb += item.DebitAmount;
                                 }
                             }
-                            int abc = db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).Select(c => c.ID).FirstOrDefault();
-                            string subheadid = Convert.ToString(abc);
+                            string subheadid = Convert.ToString(db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).Select(c => c.ID).FirstOrDefault());
                             List<ContraEntryCreditDetail> contrapayment = db.ContraEntryCreditDetails.Where(c => c.CreditToAccountId == subheadid).ToList();
 
                             decimal? obbanktotalcon = 0;
@@ -270,7 +268,7 @@ namespace BILLING.API.Modules.Accounts
                             else if (calculatedValue < 0)
                             {
                                 dr = 0;
-                                cr = calculatedValue * ii;
+                                cr = calculatedValue * minusOne;
                             }
                             else if (calculatedValue == 0)
                             {

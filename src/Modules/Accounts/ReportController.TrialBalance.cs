@@ -18,7 +18,7 @@ namespace BILLING.API.Modules.Accounts
         [HttpPost]
         public async Task<IHttpActionResult> GetTrialBalance(TrailBalanceVM tb)
         {
-            int side = -1;
+            int minusOne = -1;
             var financiallyear = db.FinancialYearMasters.Where(c => c.Id == tb.financialyr).Select(c => c.FinancialYear).FirstOrDefault();
             var date = financiallyear.Split('-');
             var startYear = date[0];
@@ -39,10 +39,10 @@ namespace BILLING.API.Modules.Accounts
             {
                 for (int majorHeadIndex = 0; majorHeadIndex < majorgroupdata.Count(); majorHeadIndex++)
                 {                  
-                      var majorids = majorgroupdata[majorHeadIndex].MajorGroupCode;
-                      var minorgroupdata = db.MinorGroupMasters.Where(c => c.ParentId == majorids).ToList();
-                      var CrmajorheadTotal = db.SubHeadMasters.Where(c => c.MajorHeadCode == majorids).Sum(c => c.CrOpeningBalance);
-                      var DrmajorheadTotal = db.SubHeadMasters.Where(c => c.MajorHeadCode == majorids).Sum(c => c.DrOpeningBalance);
+                      var majorCode = majorgroupdata[majorHeadIndex].MajorGroupCode;
+                      var minorgroupdata = db.MinorGroupMasters.Where(c => c.ParentId == majorCode).ToList();
+                      var CrmajorheadTotal = db.SubHeadMasters.Where(c => c.MajorHeadCode == majorCode).Sum(c => c.CrOpeningBalance);
+                      var DrmajorheadTotal = db.SubHeadMasters.Where(c => c.MajorHeadCode == majorCode).Sum(c => c.DrOpeningBalance);
                       TrialBalanceData bd = new TrialBalanceData
                       {
                         MajoHead = majorgroupdata[majorHeadIndex].MajorGroup,
@@ -262,7 +262,7 @@ namespace BILLING.API.Modules.Accounts
                                 if (calculatedValue < 0)
                                 {
                                     dr = 0;
-                                    cr = calculatedValue * side;
+                                    cr = calculatedValue * minusOne;
                                 }
                                 else
                                 {
