@@ -28,17 +28,14 @@ namespace BILLING.API.Modules.Accounts
             try
             {
                 string financiallyear = "";
-                string data = datee;
-                string[] dates = data.Split(',');
+                string[] dates = datee.Split(',');
                 DateTime fdate = DateTime.Parse(dates[0], CultureInfo.CreateSpecificCulture("en-IN"));
                 DateTime tdate = DateTime.Parse(dates[1], CultureInfo.CreateSpecificCulture("en-IN"));
                 string[] dateenew = dates[0].Split('-');
                 string dd = dateenew[2];
-                int mm = Convert.ToInt32(dateenew[1]);
-                int yy = Convert.ToInt32(dateenew[0]);
+                int month = Convert.ToInt32(dateenew[1]);
+                int year = Convert.ToInt32(dateenew[0]);
 
-                int year = yy;
-                int month = mm;
 
                 int startMonth = 4; // financial year starts in April
 
@@ -86,7 +83,7 @@ namespace BILLING.API.Modules.Accounts
                         var minorgrpcode = subgrpcode[0] + "-" + subgrpcode[1];
                         var minorhead = db.MinorGroupMasters.Where(c => c.MinorGroupCode.Contains(minorgrpcode)).Select(c => c.MinorGroup).FirstOrDefault();
                         DateTime RDate = DateTime.Parse(cashbookreceipt.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                        string dateee = Convert.ToString(RDate.ToShortDateString());
+                        string dateee = RDate.ToShortDateString();
                         cbr.ReceiptDate = dateee;
                         cbr.ReceiptNumber = cashbookreceipt.ReceiptNumber;
                         cbr.RecCreditToAccountId = cashbookreceipt.CreditToAccountId;
@@ -128,14 +125,12 @@ namespace BILLING.API.Modules.Accounts
 
                 }
 
-                List<CashbookPayment> cashbookpymt = new List<CashbookPayment>();
                 List<PaymentDebitDetail> cashbookpaymentt = db.PaymentDebitDetails.Where(c => string.Compare(c.Fy, financiallyear) >= 0).ToList();
                 foreach (var items in cashbookpaymentt)
                 {
                     commonvm cbp = new commonvm();
                     DateTime Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                    var l = Paymentdate >= fdate && Paymentdate <= tdate ? items : null;
-                    var cashbookpymnt = l;
+                    var cashbookpymnt = Paymentdate >= fdate && Paymentdate <= tdate ? items : null;
                     PaymentCreditDetail cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
                     string payint = items.PaymentNumber.ToString();
                     string voucher = db.paymentfolderdetails.Where(c=>c.Paymentnumber == payint ).Select(c=>c.FileBlobLink).FirstOrDefault();
@@ -182,15 +177,14 @@ namespace BILLING.API.Modules.Accounts
                 {
                     commonvm cbp = new commonvm();
 
-                    var v = items.ContraEntryDate >= fdate && items.ContraEntryDate <= tdate ? items : null;
-                    var contradeb = v;
+                    var contradeb = items.ContraEntryDate >= fdate && items.ContraEntryDate <= tdate ? items : null;
                     var contracred = await Task.Run(() => db.ContraEntryCreditDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= tdate && c.ContraEntryNumber == items.ContraEntryNumber).Select(c => c).FirstOrDefault());
                     string conint = items.ContraEntryNumber.ToString();
                     if (contradeb != null)
                     {
                         var minorhead = db.MinorGroupMasters.Where(c => c.MinorGroupCode.Contains(contradeb.DebitByAccountId)).Select(c => c.MinorGroup).FirstOrDefault();
-                        int contraid = Convert.ToInt32(contradeb.DebitByAccountId);
-                        var subgrpcode = db.SubHeadMasters.Where(c => c.ID == contraid).Select(c => c.SubHeadCode).FirstOrDefault();
+                        int debitaccountid = Convert.ToInt32(contradeb.DebitByAccountId);
+                        var subgrpcode = db.SubHeadMasters.Where(c => c.ID == debitaccountid).Select(c => c.SubHeadCode).FirstOrDefault();
                         string[] subgrpcode1 = (subgrpcode ?? "-").Split('-');
                         var minorgrpcode = subgrpcode1[0] + "-" + subgrpcode1[1];
                         var minorhead2 = subgrpcode == null ? null : db.MinorGroupMasters.Where(c => c.MinorGroupCode.Contains(minorgrpcode)).Select(c => c.MinorGroup).FirstOrDefault();

@@ -20,10 +20,8 @@ namespace BILLING.API.Modules.Accounts
                 string financiallyear = "";
                 string[] dateenew = getledgers.FromDate.Split('-');
                 string dd = dateenew[2];
-                int mm = Convert.ToInt32(dateenew[1]);
-                int yy = Convert.ToInt32(dateenew[0]);
-                int year = yy;
-                int month = mm;
+                int month = Convert.ToInt32(dateenew[1]);
+                int year = Convert.ToInt32(dateenew[0]);
                 int startMonth = 4;
                 if (month < startMonth)
                 {
@@ -54,15 +52,14 @@ namespace BILLING.API.Modules.Accounts
 
                     var cashbookreceipt = await Task.Run(() => db.ReceiptCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
                     var cashbookreceiptdeb = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.ReceiptNumber == item.ReceiptNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
-                    int? T = item.ReceiptNumber;
-                    var recint = T.ToString();
+                    var recint = item.ReceiptNumber.ToString();
                     var reciept = db.recieptfolderdetails.Where(c => c.Recieptnumber == recint).Select(c => c.FileBlobLink).FirstOrDefault();
                     var recieptname = db.recieptfolderdetails.Where(c => c.Recieptnumber == recint).Select(c => c.FileName).FirstOrDefault();
 
                     if (cashbookreceipt != null)
                     {
                         DateTime RDate = DateTime.Parse(cashbookreceipt.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                        var dateee = Convert.ToString(RDate.ToShortDateString());
+                        var dateee = RDate.ToShortDateString();
 
                         cbr.ReceiptDate = dateee;
                         cbr.ReceiptNumber = cashbookreceipt.ReceiptNumber;
@@ -101,8 +98,7 @@ namespace BILLING.API.Modules.Accounts
 
                     var cashbookpymnt = await Task.Run(() => db.ReceiptDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.ReceiptNumber == items.ReceiptNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
                     var cashbookpymntcred = Paymentdate >= fdate && Paymentdate <= tdate ? items : null;
-                    int? T = items.ReceiptNumber;
-                    var payint = T.ToString();
+                    var payint = items.ReceiptNumber.ToString();
                     var voucher = db.recieptfolderdetails.Where(c => c.Recieptnumber == payint).Select(c => c.FileBlobLink).FirstOrDefault();
                     var vouchername = db.recieptfolderdetails.Where(c => c.Recieptnumber == payint).Select(c => c.FileName).FirstOrDefault();
 
@@ -140,7 +136,6 @@ namespace BILLING.API.Modules.Accounts
 
                     }
                 }//Creditamount=====================================================================
-                List<Models.CashbookPayment> cashbookpymt = new List<Models.CashbookPayment>();
                 var cashbookpaymentt = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == subgrpcode && string.Compare(c.Fy, financiallyear) >= 0).ToList();
                 foreach (Application.Dal.DataModel.PaymentCreditDetail items in cashbookpaymentt)
                 {
@@ -148,8 +143,7 @@ namespace BILLING.API.Modules.Accounts
                     DateTime Paymentdate = DateTime.Parse(items.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
                     var cashbookpymnt = await Task.Run(() => db.PaymentDebitDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
                     var cashbookpymntcred = await Task.Run(() => db.PaymentCreditDetails.Where(c => Paymentdate >= fdate && Paymentdate <= tdate && c.PaymentNumber == items.PaymentNumber && c.Fy == items.Fy).Select(c => c).FirstOrDefault());
-                    int? T = items.PaymentNumber;
-                    var payint = T.ToString();
+                    var payint = items.PaymentNumber.ToString();
                     var voucher = db.paymentfolderdetails.Where(c => c.Paymentnumber == payint).Select(c => c.FileBlobLink).FirstOrDefault();
                     var vouchername = db.paymentfolderdetails.Where(c => c.Paymentnumber == payint).Select(c => c.FileName).FirstOrDefault();
 
@@ -196,14 +190,12 @@ namespace BILLING.API.Modules.Accounts
                 {
 
                     commonvm cbr = new commonvm();
-                    int? T = item.PaymentNumber;
                     DateTime Receiptdate = DateTime.Parse(item.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
 
                     var cashbookreceipt = await Task.Run(() => db.PaymentCreditDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.PaymentNumber == item.PaymentNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
                     var cashbookreceiptdeb = await Task.Run(() => db.PaymentDebitDetails.Where(c => Receiptdate >= fdate && Receiptdate <= tdate && c.PaymentNumber == item.PaymentNumber && c.Fy == item.Fy).Select(c => c).FirstOrDefault());
-                    T = item.PaymentNumber;
-                    var recint = T.ToString();
+                    var recint = item.PaymentNumber.ToString();
                     var reciept = db.paymentfolderdetails.Where(c => c.Paymentnumber == recint).Select(c => c.FileBlobLink).FirstOrDefault();
                     var recieptname = db.paymentfolderdetails.Where(c => c.Paymentnumber == recint).Select(c => c.FileName).FirstOrDefault();
                     if (cashbookreceipt != null)
@@ -215,7 +207,7 @@ namespace BILLING.API.Modules.Accounts
                         }
 
                         DateTime RDate = DateTime.Parse(cashbookreceipt.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                        var dateee = Convert.ToString(RDate.ToShortDateString());
+                        var dateee = RDate.ToShortDateString();
 
                         cbr.ReceiptNumber = cashbookreceipt.PaymentNumber;
                         cbr.ReceiptDate = dateee;
@@ -257,8 +249,7 @@ namespace BILLING.API.Modules.Accounts
 
                     var cashbookcon = await Task.Run(() => db.ContraEntryDebitDetails.Where(c => contradate >= fdate && contradate <= tdate && c.ContraEntryNumber == items.ContraEntryNumber && c.DebitByAccountId == subgroupid).Select(c => c).FirstOrDefault());
                     var cashbookconcred = await Task.Run(() => db.ContraEntryCreditDetails.Where(c => contradate >= fdate && contradate <= tdate && c.ContraEntryNumber == items.ContraEntryNumber && c.CreditToAccountId == subgroupid).Select(c => c).FirstOrDefault());
-                    int? T = items.ContraEntryNumber;
-                    var conint = T.ToString();
+                    var conint = items.ContraEntryNumber.ToString();
 
                     var voucher = db.contrafolderdetails.Where(c => c.Contranumber == conint).Select(c => c.FileBlobLink).FirstOrDefault();
                     var vouchername = db.contrafolderdetails.Where(c => c.Contranumber == conint).Select(c => c.FileName).FirstOrDefault();
@@ -302,8 +293,7 @@ namespace BILLING.API.Modules.Accounts
                     DateTime? contradate = items.ContraEntryDate;
                     var cashbookcon = await Task.Run(() => db.ContraEntryDebitDetails.Where(c => contradate >= fdate && contradate <= tdate && c.ContraEntryNumber == items.ContraEntryNumber && c.DebitByAccountId == subgroupid).Select(c => c).FirstOrDefault());
                     var cashbookconcred = await Task.Run(() => db.ContraEntryCreditDetails.Where(c => contradate >= fdate && contradate <= tdate && c.ContraEntryNumber == items.ContraEntryNumber && c.CreditToAccountId == subgroupid).Select(c => c).FirstOrDefault());
-                    int? T = items.ContraEntryNumber;
-                    var conint = T.ToString();
+                    var conint = items.ContraEntryNumber.ToString();
 
                     var voucher = db.contrafolderdetails.Where(c => c.Contranumber == conint).Select(c => c.FileBlobLink).FirstOrDefault();
                     var vouchername = db.contrafolderdetails.Where(c => c.Contranumber == conint).Select(c => c.FileName).FirstOrDefault();
@@ -351,8 +341,7 @@ namespace BILLING.API.Modules.Accounts
 
                     var jedeb = await Task.Run(() => db.JournalEntryDebitDetails.Where(c => jedate >= fdate && jedate <= tdate && c.JournalEntryNumber == items.JournalEntryNumber && c.DebitByAccountId == subgrpcode).Select(c => c).FirstOrDefault());
                     var jecred = await Task.Run(() => db.JournalEntryCreditDetails.Where(c => jedate >= fdate && jedate <= tdate && c.JournalEntryNumber == items.JournalEntryNumber && c.CreditToAccountId == subgrpcode).Select(c => c).FirstOrDefault());
-                    int? T = items.JournalEntryNumber;
-                    var jeidint = T.ToString();
+                    var jeidint = items.JournalEntryNumber.ToString();
 
                     if (jecred != null)
                     {
@@ -384,8 +373,7 @@ namespace BILLING.API.Modules.Accounts
 
                     var jedeb = await Task.Run(() => db.JournalEntryDebitDetails.Where(c => jedate >= fdate && jedate <= tdate && c.JournalEntryNumber == items.JournalEntryNumber && c.DebitByAccountId == subgrpcode).Select(c => c).FirstOrDefault());
                     var jecred = await Task.Run(() => db.JournalEntryCreditDetails.Where(c => jedate >= fdate && jedate <= tdate && c.JournalEntryNumber == items.JournalEntryNumber && c.CreditToAccountId == subgrpcode).Select(c => c).FirstOrDefault());
-                    int? T = items.JournalEntryNumber;
-                    var conint = T.ToString();
+                    var conint = items.JournalEntryNumber.ToString();
 
                     var voucher = db.contrafolderdetails.Where(c => c.Contranumber == conint).Select(c => c.FileBlobLink).FirstOrDefault();
                     var vouchername = db.contrafolderdetails.Where(c => c.Contranumber == conint).Select(c => c.FileName).FirstOrDefault();

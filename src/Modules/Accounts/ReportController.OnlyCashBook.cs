@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
 using BILLING.API.Modules.Accounts.Models;
-using P = BILLING.API.Modules.Accounts.Models;
 
 namespace BILLING.API.Modules.Accounts
 {
@@ -18,8 +17,7 @@ namespace BILLING.API.Modules.Accounts
         {
             try
             {
-                string data = datee;
-                string[] dates = data.Split(',');
+                string[] dates = datee.Split(',');
                 DateTime fdate = DateTime.Parse(dates[0], System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
                 DateTime tdate = DateTime.Parse(dates[1], System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
 
@@ -45,7 +43,7 @@ namespace BILLING.API.Modules.Accounts
                         if (cashbookreceipt != null)
                         {
                             var RDate = DateTime.Parse(cashbookreceipt.ReceiptDate, System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
-                            string dateee = Convert.ToString(RDate.ToShortDateString());
+                            string dateee = RDate.ToShortDateString();
                             cbr.ReceiptDate = dateee;
                             cbr.ReceiptNumber = cashbookreceipt.ReceiptNumber;
                             cbr.RecCreditToAccountId = cashbookreceipt.CreditToAccountId;
@@ -140,7 +138,7 @@ namespace BILLING.API.Modules.Accounts
                         if (cashbookreceipt != null)
                         {
                             var RDate = DateTime.Parse(cashbookreceipt.PaymentDate, System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
-                            string dateee = Convert.ToString(RDate.ToShortDateString());
+                            string dateee = RDate.ToShortDateString();
                             cbr.ReceiptNumber = cashbookreceipt.PaymentNumber;
                             cbr.ReceiptDate = dateee;
                             cbr.RecCreditToAccountId = cashbookreceipt.CreditToAccountId;
