@@ -334,17 +334,15 @@ namespace BILLING.API.Modules.Accounts
             return sss;
         }
 
-        private string GetCreditToMinorGroupCode(string creditToAccountId)
+        private string GetCreditToMinorGroupCode(string accountId)
         {
-            string somevar = creditToAccountId;
-            string sss = db.SubHeadMasters.Where(c => c.ID.ToString() == somevar).Select(c => c.SubHeadCode).FirstOrDefault();
-            return sss;
+            string result = db.SubHeadMasters.Where(c => c.ID.ToString() == accountId).Select(c => c.SubHeadCode).FirstOrDefault();
+            return result;
         }
-        private string GetDebitToMinorGroupName(string debitByAccountId)
+        private string GetDebitToMinorGroupName(string accountId)
         {
-            string somevar = debitByAccountId;
-            string sss = db.SubHeadMasters.Where(c => c.ID.ToString() == somevar).Select(c => c.SubHead).FirstOrDefault();
-            return sss;
+            string result = db.SubHeadMasters.Where(c => c.ID.ToString() == accountId).Select(c => c.SubHead).FirstOrDefault();
+            return result;
         }
         private string GetCreditToMinorGroupName(string creditToAccountId)
         {

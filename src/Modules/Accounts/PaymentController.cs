@@ -23,10 +23,10 @@ namespace BILLING.API.Modules.Accounts
         public int PostPaymentData(PaymentCreditDebitList paymentdata)
         {
             String str = "";
-            string[] sysDatenow = paymentdata.PaymentDate.Split('-');
-            String day = sysDatenow[0];
-            int month = Convert.ToInt32(sysDatenow[1]);
-            int year = Convert.ToInt32(sysDatenow[2]);
+            string[] dateParts = paymentdata.PaymentDate.Split('-');
+            String day = dateParts[0];
+            int month = Convert.ToInt32(dateParts[1]);
+            int year = Convert.ToInt32(dateParts[2]);
             int yr = year, mnth = month; int Months_In_FY = 4;
             if (mnth < Months_In_FY)
             {
@@ -114,11 +114,11 @@ namespace BILLING.API.Modules.Accounts
 
 
                 });
-                List<PaymentCreditList> list1 = new List<PaymentCreditList>();
+                List<PaymentCreditList> creditLines = new List<PaymentCreditList>();
                 for (int i = 0; i < paymentdata.PaymentCreditList.Count; i++)
                 {
 
-                    list1.Add(new BILLING.API.Modules.Accounts.Models.PaymentCreditList
+                    creditLines.Add(new BILLING.API.Modules.Accounts.Models.PaymentCreditList
                     {
                         PaymentNumber = paymentdata.PaymentCreditList[i].PaymentNumber,
                         CreditToAccountId = paymentdata.PaymentCreditList[i].CreditToAccountId,
@@ -130,7 +130,7 @@ namespace BILLING.API.Modules.Accounts
                         IndexId = paymentdata.PaymentCreditList[i].IndexId
                     });
                 }
-                foreach (var item in list1)
+                foreach (var item in creditLines)
                 {
                     PCredlist.Rows.Add(new object[] { item.PaymentNumber, item.CreditToAccountId, item.CreditAmount, item.CreditAccountCurrentBalance, item.PaymentDate, item.RemittanceDate, item.VoucherType, item.IndexId });
                 }
@@ -148,7 +148,7 @@ namespace BILLING.API.Modules.Accounts
                     new DataColumn("VoucherType", typeof(string)),
                     new DataColumn("IndexId", typeof(int))
                });
-                List<PaymentDebitList> list = new List<PaymentDebitList>();
+                List<PaymentDebitList> debitLines = new List<PaymentDebitList>();
                 for (int i = 0; i < paymentdata.PaymentDebitList.Count; i++)
                 {
                     string seriescode = "";
@@ -156,7 +156,7 @@ namespace BILLING.API.Modules.Accounts
                   
                     DateTime PymtDate = DateTime.Parse(paymentdata.PaymentDebitList[i].PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
-                    list.Add(new BILLING.API.Modules.Accounts.Models.PaymentDebitList
+                    debitLines.Add(new BILLING.API.Modules.Accounts.Models.PaymentDebitList
                     {
                         PaymentNumber = paymentdata.PaymentDebitList[i].PaymentNumber,
                         DebitByAccountId = paymentdata.PaymentDebitList[i].DebitByAccountId,
@@ -168,7 +168,7 @@ namespace BILLING.API.Modules.Accounts
                         IndexId = paymentdata.PaymentDebitList[i].IndexId
                     });
                 }
-                foreach (var item in list)
+                foreach (var item in debitLines)
                 {
                     PDeblist.Rows.Add(new object[] {
                             item.PaymentNumber,
@@ -357,26 +357,26 @@ namespace BILLING.API.Modules.Accounts
             finally { }
         }
 
-        private String GetCreditToMinorGroupCode(String creditToAccountId)
+        private String GetCreditToMinorGroupCode(String accountId)
         {
 
-            string id = creditToAccountId;
+            string id = accountId;
             string result = db.SubHeadMasters.Where(c => c.ID.ToString() == id).Select(c => c.SubHeadCode).FirstOrDefault();
 
             return result;
         }
-        private String GetCreditToSubGroupCode(String creditToAccountId)
+        private String GetCreditToSubGroupCode(String accountId)
         {
 
-            string id = creditToAccountId;
+            string id = accountId;
             string result = db.SubHeadMasters.Where(c => c.ID.ToString() == id).Select(c => c.SubHeadCode).FirstOrDefault();
 
             return result;
         }
-        private String GetDebitToMinorGroupName(String debitByAccountId)
+        private String GetDebitToMinorGroupName(String accountId)
         {
 
-            string id = debitByAccountId;
+            string id = accountId;
             string result = db.SubHeadMasters.Where(c => c.ID.ToString() == id).Select(c => c.SubHead).FirstOrDefault();
 
             return result;

@@ -69,11 +69,11 @@ namespace BILLING.API.Modules.Accounts
         {
             String financialyear = "";
 
-            string[] fiinyaer = receiptdata.ReceiptDate.Split('-');
+            string[] dateParts = receiptdata.ReceiptDate.Split('-');
 
-            var dt = fiinyaer[0];
-            int mn = Convert.ToInt32(fiinyaer[1]);
-            int yr = Convert.ToInt32(fiinyaer[2]);
+            var dt = dateParts[0];
+            int mn = Convert.ToInt32(dateParts[1]);
+            int yr = Convert.ToInt32(dateParts[2]);
             int year = yr;
             int month = mn;
             int value = 04;
@@ -150,14 +150,14 @@ namespace BILLING.API.Modules.Accounts
                 new DataColumn("IndexId",typeof(int)),
             });
 
-                List<CreditList> _enc = new List<CreditList>();
+                List<CreditList> creditLines = new List<CreditList>();
                 for (int i = 0; i < receiptdata.CreditList.Count; i++)
                 {
                     decimal? GetCreditList = 0;
 
                     string credittosubgroupcode = GetCreditToSubGroupCode(receiptdata.CreditList[i].CreditToAccountId);
                     DateTime receiptdt = DateTime.Parse(receiptdata.CreditList[i].ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                    _enc.Add(new CreditList
+                    creditLines.Add(new CreditList
                     {
                         ReceiptNumber = receiptdata.CreditList[i].ReceiptNumber,
                         CreditToAccountId = receiptdata.CreditList[i].CreditToAccountId,
@@ -169,7 +169,7 @@ namespace BILLING.API.Modules.Accounts
                         IndexId = receiptdata.CreditList[i].IndexId,
                     });
                 }
-                foreach (var _data in _enc)
+                foreach (var _data in creditLines)
                 {
                     dt1.Rows.Add(_data.ReceiptNumber, _data.CreditToAccountId, _data.CreditAmount, _data.CreditAccountCurrentBalance, _data.ReceiptDate, _data.RemittanceDate, _data.VoucherType, _data.IndexId);
                 }
@@ -187,7 +187,7 @@ namespace BILLING.API.Modules.Accounts
                 new DataColumn("IndexId",typeof(int)),
             });
 
-                List<DebitList> _enc1 = new List<DebitList>();
+                List<DebitList> debitLines = new List<DebitList>();
 
                 for (int i = 0; i < receiptdata.DebitList.Count; i++)
                 {
@@ -195,7 +195,7 @@ namespace BILLING.API.Modules.Accounts
                     string credittosubgroupcode = GetCreditToSubGroupCode(receiptdata.DebitList[i].DebitByAccountId);
                     DateTime receiptdt = DateTime.Parse(receiptdata.DebitList[i].ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
-                    _enc1.Add(new DebitList
+                    debitLines.Add(new DebitList
                     {
                         ReceiptNumber = receiptdata.DebitList[i].ReceiptNumber,
                         DebitByAccountId = receiptdata.DebitList[i].DebitByAccountId,
@@ -207,7 +207,7 @@ namespace BILLING.API.Modules.Accounts
                         IndexId = receiptdata.DebitList[i].IndexId,
                     });
                 }
-                foreach (var _data1 in _enc1)
+                foreach (var _data1 in debitLines)
                 {
                     dt2.Rows.Add(_data1.ReceiptNumber, _data1.DebitByAccountId, _data1.DebitAmount, _data1.DebitAccountCurrentBalance, _data1.ReceiptDate, _data1.RemittanceDate, _data1.VoucherType, _data1.IndexId);
                 }
@@ -276,7 +276,7 @@ namespace BILLING.API.Modules.Accounts
         public int PostReceiptpayu(CreditDebitList receiptdata)
         {
             var items = db.OnlineDonations.Where(c => c.TransactionId == receiptdata.transactionId).Select(c => c.TransactionId).FirstOrDefault();
-            int i8x = 0;
+            int result = 0;
 
             if (items != receiptdata.transactionId)
             {
@@ -287,12 +287,12 @@ namespace BILLING.API.Modules.Accounts
                 db.SaveChanges();
                 String financialyear = "";
 
-                string[] fiinyaer = receiptdata.ReceiptDate.Split('-');
+                string[] dateParts = receiptdata.ReceiptDate.Split('-');
                 int year1 = 0;
                 int year2 = 0;
-                string dt = fiinyaer[0];
-                string mn = fiinyaer[1];
-                string yr = fiinyaer[2];
+                string dt = dateParts[0];
+                string mn = dateParts[1];
+                string yr = dateParts[2];
                 int year = Convert.ToInt32(yr);
                 int month = Convert.ToInt32(mn);
                 if (month > 3)
@@ -380,7 +380,7 @@ namespace BILLING.API.Modules.Accounts
                     });
 
 
-                        List<CreditList> _enc = new List<CreditList>();
+                        List<CreditList> creditLines = new List<CreditList>();
                         for (int i = 0; i < receiptdata.CreditList.Count; i++)
                         {
                             decimal? GetCreditList = 0;
@@ -399,7 +399,7 @@ namespace BILLING.API.Modules.Accounts
                             };
                             db.recieptfolderdetails.Add(_c);
                             db.SaveChanges();
-                            _enc.Add(new CreditList
+                            creditLines.Add(new CreditList
                             {
                                 ReceiptNumber = receiptdata.CreditList[i].ReceiptNumber,
                                 CreditToAccountId = receiptdata.CreditList[i].CreditToAccountId,
@@ -411,7 +411,7 @@ namespace BILLING.API.Modules.Accounts
                                 IndexId = receiptdata.CreditList[i].IndexId,
                             });
                         }
-                        foreach (var _data in _enc)
+                        foreach (var _data in creditLines)
                         {
                             dt1.Rows.Add(_data.ReceiptNumber, _data.CreditToAccountId, _data.CreditAmount, _data.CreditAccountCurrentBalance, _data.ReceiptDate, _data.RemittanceDate, _data.VoucherType, _data.IndexId);
                         }
@@ -430,7 +430,7 @@ namespace BILLING.API.Modules.Accounts
                     });
 
 
-                        List<DebitList> _enc1 = new List<DebitList>();
+                        List<DebitList> debitLines = new List<DebitList>();
 
                         for (int i = 0; i < receiptdata.DebitList.Count; i++)
                         {
@@ -438,7 +438,7 @@ namespace BILLING.API.Modules.Accounts
                             string credittominorgroupcode = GetCreditToMinorGroupCode(receiptdata.DebitList[i].DebitByAccountId);
                             DateTime receiptdt = DateTime.Parse(receiptdata.DebitList[i].ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
 
-                            _enc1.Add(new DebitList
+                            debitLines.Add(new DebitList
                             {
                                 ReceiptNumber = receiptdata.DebitList[i].ReceiptNumber,
                                 DebitByAccountId = receiptdata.DebitList[i].DebitByAccountId,
@@ -450,7 +450,7 @@ namespace BILLING.API.Modules.Accounts
                                 IndexId = receiptdata.DebitList[i].IndexId,
                             });
                         }
-                        foreach (var _data1 in _enc1)
+                        foreach (var _data1 in debitLines)
                         {
                             dt2.Rows.Add(_data1.ReceiptNumber, _data1.DebitByAccountId, _data1.DebitAmount, _data1.DebitAccountCurrentBalance, _data1.ReceiptDate, _data1.RemittanceDate, _data1.VoucherType, _data1.IndexId);
                         }
@@ -567,7 +567,7 @@ namespace BILLING.API.Modules.Accounts
                             }
                         }
 
-                        i8x = 1;
+                        result = 1;
 
                     }
                     catch (Exception ex)
@@ -583,16 +583,16 @@ namespace BILLING.API.Modules.Accounts
                 {
                     db.OnlineDonations.Remove(onlineDonation);
                     db.SaveChanges();
-                    i8x = 0;
+                    result = 0;
                 }
 
             }
             else
             {
-                i8x = 0;
+                result = 0;
             }
 
-            return i8x;
+            return result;
 
         }
         #endregion
@@ -703,21 +703,21 @@ namespace BILLING.API.Modules.Accounts
 
         #endregion
 
-        private string GetCreditToMinorGroupCode(string creditToAccountId)
+        private string GetCreditToMinorGroupCode(string accountId)
         {
-            var subgroupId = creditToAccountId;
+            var subgroupId = accountId;
             var subgroupName = db.SubHeadMasters.Where(c => c.ID.ToString() == subgroupId).Select(c => c.SubHeadCode).FirstOrDefault();
             return subgroupName;
         }
-        private string GetCreditToSubGroupCode(string creditToAccountId)
+        private string GetCreditToSubGroupCode(string accountId)
         {
-            var subgroupId = creditToAccountId;
+            var subgroupId = accountId;
             var subgroupName = db.SubHeadMasters.Where(c => c.ID.ToString() == subgroupId).Select(c => c.SubHeadCode).FirstOrDefault();
             return subgroupName;
         }
-        private string GetDebitToMinorGroupName(string debitByAccountId)
+        private string GetDebitToMinorGroupName(string accountId)
         {
-            var subgroupId = debitByAccountId;
+            var subgroupId = accountId;
             var subgroupName = db.SubHeadMasters.Where(c => c.ID.ToString() == subgroupId).Select(c => c.SubHead).FirstOrDefault();
             return subgroupName;
         }
