@@ -122,7 +122,7 @@ namespace BILLING.API.Modules.Accounts
 
             foreach (var item in ob)
             {
-                int accId = GetDebitToMinorGroupName(item.AccountID);
+                int accId = GetMinorGroupId(item.AccountID);
 
                 var crd = db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate <= ttdate && c.AccountId == item.AccountID && c.VoucherType == "Receipt").Select(c => c.Amount).Sum() ?? 0;
 

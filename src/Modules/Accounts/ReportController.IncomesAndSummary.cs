@@ -58,11 +58,10 @@ namespace BILLING.API.Modules.Accounts
             
         }
 
-        string GetAccountName(string creditToAccountId)
+        string GetAccountName(string minorGroupCode)
         {
-            var id = creditToAccountId;
-            var credittoAccount = db.MinorGroupMasters.Where(c => c.MinorGroupCode == id).Select(c => c.MinorGroup).FirstOrDefault();
-            return credittoAccount;
+            var minorGroupName = db.MinorGroupMasters.Where(c => c.MinorGroupCode == minorGroupCode).Select(c => c.MinorGroup).FirstOrDefault();
+            return minorGroupName;
         }
 
         [HttpPost]
@@ -205,8 +204,7 @@ namespace BILLING.API.Modules.Accounts
         [Route("api/Report/GetContraEntryDetails/{datee}")]
         public async Task<IHttpActionResult> GetContraEntryDetails(string datee)
         {
-            string data = datee;
-            string[] dates = data.Split(',');
+            string[] dates = datee.Split(',');
 
             string fd = dates[0];
             string td = dates[1];
@@ -216,10 +214,10 @@ namespace BILLING.API.Modules.Accounts
             DateTime tdate = DateTime.Parse(dates[1], System.Globalization.CultureInfo.CreateSpecificCulture("en-IN"));
           
             List<Contraentrylist> list = new List<Contraentrylist>();
-            List<int?> distinctJEnum = db.ContraEntryCreditDetails.Select(c => c.ContraEntryNumber).Distinct().ToList();
+            List<int?> distinctContraNum = db.ContraEntryCreditDetails.Select(c => c.ContraEntryNumber).Distinct().ToList();
             await Task.Run(() =>
             {
-                foreach (var citem in distinctJEnum)
+                foreach (var citem in distinctContraNum)
                 {
 
                     var querycontra = db.ContraEntryCreditDetails.Where(c => c.ContraEntryDate >=fdate && c.ContraEntryDate <=tdate && c.ContraEntryNumber == citem);

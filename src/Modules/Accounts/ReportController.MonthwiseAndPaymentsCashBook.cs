@@ -20,8 +20,7 @@ namespace BILLING.API.Modules.Accounts
             
             {
                  
-                var data = datee;
-                string[] dates = data.Split(',');
+                string[] dates = datee.Split(',');
                
                 var subheadCode = dates[2];
 
@@ -162,12 +161,10 @@ namespace BILLING.API.Modules.Accounts
         public async Task<IHttpActionResult> PostCashBookOpeningBalance(string datedata)
         {
 
-            var data = datedata;
-            string[] dates = data.Split(',');
+            string[] dates = datedata.Split(',');
             var fdate = DateTime.Parse(dates[0], CultureInfo.CreateSpecificCulture("en-IN"));
             var fromdate = new DateTime(fdate.Year, fdate.Month, fdate.Day);
             var tdate = DateTime.Parse(dates[1], CultureInfo.CreateSpecificCulture("en-IN"));
-            var todate = tdate;
 
 
             List<CashbookClosingData> cashbookopeningbal = new List<CashbookClosingData>();
@@ -177,7 +174,7 @@ namespace BILLING.API.Modules.Accounts
             {
                
                 var closingdate =DateTime.Parse(item.CashBookClosingDate,CultureInfo.CreateSpecificCulture("en-IN"));
-                var cashbookopeningbalance = await Task.Run(() => db.CashBookClosings.Where(c => closingdate >= fromdate && closingdate <= todate && c.ID== item.ID ).Select(c => c).FirstOrDefault());
+                var cashbookopeningbalance = await Task.Run(() => db.CashBookClosings.Where(c => closingdate >= fromdate && closingdate <= tdate && c.ID== item.ID ).Select(c => c).FirstOrDefault());
                  if (cashbookopeningbalance != null)
                 {
                     CashbookClosingData cbcd = new CashbookClosingData();
@@ -203,8 +200,7 @@ namespace BILLING.API.Modules.Accounts
 
             {
 
-                var data = datess;
-                string[] dates = data.Split(',');
+                string[] dates = datess.Split(',');
                 var fdate = DateTime.Parse(dates[0], CultureInfo.CreateSpecificCulture("en-IN"));
 
                 var tdate = DateTime.Parse(dates[1], CultureInfo.CreateSpecificCulture("en-IN"));

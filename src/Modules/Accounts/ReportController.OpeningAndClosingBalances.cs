@@ -27,7 +27,7 @@ namespace BILLING.API.Modules.Accounts
             foreach (var item in gt)
             {
                
-                int accId = GetDebitToMinorGroupName(item.AccountID);
+                int accId = GetMinorGroupId(item.AccountID);
                 
                 var receiptTotal =  db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate >= fdate && c.TransDate <=tdate && c.AccountId == item.AccountID && c.VoucherType == "Receipt" ).Sum(c => c.Amount) ?? 0;
                 var paymentTotal = db.tbl_AllReceiptsAndPayments.Where(c => c.TransDate >= fdate && c.TransDate <=tdate && c.AccountId == item.AccountID && c.VoucherType == "Payment").Sum(c => c.Amount) ?? 0;
@@ -191,16 +191,16 @@ namespace BILLING.API.Modules.Accounts
             return Ok(rrtbl);
         }
 
-        private int GetCreditToMinorGroupCode(string creditToAccountId)
+        private int GetCreditToMinorGroupId(string creditToAccountId)
         {
-            var MinorGroupCode = db.MinorGroupMasters.Where(c => c.MinorGroupCode == creditToAccountId).Select(c => c.ID).FirstOrDefault();
-            return MinorGroupCode;
+            var minorGroupId = db.MinorGroupMasters.Where(c => c.MinorGroupCode == creditToAccountId).Select(c => c.ID).FirstOrDefault();
+            return minorGroupId;
         }
 
-        private int GetDebitToMinorGroupName(string creditToAccountId)
+        private int GetMinorGroupId(string minorGroupCode)
         {
-            var MinorGroupCode = db.MinorGroupMasters.Where(c => c.MinorGroupCode == creditToAccountId).Select(c => c.ID).FirstOrDefault();
-            return MinorGroupCode;
+            var minorGroupId = db.MinorGroupMasters.Where(c => c.MinorGroupCode == minorGroupCode).Select(c => c.ID).FirstOrDefault();
+            return minorGroupId;
         }
    
         [HttpGet]

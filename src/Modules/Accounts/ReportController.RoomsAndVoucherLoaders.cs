@@ -108,8 +108,7 @@ namespace BILLING.API.Modules.Accounts
             try
             {
 
-                var data = datee;
-                var dates = data.Split(',');
+                var dates = datee.Split(',');
                 DateTime fdate = DateTime.Parse(dates[0], CultureInfo.CreateSpecificCulture("en-IN"));
                 DateTime tdate = DateTime.Parse(dates[1], CultureInfo.CreateSpecificCulture("en-IN")).AddDays(1);
                 List<Table_RoomHistory> roomHistory = db.Table_RoomHistory.Where(c => c.CreatedOn >= fdate && c.CreatedOn < tdate).ToList();
@@ -155,9 +154,8 @@ namespace BILLING.API.Modules.Accounts
         [HttpGet]
         public IHttpActionResult GetPayData([FromUri(Name = "id")] string pnum)
         {
-            var a = pnum;
             string  debitby = "";
-            string[] pnumber = a.Split('-');
+            string[] pnumber = pnum.Split('-');
             var pn = Convert.ToInt32(pnumber[0]);
             var financialYearId = Convert.ToInt32(pnumber[1]);
             var financialYear = db.FinancialYearMasters.Where(c => c.Id == financialYearId).Select(c=>c.FinancialYear).FirstOrDefault();
@@ -186,8 +184,7 @@ namespace BILLING.API.Modules.Accounts
         [HttpGet]
         public IHttpActionResult GetRecData([FromUri(Name = "id")] string rnum)
         {
-            var a = rnum;
-            string[] rnumber = a.Split('-');
+            string[] rnumber = rnum.Split('-');
             var rn = Convert.ToInt32(rnumber[0]);
             var financialYearId = Convert.ToInt32(rnumber[1]);
             var financialYear = db.FinancialYearMasters.Where(c => c.Id == financialYearId).Select(c => c.FinancialYear).FirstOrDefault();

@@ -20,8 +20,7 @@ namespace BILLING.API.Modules.Accounts
         {
             try
             {
-                string data = datee;
-                string[] dates = data.Split(',');
+                string[] dates = datee.Split(',');
 
                 DateTime fdate = DateTime.Parse(dates[0], CultureInfo.CreateSpecificCulture("en-IN"));
                 DateTime tdate = DateTime.Parse(dates[1], CultureInfo.CreateSpecificCulture("en-IN"));
@@ -134,8 +133,7 @@ namespace BILLING.API.Modules.Accounts
         {
             try
             {
-                string data = datee;
-                string[] dates = data.Split(',');
+                string[] dates = datee.Split(',');
 
                 string subheadCode = dates[2];
                 DateTime fdate = DateTime.Parse(dates[0], CultureInfo.CreateSpecificCulture("en-IN"));

@@ -142,8 +142,8 @@ namespace BILLING.API.Modules.Accounts
                                  c.TransDate >= fdate && c.TransDate <= tdate
                                  select c.Amount;
                                 
-                        MinorheadPLList fy = new MinorheadPLList() { CreditBalance = creditbal.Sum(), DebitBalance =  dt.Sum(), MinorHead = mitem.MinorGroup, MinorHeadCode = mitem.MinorGroupCode };
-                        l.Add(fy);
+                        MinorheadPLList hm = new MinorheadPLList() { CreditBalance = creditbal.Sum(), DebitBalance =  dt.Sum(), MinorHead = mitem.MinorGroup, MinorHeadCode = mitem.MinorGroupCode };
+                        l.Add(hm);
                     }
                     i.MinorHeadList = l;
                     Incomelist.Add(i);
