@@ -23,7 +23,7 @@ namespace
 
         public async Task<IHttpActionResult> GetRandP(TrailBalanceVM tb)
         {
-            var one = -1;
+            var minusOne = -1;
             //for year start date
 
             string financiallyear = db.FinancialYearMasters.Where(c => c.Id == tb.financialyr).Select(c => c.FinancialYear).FirstOrDefault();
@@ -307,7 +307,7 @@ namespace
                             else if (calculatedValue < 0)
                             {
                                 dr = 0;
-                                cr = calculatedValue * (one);
+                                cr = calculatedValue * (minusOne);
 
 
                             }

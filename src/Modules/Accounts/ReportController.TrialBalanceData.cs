@@ -23,7 +23,7 @@ namespace BILLING.API.Modules.Accounts
             List<TrialBalanceData> rls = new List<TrialBalanceData>();
             List<MinorheadListDataTB> mnrhdlstitm = new List<MinorheadListDataTB>();
             List<SubheadListDataTB> subhdlstitm = new List<SubheadListDataTB>();
-            decimal? sbtotalcrb = 0, sbtotaldrb = 0;
+            decimal? sbRecTotal = 0, sbPayTotal = 0;
             int branchId = Convert.ToInt32(tb.branchId);
             string ffy = tb.financialyrstring; DateTime? fdt = tb.fromdate, tdt = tb.todate;
             try
@@ -76,101 +76,101 @@ namespace BILLING.API.Modules.Accounts
                             decimal? cDrSubTot = (from c in db.PaymentDebitDetails where (c.DebitByAccountId == subheadcode) && (c.Fy == ffy) select c.DebitAmount).Where(t => t != null).Sum();
                             if (!cCrSubTot.HasValue) cCrSubTot = 0;
                             if (!cDrSubTot.HasValue) cDrSubTot = 0;
-                            decimal? abctotal1 = db.ContraEntryCreditDetails.Where(c => (c.CreditToAccountId == subheadcodeId) && (c.ContraEntryDate >= fdt) && (c.ContraEntryDate <= endDate)).Sum(c => c.CreditAmount) ?? 0;
-                            decimal? abctotal2 = db.ContraEntryDebitDetails.Where(c => (c.DebitByAccountId == subheadcodeId) && (c.ContraEntryDate >= tdt) && (c.ContraEntryDate <= endDate)).Sum(c => c.DebitAmount) ?? 0;
-                            decimal? abcTot = db.JournalEntryCreditDetails.Where(c => c.CreditToAccountId == subheadcode && (c.fy == ffy)).Sum(c => c.CreditAmount) ?? 0;
+                            decimal? contraCrTot = db.ContraEntryCreditDetails.Where(c => (c.CreditToAccountId == subheadcodeId) && (c.ContraEntryDate >= fdt) && (c.ContraEntryDate <= endDate)).Sum(c => c.CreditAmount) ?? 0;
+                            decimal? contraDrTot = db.ContraEntryDebitDetails.Where(c => (c.DebitByAccountId == subheadcodeId) && (c.ContraEntryDate >= tdt) && (c.ContraEntryDate <= endDate)).Sum(c => c.DebitAmount) ?? 0;
+                            decimal? jrnCrTot = db.JournalEntryCreditDetails.Where(c => c.CreditToAccountId == subheadcode && (c.fy == ffy)).Sum(c => c.CreditAmount) ?? 0;
                             decimal? jrnTot = db.JournalEntryDebitDetails.Where(c => c.DebitByAccountId == subheadcode && (c.fy == ffy)).Sum(c => c.DebitAmount) ?? 0;
-                            if (!abcTot.HasValue) abcTot = 0;
+                            if (!jrnCrTot.HasValue) jrnCrTot = 0;
                             if (!jrnTot.HasValue) jrnTot = 0;
-                            if (!abctotal1.HasValue) abctotal1 = 0;
-                            if (!abctotal2.HasValue) abctotal2 = 0;
+                            if (!contraCrTot.HasValue) contraCrTot = 0;
+                            if (!contraDrTot.HasValue) contraDrTot = 0;
                             if (subheadcodeId == "1")
                             {
-                                sbtotaldrb = cCrSubTot;
+                                sbPayTotal = cCrSubTot;
                             }
                             else
                             {
-                                sbtotaldrb = cCrSubTot + abctotal1 + CrSubTot + abcTot;
+                                sbPayTotal = cCrSubTot + contraCrTot + CrSubTot + jrnCrTot;
                             }
-                            sbtotalcrb = cDrSubTot + DrSubTot + CashDbBals + jrnTot;
+                            sbRecTotal = cDrSubTot + DrSubTot + CashDbBals + jrnTot;
                             decimal? cashTotalCr = db.ContraEntryCreditDetails.Where(c => (c.CreditToAccountId == "1") && (c.ContraEntryDate >= startDate) && (c.ContraEntryDate <= endDate)).Sum(c => c.CreditAmount);
-                            ReceiptDebitDetail[] sereceipt = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == subheadcode).ToList().ToArray();
+                            ReceiptDebitDetail[] receiptDebits = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == subheadcode).ToList().ToArray();
                             SubHeadMaster shmrce = db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).FirstOrDefault();
-                            decimal? recnirShmOp = 0;
-                            for (int drsss = 0; drsss < sereceipt.Length; drsss++)
+                            decimal? obReceiptDebit = 0;
+                            for (int i = 0; i < receiptDebits.Length; i++)
                             {
                                 CashbookReceipt cb = new CashbookReceipt();
-                                DateTime trDate = DateTime.Parse(sereceipt[drsss].ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
+                                DateTime trDate = DateTime.Parse(receiptDebits[i].ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
                                 if (trDate < startDate)
                                 {
-                                    recnirShmOp = recnirShmOp + sereceipt[drsss].DebitAmount;
+                                    obReceiptDebit = obReceiptDebit + receiptDebits[i].DebitAmount;
                                 }
                             }
-                            PaymentCreditDetail[] repayaygfetr = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == subheadcode).ToList().ToArray();
-                            decimal? recnirShmOpPay = 0;
-                            for (int dybanmnl = 0; dybanmnl < repayaygfetr.Length; dybanmnl++)
+                            PaymentCreditDetail[] paymentCredits = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == subheadcode).ToList().ToArray();
+                            decimal? obPaymentCredit = 0;
+                            for (int i = 0; i < paymentCredits.Length; i++)
                             {
                                 CashbookPayment cbp = new CashbookPayment();
-                                DateTime trDatecp = DateTime.Parse(repayaygfetr[dybanmnl].PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
+                                DateTime trDatecp = DateTime.Parse(paymentCredits[i].PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
                                 if (trDatecp < startDate)
                                 {
-                                    recnirShmOpPay = recnirShmOpPay + repayaygfetr[dybanmnl].CreditAmount;
+                                    obPaymentCredit = obPaymentCredit + paymentCredits[i].CreditAmount;
                                 }
                             }
-                            ReceiptCreditDetail[] sereceipt2 = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId == subheadcode).ToList().ToArray();
-                            decimal? recnirShmOp2 = 0;
-                            for (int drsss = 0; drsss < sereceipt2.Length; drsss++)
+                            ReceiptCreditDetail[] receiptCredits = db.ReceiptCreditDetails.Where(c => c.CreditToAccountId == subheadcode).ToList().ToArray();
+                            decimal? obReceiptCredit = 0;
+                            for (int i = 0; i < receiptCredits.Length; i++)
                             {
                                 CashbookPayment cb = new CashbookPayment();
-                                DateTime trDate = DateTime.Parse(sereceipt2[drsss].ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
+                                DateTime trDate = DateTime.Parse(receiptCredits[i].ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
                                 if (trDate < startDate)
                                 {
-                                    recnirShmOp2 = recnirShmOp2 + sereceipt2[drsss].CreditAmount;
+                                    obReceiptCredit = obReceiptCredit + receiptCredits[i].CreditAmount;
                                 }
                             }
-                            PaymentDebitDetail[] repayaygfetr2 = db.PaymentDebitDetails.Where(c => c.DebitByAccountId == subheadcode).ToList().ToArray();
-                            decimal? recnirShmOpPay2 = 0;
-                            for (int dybanmnl = 0; dybanmnl < repayaygfetr2.Length; dybanmnl++)
+                            PaymentDebitDetail[] paymentDebits = db.PaymentDebitDetails.Where(c => c.DebitByAccountId == subheadcode).ToList().ToArray();
+                            decimal? obPaymentDebit = 0;
+                            for (int i = 0; i < paymentDebits.Length; i++)
                             {
                                 CashbookPayment cbp = new CashbookPayment();
-                                DateTime trDatecp = DateTime.Parse(repayaygfetr2[dybanmnl].PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
+                                DateTime trDatecp = DateTime.Parse(paymentDebits[i].PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
                                 if (trDatecp < startDate)
                                 {
-                                    recnirShmOpPay2 = recnirShmOpPay2 + repayaygfetr2[dybanmnl].DebitAmount;
+                                    obPaymentDebit = obPaymentDebit + paymentDebits[i].DebitAmount;
                                 }
                             }
                             string subheadid = db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).Select(c => c.ID).FirstOrDefault().ToString();
-                            ContraEntryCreditDetail[] subank1 = db.ContraEntryCreditDetails.Where(c => c.CreditToAccountId == subheadid).ToList().ToArray();
-                            decimal? conirShmOp = 0;
-                            for (int drsss = 0; drsss < subank1.Length; drsss++)
+                            ContraEntryCreditDetail[] contraCredits = db.ContraEntryCreditDetails.Where(c => c.CreditToAccountId == subheadid).ToList().ToArray();
+                            decimal? obContraCredit = 0;
+                            for (int i = 0; i < contraCredits.Length; i++)
                             {
                                 CashbookPayment cb = new CashbookPayment();
-                                DateTime? trDate = subank1[drsss].ContraEntryDate;
+                                DateTime? trDate = contraCredits[i].ContraEntryDate;
                                 if (trDate < startDate)
                                 {
-                                    conirShmOp = conirShmOp + subank1[drsss].CreditAmount;
+                                    obContraCredit = obContraCredit + contraCredits[i].CreditAmount;
                                 }
                             }
-                            ContraEntryDebitDetail[] subank12 = db.ContraEntryDebitDetails.Where(c => c.DebitByAccountId == subheadid).ToList().ToArray();
-                            decimal? conirShmOp2 = 0;
-                            for (int drsss = 0; drsss < subank12.Length; drsss++)
+                            ContraEntryDebitDetail[] contraDebits = db.ContraEntryDebitDetails.Where(c => c.DebitByAccountId == subheadid).ToList().ToArray();
+                            decimal? obContraDebit = 0;
+                            for (int i = 0; i < contraDebits.Length; i++)
                             {
                                 CashbookPayment cb = new CashbookPayment();
-                                DateTime? trDate = subank12[drsss].ContraEntryDate;
+                                DateTime? trDate = contraDebits[i].ContraEntryDate;
                                 if (trDate < startDate)
                                 {
-                                    conirShmOp2 = conirShmOp2 + subank12[drsss].DebitAmount;
+                                    obContraDebit = obContraDebit + contraDebits[i].DebitAmount;
                                 }
                             }
                             SubHeadMaster shm = db.SubHeadMasters.Where(c => c.SubHeadCode == subheadcode).Select(c => c).FirstOrDefault();
                             decimal? finDrBalance = 0;
                             if (subheadcode == "1001-A-001")
                             {
-                                finDrBalance = (shmrce.DrOpeningBalance - shmrce.CrOpeningBalance) + recnirShmOp - recnirShmOpPay + conirShmOp2 - recnirShmOp2 + recnirShmOpPay2;
+                                finDrBalance = (shmrce.DrOpeningBalance - shmrce.CrOpeningBalance) + obReceiptDebit - obPaymentCredit + obContraDebit - obReceiptCredit + obPaymentDebit;
                             }
                             else
                             {
-                                finDrBalance = (shmrce.DrOpeningBalance - shmrce.CrOpeningBalance) + recnirShmOp - recnirShmOpPay - conirShmOp + conirShmOp2 - recnirShmOp2 + recnirShmOpPay2;
+                                finDrBalance = (shmrce.DrOpeningBalance - shmrce.CrOpeningBalance) + obReceiptDebit - obPaymentCredit - obContraCredit + obContraDebit - obReceiptCredit + obPaymentDebit;
                             }
                             decimal? DrfinBal = 0, CrfinBal = 0;
                             if (finDrBalance > 0)
@@ -197,8 +197,8 @@ namespace BILLING.API.Modules.Accounts
                                     DebitBalance = sbhddat[bo].DebitBalance,
                                     CrOpeningBalance = CrfinBal,
                                     DrOpeningBalance = DrfinBal,
-                                    PayTotal = sbtotaldrb,
-                                    RecTotal = sbtotalcrb,
+                                    PayTotal = sbPayTotal,
+                                    RecTotal = sbRecTotal,
                                     cashContraTotal = cashTotalCr
 
                                 });

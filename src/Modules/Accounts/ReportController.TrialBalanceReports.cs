@@ -71,9 +71,9 @@ namespace BILLING.API.Modules.Accounts
 
                 var major = _major.Details.Data.Where(m => m.Id == Convert.ToInt32(majorids)).FirstOrDefault().GroupName;
                 List<MinorheadListDataTB> minorheadTbdata = new List<MinorheadListDataTB>();
-                foreach (var minorid in minods)
+                foreach (var minorGroup in minods)
                 {
-                    string submajorid = majorids + minorid.Id;
+                    string submajorid = majorids + minorGroup.Id;
 
                     List<SubheadListDataTB> subheadTbdata = new List<SubheadListDataTB>();
                     DateTime? fdate, tdate;
@@ -85,15 +85,15 @@ namespace BILLING.API.Modules.Accounts
                     endDate = Convert.ToDateTime(tdate);
                     startDate = Convert.ToDateTime(fdate);
 
-                    var subheadlist = _subhead.SelectAll().FindAll(s => s.MinorGroupId == minorid.Id);
+                    var subheadlist = _subhead.SelectAll().FindAll(s => s.MinorGroupId == minorGroup.Id);
 
 
-                    foreach (var subheadcode in subheadlist)
+                    foreach (var subhead in subheadlist)
                     {
 
-                        var subheadcodeId = subheadcode.Id.ToString();
+                        var subheadcodeId = subhead.Id.ToString();
 
-                        var subheadid = majorids + minorid.Id + subheadcode.Id.ToString().PadLeft(4, '0');
+                        var subheadid = majorids + minorGroup.Id + subhead.Id.ToString().PadLeft(4, '0');
 
                         decimal? subheadcodeopeningDebitAmount;
                         decimal? subheadcodeopeningCreditAmount;
@@ -396,9 +396,9 @@ namespace BILLING.API.Modules.Accounts
 
                     minorheadTbdata.Add(new MinorheadListDataTB
                     {
-                        Id = minorid.Id,
-                        MinorHeadName = minorid.GroupName,
-                        MinoreadCode = minorid.GroupCode,
+                        Id = minorGroup.Id,
+                        MinorHeadName = minorGroup.GroupName,
+                        MinoreadCode = minorGroup.GroupCode,
                         Subhead = subheadTbdata,
                         totalsubheadopeningDebit = totalsubheadopenigDebit,
                         totalsubheadopeningCredit = totalsubheadopenigCredit,
