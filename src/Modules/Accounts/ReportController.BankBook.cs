@@ -25,10 +25,9 @@ namespace BILLING.API.Modules.Accounts
             {
                string financiallyear = "";
 
-                var data = datee;
+                string[] dates = datee.Split(',');
                
 
-                string[] dates = data.Split(',');
 
                 string bankHead = dates[2];
 
@@ -79,7 +78,7 @@ namespace BILLING.API.Modules.Accounts
                         if (cashbookreceipt != null)
                         {
                             DateTime RDate = DateTime.Parse(cashbookreceipt.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                            var dateee = Convert.ToString(RDate.ToShortDateString());
+                            var dateee = RDate.ToShortDateString();
                             cbr.ReceiptDate = dateee;
                             cbr.ReceiptNumber = cashbookreceipt.ReceiptNumber;
                             cbr.RecCreditToAccountId = cashbookreceipt.CreditToAccountId;
@@ -124,7 +123,7 @@ namespace BILLING.API.Modules.Accounts
                         if (cashbookreceipt != null)
                         {
                             DateTime RDate = DateTime.Parse(cashbookreceipt.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
-                            var dateee = Convert.ToString(RDate.ToShortDateString());
+                            var dateee = RDate.ToShortDateString();
                             cbr.ReceiptDate = dateee;
                             cbr.ReceiptNumber = cashbookreceipt.ReceiptNumber;
                             cbr.RecCreditToAccountId = cashbookreceipt.CreditToAccountId;
@@ -158,7 +157,6 @@ namespace BILLING.API.Modules.Accounts
 
                 //Payment
 
-                List<CashbookPayment> cashbookpymt = new List<CashbookPayment>();
                 List<PaymentCreditDetail> cashbookpaymentt = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == bankHead).Where(c => string.Compare(c.Fy, financiallyear) >= 0).ToList();
                 foreach (var items in cashbookpaymentt)
                 {

@@ -21,8 +21,7 @@ namespace BILLING.API.Modules.Accounts
         {
             try
             {
-                string data = datee;
-                string[] dates = data.Split(',');
+                string[] dates = datee.Split(',');
                 string subhead = dates[2];
                 string subheadCode = "";
                 if (subhead == "1001-A-002")
@@ -36,7 +35,6 @@ namespace BILLING.API.Modules.Accounts
                 DateTime fdate = DateTime.Parse(dates[0], CultureInfo.CreateSpecificCulture("en-IN"));
                 DateTime tdate = DateTime.Parse(dates[1], CultureInfo.CreateSpecificCulture("en-IN"));
                 List<commonvm> comm = new List<commonvm>();
-                List<CashbookPayment> cashbookpymt = new List<CashbookPayment>();
                 List<PaymentCreditDetail> cashbookpaymentt = db.PaymentCreditDetails.Where(c => c.CreditToAccountId == subheadCode).ToList();
                 string subheadId = Convert.ToString(db.SubHeadMasters.Where(c => c.SubHeadCode == subhead).Select(c => c.ID).FirstOrDefault());
                 List<ContraEntryCreditDetail> cashbookpaymenttContrs = db.ContraEntryCreditDetails.Where(c => c.CreditToAccountId == subheadId).ToList();
@@ -91,7 +89,6 @@ namespace BILLING.API.Modules.Accounts
                     commonvm cbp = new commonvm();
                     var cashbookpymntCon = await Task.Run(() => db.ContraEntryDebitDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= tdate && c.ContraEntryNumber == items.ContraEntryNumber).Select(c => c).FirstOrDefault());
                     var cashbookpymntcredCon = await Task.Run(() => db.ContraEntryCreditDetails.Where(c => c.ContraEntryDate >= fdate && c.ContraEntryDate <= tdate && c.ContraEntryNumber == items.ContraEntryNumber).Select(c => c).FirstOrDefault());
-                    string payint = items.ContraEntryNumber.ToString();
                     if (cashbookpymntCon != null)
                     {
                         cbp.PaymentDate = cashbookpymntCon.ContraEntryDate.ToString();

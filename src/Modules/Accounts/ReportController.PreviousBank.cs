@@ -20,8 +20,7 @@ namespace BILLING.API.Modules.Accounts
         {
             try
             {
-                var data = datee;
-                var dates = data.Split(',');
+                var dates = datee.Split(',');
                 var bankhead = dates[2];
                 var fdate = DateTime.Parse(dates[0], CultureInfo.CreateSpecificCulture("en-IN"));
                 List<ReceiptDebitDetail> bankbookreceiptt = db.ReceiptDebitDetails.Where(c => c.DebitByAccountId == bankhead).ToList();

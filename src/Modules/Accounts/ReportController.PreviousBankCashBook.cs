@@ -19,8 +19,7 @@ namespace BILLING.API.Modules.Accounts
         {
             try
             {
-                string data = datee;
-                string[] dates = data.Split(new char[] { ',' });
+                string[] dates = datee.Split(new char[] { ',' });
                 DateTime fdate = DateTime.Parse(dates[0], CultureInfo.CreateSpecificCulture("en-IN"));
 
 
@@ -33,8 +32,6 @@ namespace BILLING.API.Modules.Accounts
 
                 foreach (var item in fedbankbookreceiptt)
                 {
-                    Models.CashbookReceipt cbr = new Models.CashbookReceipt();
-
                     DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
                     if (Receiptdate < fdate)
                     {
@@ -43,8 +40,6 @@ namespace BILLING.API.Modules.Accounts
                 }
                 foreach (var item in icicibankbookreceiptt)
                 {
-                    Models.CashbookReceipt cbr = new Models.CashbookReceipt();
-
                     DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
                     if (Receiptdate < fdate)
                     {
@@ -53,8 +48,6 @@ namespace BILLING.API.Modules.Accounts
                 }
                 foreach (var item in indusbankbookreceiptt)
                 {
-                    Models.CashbookReceipt cbr = new Models.CashbookReceipt();
-
                     DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, CultureInfo.CreateSpecificCulture("en-IN"));
                     if (Receiptdate < fdate)
                     {
@@ -71,7 +64,6 @@ namespace BILLING.API.Modules.Accounts
                 decimal? indusobbanktotalpay = 0;
                 foreach (var item in fedbankbookpayment)
                 {
-                    Models.CashbookPayment cbr = new Models.CashbookPayment();
                     DateTime paymentdate = DateTime.Parse(item.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
                     if (paymentdate < fdate)
                     {
@@ -80,7 +72,6 @@ namespace BILLING.API.Modules.Accounts
                 }
                 foreach (var item in icicibankbookpayment)
                 {
-                    Models.CashbookPayment cbr = new Models.CashbookPayment();
                     DateTime paymentdate = DateTime.Parse(item.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
                     if (paymentdate < fdate)
                     {
@@ -89,7 +80,6 @@ namespace BILLING.API.Modules.Accounts
                 }
                 foreach (var item in indusbankbookpayment)
                 {
-                    Models.CashbookPayment cbr = new Models.CashbookPayment();
                     DateTime paymentdate = DateTime.Parse(item.PaymentDate, CultureInfo.CreateSpecificCulture("en-IN"));
                     if (paymentdate < fdate)
                     {
@@ -104,7 +94,6 @@ namespace BILLING.API.Modules.Accounts
                 decimal? fedobbanktotalcon = 0;
                 foreach (var item in fedcontrapayment)
                 {
-                    Models.CashbookPayment cbr = new Models.CashbookPayment();
                     DateTime? contradate = item.ContraEntryDate;
                     if (contradate < fdate)
                     {
@@ -116,7 +105,6 @@ namespace BILLING.API.Modules.Accounts
                 decimal? fedobbanktotalconrec = 0;
                 foreach (var item in fedcontrarec)
                 {
-                    Models.CashbookPayment cbr = new Models.CashbookPayment();
                     DateTime? contradate = item.ContraEntryDate;
                     if (contradate < fdate)
                     {
@@ -129,7 +117,6 @@ namespace BILLING.API.Modules.Accounts
                 decimal? iciciobbanktotalcon = 0;
                 foreach (var item in icicicontrapayment)
                 {
-                    Models.CashbookPayment cbr = new Models.CashbookPayment();
                     DateTime? contradate = item.ContraEntryDate;
                     if (contradate < fdate)
                     {
@@ -141,7 +128,6 @@ namespace BILLING.API.Modules.Accounts
                 decimal? iciciobbanktotalconrec = 0;
                 foreach (var item in icicicontrarec)
                 {
-                    Models.CashbookPayment cbr = new Models.CashbookPayment();
                     DateTime? contradate = item.ContraEntryDate;
                     if (contradate < fdate)
                     {
@@ -155,7 +141,6 @@ namespace BILLING.API.Modules.Accounts
                 decimal? indusobbanktotalcon = 0;
                 foreach (var item in induscontrapayment)
                 {
-                    Models.CashbookPayment cbr = new Models.CashbookPayment();
                     DateTime? contradate = item.ContraEntryDate;
                     if (contradate < fdate)
                     {
@@ -167,7 +152,6 @@ namespace BILLING.API.Modules.Accounts
                 decimal? indusobbanktotalconrec = 0;
                 foreach (var item in induscontrarec)
                 {
-                    Models.CashbookPayment cbr = new Models.CashbookPayment();
                     DateTime? contradate = item.ContraEntryDate;
                     if (contradate < fdate)
                     {

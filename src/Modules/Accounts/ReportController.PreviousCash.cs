@@ -18,8 +18,7 @@ namespace BILLING.API.Modules.Accounts
         {
             try
             {
-                string data = datee;
-                string[] dates = data.Split(new char[] { ',' });
+                string[] dates = datee.Split(new char[] { ',' });
                 DateTime fdate = DateTime.Parse(dates[0], System.Globalization.CultureInfo
                                .CreateSpecificCulture("en-IN"));
 
@@ -33,7 +32,6 @@ namespace BILLING.API.Modules.Accounts
 
                 foreach (var item in cashbookreceiptt)
                 {
-                    CashbookReceipt cbr = new CashbookReceipt();
                     DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, System.Globalization.CultureInfo
                                .CreateSpecificCulture("en-IN"));
                     if (Receiptdate < fdate)
@@ -53,7 +51,6 @@ namespace BILLING.API.Modules.Accounts
 
                 foreach (var item in cashbookpayment)
                 {
-                    CashbookPayment cbr = new CashbookPayment();
                     DateTime paymentdate = DateTime.Parse(item.PaymentDate, System.Globalization.CultureInfo
                                .CreateSpecificCulture("en-IN"));
                     if (paymentdate < fdate)
@@ -71,7 +68,6 @@ namespace BILLING.API.Modules.Accounts
 
                 foreach (var item in cashbookpaymentdeb)
                 {
-                    CashbookPayment cbr = new CashbookPayment();
                     DateTime paymentdate = DateTime.Parse(item.PaymentDate, System.Globalization.CultureInfo
                                .CreateSpecificCulture("en-IN"));
                     if (paymentdate < fdate)
@@ -100,8 +96,7 @@ namespace BILLING.API.Modules.Accounts
         {
             try
             {
-                string data = datee;
-                string[] dates = data.Split(new char[] { ',' });
+                string[] dates = datee.Split(new char[] { ',' });
                 DateTime fdate = DateTime.Parse(dates[0], System.Globalization.CultureInfo
                                .CreateSpecificCulture("en-IN"));
                 int subcode = Convert.ToInt32(dates[1]);
@@ -118,7 +113,6 @@ namespace BILLING.API.Modules.Accounts
 
                 foreach (var item in cashbookreceiptt)
                 {
-                    CashbookReceipt cbr = new CashbookReceipt();
                     DateTime Receiptdate = DateTime.Parse(item.ReceiptDate, System.Globalization.CultureInfo
                                .CreateSpecificCulture("en-IN"));
                     if (Receiptdate < fdate)
@@ -138,7 +132,6 @@ namespace BILLING.API.Modules.Accounts
 
                 foreach (var item in cashbookpayment)
                 {
-                    CashbookPayment cbr = new CashbookPayment();
                     DateTime paymentdate = DateTime.Parse(item.PaymentDate, System.Globalization.CultureInfo
                                .CreateSpecificCulture("en-IN"));
                     if (paymentdate < fdate)
