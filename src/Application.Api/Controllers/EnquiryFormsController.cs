@@ -115,7 +115,7 @@ namespace Application.Api.Controllers
         public IHttpActionResult GetEnquiryFormId()
         {
             string SLPrefix;
-            string InvoicenoWithoutDigits;
+            string enquiryNoDigits;
 
             var EnquiryNo = db.EnquiryForms.OrderByDescending(c => c.SLNum.Length).ThenByDescending(c => c.SLNum).Select(c => c.SLNum).FirstOrDefault();
 
@@ -126,13 +126,13 @@ namespace Application.Api.Controllers
             else
             {
                 string strvalue = EnquiryNo.ToString();
-                InvoicenoWithoutDigits = new string(strvalue.Where(char.IsDigit).ToArray());
-                string strWithOutLetters1 = new string(strvalue.Where(char.IsLetter).ToArray());
+                enquiryNoDigits = new string(strvalue.Where(char.IsDigit).ToArray());
+                string enquiryNoLetters = new string(strvalue.Where(char.IsLetter).ToArray());
 
                 int strCount, SLCode;
-                strCount = Convert.ToInt32(InvoicenoWithoutDigits);
+                strCount = Convert.ToInt32(enquiryNoDigits);
                 SLCode = strCount = strCount + 1;
-                SLPrefix = strWithOutLetters1 + SLCode.ToString("D4");
+                SLPrefix = enquiryNoLetters + SLCode.ToString("D4");
             }
             return Ok(SLPrefix);
         }
@@ -141,13 +141,13 @@ namespace Application.Api.Controllers
         {
             string[] parameters = eqdata.EFPdf.Split(',');
             var binarycode = (parameters[1]);
-            byte[] filesize = Convert.FromBase64String(binarycode);
+            byte[] fileBytes = Convert.FromBase64String(binarycode);
 
             var result = new EnquiryFormPDF
             {
 
                 EQFormNum = eqdata.EQFormNum,
-                EFPdf = filesize
+                EFPdf = fileBytes
 
 
             };
@@ -155,7 +155,7 @@ namespace Application.Api.Controllers
             db.EnquiryFormPDFs.Add(result);
             db.SaveChanges();
 
-            return filesize;
+            return fileBytes;
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace Application.Api.Controllers
 
         public IHttpActionResult DownloadandViewDocument(PDFDataVM doc) //to save 
         {
-            string fileBase64String = "";
+            string filePath = "";
             string downloadpath = ConfigurationManager.AppSettings["documentDownloadPath"].ToString();
             Random rnd = new Random();
 
@@ -218,9 +218,9 @@ namespace Application.Api.Controllers
 
             string EFormNum = doc.EQFormNum;
 
-            fileBase64String = downloadpath + Path.GetFileName(doc.EQFormNum) + ".jpg";
+            filePath = downloadpath + Path.GetFileName(doc.EQFormNum) + ".jpg";
 
-            File.WriteAllBytes(fileBase64String, doc.EFPdf);
+            File.WriteAllBytes(filePath, doc.EFPdf);
 
             return Ok(EFormNum);
         }

@@ -164,10 +164,9 @@ namespace Application.Api.Controllers
         }
 
 
-        private string Getsubname(int? subject1)
+        private string Getsubname(int? subjectId)
         {
-            var id = subject1;
-            var res = db.SubjectMasters.Where(c => c.Id == id).Select(c => c.Subject).FirstOrDefault();
+            var res = db.SubjectMasters.Where(c => c.Id == subjectId).Select(c => c.Subject).FirstOrDefault();
 
             return res;
         }

@@ -239,14 +239,14 @@ namespace Application.Api.App.modules
         [HttpGet]
         public async Task<IHttpActionResult> Deletecontradoc(int id)
         {
-            contrafolderdetail Gal = _db.contrafolderdetails.Where(c => c.Contranumber == id.ToString()).Select(c => c).FirstOrDefault();
-            if (Gal == null)
+            contrafolderdetail contraDoc = _db.contrafolderdetails.Where(c => c.Contranumber == id.ToString()).Select(c => c).FirstOrDefault();
+            if (contraDoc == null)
             {
                 return NotFound();
             }
-            _db.contrafolderdetails.Remove(Gal);
+            _db.contrafolderdetails.Remove(contraDoc);
             await _db.SaveChangesAsync();
-            return Ok(Gal);
+            return Ok(contraDoc);
         }
 
         [HttpPost]
@@ -421,27 +421,27 @@ namespace Application.Api.App.modules
         [HttpGet]
         public async Task<IHttpActionResult> Deletepaydoc(int id)
         {
-            paymentfolderdetail Gal = _db.paymentfolderdetails.Where(c => c.Paymentnumber == id.ToString()).Select(c => c).FirstOrDefault();
-            if (Gal == null)
+            paymentfolderdetail payDoc = _db.paymentfolderdetails.Where(c => c.Paymentnumber == id.ToString()).Select(c => c).FirstOrDefault();
+            if (payDoc == null)
             {
                 return NotFound();
             }
-            _db.paymentfolderdetails.Remove(Gal);
+            _db.paymentfolderdetails.Remove(payDoc);
             await _db.SaveChangesAsync();
-            return Ok(Gal);
+            return Ok(payDoc);
         }
 
         [HttpGet]
         public async Task<IHttpActionResult> Deleterecdoc(int id)
         {
-            recieptfolderdetail Gal = _db.recieptfolderdetails.Where(c => c.Recieptnumber == id.ToString()).Select(c => c).FirstOrDefault();
-            if (Gal == null)
+            recieptfolderdetail recDoc = _db.recieptfolderdetails.Where(c => c.Recieptnumber == id.ToString()).Select(c => c).FirstOrDefault();
+            if (recDoc == null)
             {
                 return NotFound();
             }
-            _db.recieptfolderdetails.Remove(Gal);
+            _db.recieptfolderdetails.Remove(recDoc);
             await _db.SaveChangesAsync();
-            return Ok(Gal);
+            return Ok(recDoc);
         }
 
         [HttpGet]
@@ -528,7 +528,7 @@ namespace Application.Api.App.modules
         public async Task<IHttpActionResult> deletePayRow([FromUri(Name = "id")]string ids)
         {
             string[] data = ids.Split('-');
-            string payid = data[0].ToString();
+            string payid = data[0];
             int id = Convert.ToInt32(data[0]);
             int fyid = Convert.ToInt32(data[1]);
 

@@ -46,7 +46,7 @@ namespace Application.Api.App.shared.Biometrics
             int hours = DateTime.Now.TimeOfDay.Hours;
             int minutes = DateTime.Now.TimeOfDay.Minutes;
 
-            foreach (var punchdata in biometrics)
+            foreach (var biometric in biometrics)
             {
                 var lastPunch = db.InOutDatas.Where(c => c.EmpId == punch.UserID).OrderByDescending(C => C.Id).FirstOrDefault();
                 if (lastPunch != null && lastPunch.LastUpdate >= today)
@@ -87,8 +87,8 @@ namespace Application.Api.App.shared.Biometrics
                         if (verdate != today || !db.AttendanceMsts.Any(c => c.EmpId == punch.UserID && c.PunchDate == today))
                         {
                             AttendanceMst attMst = new AttendanceMst();
-                            attMst.EmpId = punchdata.UserID;
-                            attMst.EmpName = punchdata.UserName;
+                            attMst.EmpId = biometric.UserID;
+                            attMst.EmpName = biometric.UserName;
                             attMst.PunchDate = DateTime.Today;
                             attMst.FirstIn = DateTime.Now.ToString("HH:mm");
                             attMst.EarlyIn = GetEarlyIn();
@@ -97,8 +97,8 @@ namespace Application.Api.App.shared.Biometrics
 
 
                             InOutData inout = new InOutData();
-                            inout.EmpId = punchdata.UserID;
-                            inout.EmpName = punchdata.UserName;
+                            inout.EmpId = biometric.UserID;
+                            inout.EmpName = biometric.UserName;
                             inout.InOne = DateTime.Now.ToString("HH:mm");
                             inout.LastUpdate = DateTime.Now;
                             db.InOutDatas.Add(inout);
@@ -146,8 +146,8 @@ namespace Application.Api.App.shared.Biometrics
                     if (verdate != today || !db.AttendanceMsts.Any(c => c.EmpId == punch.UserID && c.PunchDate == today))
                     {
                         AttendanceMst attMst = new AttendanceMst();
-                        attMst.EmpId = punchdata.UserID;
-                        attMst.EmpName = punchdata.UserName;
+                        attMst.EmpId = biometric.UserID;
+                        attMst.EmpName = biometric.UserName;
                         attMst.PunchDate = DateTime.Today;
                         attMst.FirstIn = DateTime.Now.ToString("HH:mm");
                         attMst.EarlyIn = GetSeconfEarlyIn();
@@ -156,8 +156,8 @@ namespace Application.Api.App.shared.Biometrics
 
 
                         InOutData inout = new InOutData();
-                        inout.EmpId = punchdata.UserID;
-                        inout.EmpName = punchdata.UserName;
+                        inout.EmpId = biometric.UserID;
+                        inout.EmpName = biometric.UserName;
                         inout.InOne = DateTime.Now.ToString("HH:mm");
                         inout.LastUpdate = DateTime.Now;
                         db.InOutDatas.Add(inout);
@@ -263,12 +263,10 @@ namespace Application.Api.App.shared.Biometrics
 
 
 
-            string firstin = firstIn; // returns HH:mm
-            string[] timeparts = firstin.Split(new char[] { ':' });
+            string[] timeparts = firstIn.Split(new char[] { ':' }); // HH:mm
             int hourin = Convert.ToInt32(timeparts[0]);
             int minutein = Convert.ToInt32(timeparts[1]);
-            string lastout = lastOut; // returns HH:mm
-            string[] outparts = lastout.Split(new char[] { ':' });
+            string[] outparts = lastOut.Split(new char[] { ':' }); // HH:mm
             int houout = Convert.ToInt32(outparts[0]);
             int minout = Convert.ToInt32(outparts[1]);
             TimeSpan FirstIn = new TimeSpan(hourin, minutein, 0);
@@ -424,15 +422,13 @@ namespace Application.Api.App.shared.Biometrics
 
 
 
-            string breakout = breakOut; // returns HH:mm
-            string[] boutParts = breakout.Split(new char[] { ':' });
-            int inhr = Convert.ToInt32(boutParts[0]);
-            int inmin = Convert.ToInt32(boutParts[1]);
-            string breakin = breakIn; // returns HH:mm
-            string[] binParts = breakin.Split(new char[] { ':' });
+            string[] boutParts = breakOut.Split(new char[] { ':' }); // HH:mm
+            int bouthr = Convert.ToInt32(boutParts[0]);
+            int boutmin = Convert.ToInt32(boutParts[1]);
+            string[] binParts = breakIn.Split(new char[] { ':' }); // HH:mm
             int binthr = Convert.ToInt32(binParts[0]);
             int binmin = Convert.ToInt32(binParts[1]);
-            TimeSpan brkout = new TimeSpan(inhr, inmin, 0);
+            TimeSpan brkout = new TimeSpan(bouthr, boutmin, 0);
             TimeSpan brkin = new TimeSpan(binthr, binmin, 0);
             var totalHrs = brkin - brkout;
             totalbreak = Convert.ToString(totalHrs);
@@ -442,8 +438,7 @@ namespace Application.Api.App.shared.Biometrics
         private string GetExtraTime(string totalBreak)
         {
             string extratime = string.Empty;
-            string tottime = totalBreak;
-            string[] parts = tottime.Split(new char[] { ':' });
+            string[] parts = totalBreak.Split(new char[] { ':' });
             int hrs = Convert.ToInt32(parts[0]);
             int min = Convert.ToInt32(parts[1]);
             int second = Convert.ToInt32(parts[2]);
@@ -463,18 +458,18 @@ namespace Application.Api.App.shared.Biometrics
 
             return extratime;
         }
-        private int Gettoutmin(int outputmin, int v)
+        private int Gettoutmin(int minute, int mark)
         {
             int calmin = 0;
-            if (outputmin > v)
+            if (minute > mark)
             {
-                calmin = outputmin - v;
+                calmin = minute - mark;
             }
-            else if (outputmin < v)
+            else if (minute < mark)
             {
-                calmin = v - outputmin;
+                calmin = mark - minute;
             }
-            else if (outputmin == v)
+            else if (minute == mark)
             {
                 calmin = 0;
             }
