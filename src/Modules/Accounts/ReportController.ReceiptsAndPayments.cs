@@ -1,6 +1,4 @@
-namespace
-
-    BILLING.API.Modules.Accounts
+namespace BILLING.API.Modules.Accounts
 {
     using Models;
     using Newtonsoft.Json;

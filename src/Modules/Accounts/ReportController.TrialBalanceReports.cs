@@ -59,7 +59,7 @@ namespace BILLING.API.Modules.Accounts
 
         [System.Web.Http.HttpPost]
         [System.Web.Http.Route("Report/TrialBalanceReports")]
-        public async Task<IHttpActionResult> POST(TrailBalanceVM tb)
+        public async Task<IHttpActionResult> TrialBalanceReports(TrailBalanceVM tb)
         {
             string finyr = Request.Headers.GetValues("financialYear").First();
 
