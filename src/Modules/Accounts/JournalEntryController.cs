@@ -329,9 +329,8 @@ namespace BILLING.API.Modules.Accounts
 
         private string GetDebitToMinorGroupCode(string debitByAccountId)
         {
-            string somevar = debitByAccountId;
-            string sss = db.SubHeadMasters.Where(c => c.ID.ToString() == somevar).Select(c => c.SubHeadCode).FirstOrDefault();
-            return sss;
+            string result = db.SubHeadMasters.Where(c => c.ID.ToString() == debitByAccountId).Select(c => c.SubHeadCode).FirstOrDefault();
+            return result;
         }
 
         private string GetCreditToMinorGroupCode(string accountId)
@@ -346,9 +345,8 @@ namespace BILLING.API.Modules.Accounts
         }
         private string GetCreditToMinorGroupName(string creditToAccountId)
         {
-            string somevar = creditToAccountId;
-            string sss = db.SubHeadMasters.Where(c => c.ID.ToString() == somevar).Select(c => c.SubHead).FirstOrDefault();
-            return sss;
+            string result = db.SubHeadMasters.Where(c => c.ID.ToString() == creditToAccountId).Select(c => c.SubHead).FirstOrDefault();
+            return result;
         }
 
         CpsEntities db = new CpsEntities();
